@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using NAudio.Wave;
+using static Speaker.Enums;
+
+internal class CloudSpeaker : VoicePlayer
+{
+    private readonly string login;
+    private readonly string password;
+    private readonly CloudClient client;
+
+    public CloudSpeaker(string login, string password) {
+        this.login = login;
+        this.password = password;
+        currentVoiceType = VoiceType.AcapelaCloud;
+        client = new CloudClient();
+    }
+
+    public async Task<bool> IsAvailableAsync() {
+        return await client._r6dPM6kMInssDOrlWfKdozN96wC(login, password);
+    }
+
+    public async Task ConnectAsync() {
+        await client._tcfnHGBWDgxO6O4XMejdQ5SiEGE();
+    }
+
+    public override async Task<List<VoiceProfile2>> GetVoicesAsync() {
+        List<AcapelaVoice> voices =
+            await client._YJ8DeCLdXenfycLWvV9jfHDw0fb().ConfigureAwait(false);
+        List<VoiceProfile2> profiles = new List<VoiceProfile2>();
+        profiles.AddRange(voices.Select(v =>
+            new VoiceProfile2(v)).OrderBy(p => p.VoiceName));
+        return profiles;
+    }
+
+    public override void Speak(SpeechItem item) {
+        SpeakAsync(item).Wait();
+    }
+
+    internal async Task SpeakAsync(SpeechItem item) {
+        AcapelaVoice voice = item.VoiceSource as AcapelaVoice;
+
+        double rate = (item.Pitch - 1d) * 10d + 100d;
+        if (rate != 0) {
+            if (rate < 30)
+                rate = 30;
+            if (rate > 300)
+                rate = 300;
+        }
+
+        double pitch = item.Rate * 5d + 100d;
+        if (pitch != 0) {
+            if (pitch < 50)
+                pitch = 50;
+            if (pitch > 150)
+                pitch = 150;
+        }
+
+        item.Priority = item._bcHDa2xearsNGEBvf0WRQLLPaJ6A.Length;
+        MemoryStream stream = await client._afdJIjYapYMwR8uPJPKk7BwEiqS(voice, item._bcHDa2xearsNGEBvf0WRQLLPaJ6A, (int)rate,
+            (int)pitch);
+        byte[] buffer = stream.GetBuffer();
+        WaveFormat audioFormat = new WaveFormat(22050, 16, 1);
+        item.AudioData = buffer;
+        BufferedWaveProvider bwp = new BufferedWaveProvider(audioFormat);
+        bwp.BufferLength = buffer.Length;
+        bwp.AddSamples(buffer, 0, (int)stream.Length);
+        item.AudioFormat = audioFormat;
+        bwp.ReadFully = false;
+        StartPlayback(bwp, VoiceType.AcapelaCloud, item.ParentId, item.Volume);
+        stream.Dispose();
+    }
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Amazon.Polly;
+
+public partial class VoiceManager
+{
+	private sealed partial class KeyFilter
+	{
+		internal static bool TextEquals(string left, string right, StringComparison comparison)
+		{
+			return string.Equals(left, right, comparison);
+		}
+	}
+
+	private sealed class VoiceNameMatcher
+	{
+		internal bool Matches(VoiceProfile2 profile)
+		{
+			return VoiceNameMatcher.EqualsIgnoreCase(profile.Locale, this.targetName, StringComparison.OrdinalIgnoreCase);
+		}
+
+		internal static bool EqualsIgnoreCase(string left, string right, StringComparison comparison)
+		{
+			return string.Equals(left, right, comparison);
+		}
+
+		public string targetName;
+	}
+
+	private sealed class VoiceIdMatcher
+	{
+		internal bool Matches(VoiceProfile2 profile)
+		{
+			return VoiceIdMatcher.EqualsIgnoreCase(this.targetId, profile.VoiceName, StringComparison.OrdinalIgnoreCase);
+		}
+
+		internal static bool EqualsIgnoreCase(string left, string right, StringComparison comparison)
+		{
+			return string.Equals(left, right, comparison);
+		}
+
+		public string targetId;
+	}
+
+	[StructLayout(LayoutKind.Auto)]
+	private struct AcapelaVoiceLoaderStateMachine : IAsyncStateMachine
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IAsyncStateMachine.MoveNext()
+		{
+			int currentState = this.state;
+			VoiceManager manager = this.owner;
+			bool result;
+			try
+			{
+				if (currentState != 1)
+				{
+					TaskAwaiter<bool> availableAwaiter;
+					if (currentState != 0)
+					{
+						if (manager.voiceInfos.ContainsKey(Speaker.Enums.VoiceType.AcapelaCloud))
+						{
+							throw new UnknownVoiceException(Speaker.Enums.VoiceType.AcapelaCloud);
+						}
+						this.acapelaClient = new CloudSpeaker(this.apiKey, this.region);
+						availableAwaiter = this.acapelaClient.IsAvailableAsync().GetAwaiter();
+						if (!availableAwaiter.IsCompleted)
+						{
+							this.state = currentState = 0;
+							this.boolAwaiter = availableAwaiter;
+							this.builder.AwaitUnsafeOnCompleted(ref availableAwaiter, ref this);
+							return;
+						}
+					}
+					else
+					{
+						availableAwaiter = this.boolAwaiter;
+						this.boolAwaiter = default(TaskAwaiter<bool>);
+						this.state = currentState = -1;
+					}
+					availableAwaiter.GetResult();
+					this.acapelaClient.VoiceChanged += manager.OnVoiceChanged;
+					this.acapelaClient.StatusChanged += manager.OnStatusChanged;
+					manager.voiceInfos.Add(Speaker.Enums.VoiceType.AcapelaCloud, this.acapelaClient);
+				}
+				try
+				{
+					TaskAwaiter refreshAwaiter;
+					if (currentState != 1)
+					{
+						refreshAwaiter = AcapelaVoiceLoaderStateMachine.GetTaskAwaiter(manager.RefreshVoicesAsync());
+						if (!refreshAwaiter.IsCompleted)
+						{
+							this.state = currentState = 1;
+							this.voidAwaiter = refreshAwaiter;
+							this.builder.AwaitUnsafeOnCompleted(ref refreshAwaiter, ref this);
+							return;
+						}
+					}
+					else
+					{
+						refreshAwaiter = this.voidAwaiter;
+						this.voidAwaiter = default(TaskAwaiter);
+						this.state = currentState = -1;
+					}
+					refreshAwaiter.GetResult();
+					result = true;
+				}
+				catch (Exception ex)
+				{
+					AcapelaVoiceLoaderStateMachine.LogError(ex, Module.o<string>(-642334665));
+					manager.voiceInfos.Remove(Speaker.Enums.VoiceType.AcapelaCloud);
+					this.acapelaClient.VoiceChanged -= manager.OnVoiceChanged;
+					this.acapelaClient.StatusChanged -= manager.OnStatusChanged;
+					result = false;
+				}
+			}
+			catch (Exception exception)
+			{
+				this.state = -2;
+				this.acapelaClient = null;
+				this.builder.SetException(exception);
+				return;
+			}
+			this.state = -2;
+			this.acapelaClient = null;
+			this.builder.SetResult(result);
+		}
+
+		[DebuggerHidden]
+		void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+		{
+			this.builder.SetStateMachine(stateMachine);
+		}
+
+		internal static TaskAwaiter GetTaskAwaiter(Task task)
+		{
+			return task.GetAwaiter();
+		}
+
+		internal static void LogError(Exception exception, string message)
+		{
+			Serilog.Log.Error(exception, message);
+		}
+
+		public int state;
+
+		public AsyncTaskMethodBuilder<bool> builder;
+
+		public VoiceManager owner;
+
+		public string apiKey;
+
+		public string region;
+
+		private CloudSpeaker acapelaClient;
+
+		private TaskAwaiter<bool> boolAwaiter;
+
+		private TaskAwaiter voidAwaiter;
+	}
+
+	[StructLayout(LayoutKind.Auto)]
+	private struct AmazonVoiceLoaderStateMachine : IAsyncStateMachine
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IAsyncStateMachine.MoveNext()
+		{
+			int currentState = this.state;
+			VoiceManager manager = this.owner;
+			bool result;
+			try
+			{
+				if (currentState != 0)
+				{
+					if (manager.voiceInfos.ContainsKey(Speaker.Enums.VoiceType.AmazonPolly))
+					{
+						throw new UnknownVoiceException(Speaker.Enums.VoiceType.AmazonPolly);
+					}
+					this.pollyClient = new PollyVoiceProvider(this.apiKey, this.region);
+					this.pollyClient.VoiceChanged += manager.OnVoiceChanged;
+					this.pollyClient.StatusChanged += manager.OnStatusChanged;
+					manager.voiceInfos.Add(Speaker.Enums.VoiceType.AmazonPolly, this.pollyClient);
+				}
+				try
+				{
+					TaskAwaiter refreshAwaiter;
+					if (currentState != 0)
+					{
+						refreshAwaiter = AmazonVoiceLoaderStateMachine.GetTaskAwaiter(manager.RefreshVoicesAsync());
+						if (!refreshAwaiter.IsCompleted)
+						{
+							this.state = currentState = 0;
+							this.awaiter = refreshAwaiter;
+							this.builder.AwaitUnsafeOnCompleted(ref refreshAwaiter, ref this);
+							return;
+						}
+					}
+					else
+					{
+						refreshAwaiter = this.awaiter;
+						this.awaiter = default(TaskAwaiter);
+						this.state = currentState = -1;
+					}
+					refreshAwaiter.GetResult();
+					result = true;
+				}
+				catch (AmazonPollyException ex)
+				{
+					AmazonVoiceLoaderStateMachine.LogError(ex, Module.o<string>(1426063077));
+					manager.voiceInfos.Remove(Speaker.Enums.VoiceType.AmazonPolly);
+					this.pollyClient.VoiceChanged -= manager.OnVoiceChanged;
+					this.pollyClient.StatusChanged -= manager.OnStatusChanged;
+					result = false;
+				}
+			}
+			catch (Exception exception)
+			{
+				this.state = -2;
+				this.pollyClient = null;
+				this.builder.SetException(exception);
+				return;
+			}
+			this.state = -2;
+			this.pollyClient = null;
+			this.builder.SetResult(result);
+		}
+
+		[DebuggerHidden]
+		void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+		{
+			this.builder.SetStateMachine(stateMachine);
+		}
+
+		internal static TaskAwaiter GetTaskAwaiter(Task task)
+		{
+			return task.GetAwaiter();
+		}
+
+		internal static void LogError(Exception exception, string message)
+		{
+			Serilog.Log.Error(exception, message);
+		}
+
+		public int state;
+
+		public AsyncTaskMethodBuilder<bool> builder;
+
+		public VoiceManager owner;
+
+		public string apiKey;
+
+		public string region;
+
+		private PollyVoiceProvider pollyClient;
+
+		private TaskAwaiter awaiter;
+	}
+
+	[StructLayout(LayoutKind.Auto)]
+	private partial struct CereVoiceConnectStateMachine : IAsyncStateMachine
+	{
+		public int State;
+
+		public AsyncTaskMethodBuilder<bool> Builder;
+
+		public VoiceManager Owner;
+
+		public string Endpoint;
+
+		public string Credential;
+
+		private CloudVoiceSpeaker cloudClient;
+
+		private TaskAwaiter<bool> boolAwaiter;
+
+		private TaskAwaiter voidAwaiter;
+	}
+}

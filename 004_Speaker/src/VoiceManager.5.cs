@@ -1,0 +1,80 @@
+using System;
+using System.Threading.Tasks;
+using Grpc.Core;
+using Serilog;
+using Speaker.Enums;
+
+public partial class VoiceManager
+{
+	public async Task<bool> ConnectCereVoiceAsync(string endpoint, string credential)
+	{
+		if (voiceInfos.ContainsKey(VoiceType.CereVoiceCloud))
+		{
+			throw new UnknownVoiceException(VoiceType.CereVoiceCloud);
+		}
+		CloudVoiceSpeaker cloudClient;
+		cloudClient = new CloudVoiceSpeaker(endpoint, credential);
+		await cloudClient.ValidateVoiceAsync();
+		cloudClient.VoiceChanged += OnVoiceChanged;
+		cloudClient.VoiceError += OnVoiceError;
+		voiceInfos.Add(VoiceType.CereVoiceCloud, cloudClient);
+		try
+		{
+			await RefreshVoicesAsync();
+			return true;
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, "CereVoiceCloudHeadless\n");
+			voiceInfos.Remove(VoiceType.CereVoiceCloud);
+			cloudClient.VoiceChanged -= OnVoiceChanged;
+			cloudClient.VoiceError -= OnVoiceError;
+		}
+		return false;
+	}
+
+	public async Task<bool> ConnectGoogleAsync(string credential)
+	{
+		if (voiceInfos.ContainsKey(VoiceType.Google))
+		{
+			throw new UnknownVoiceException(VoiceType.Google);
+		}
+		GoogleSpeechEngine googleClient = new GoogleSpeechEngine(credential);
+		googleClient.VoiceChanged += OnVoiceChanged;
+		googleClient.VoiceError += OnVoiceError;
+		voiceInfos.Add(VoiceType.Google, googleClient);
+		try
+		{
+			await RefreshVoicesAsync();
+			return true;
+		}
+		catch (RpcException ex)
+		{
+			Log.Error("GoogleVoice Engine Init failed.\n");
+			Status status = ex.Status;
+			Log.Error(status.ToString());
+			voiceInfos.Remove(VoiceType.Google);
+			googleClient.VoiceChanged -= OnVoiceChanged;
+			googleClient.VoiceError -= OnVoiceError;
+		}
+		return false;
+	}
+
+	public async Task<bool> StartVoiceAsync(VoiceType voice)
+	{
+		if (voiceInfos.ContainsKey(voice))
+		{
+			throw new UnknownVoiceException(voice);
+		}
+		if (voice != VoiceType.Sapi)
+		{
+			throw new ArgumentOutOfRangeException(string.Format("{0} engine init failed", voice));
+		}
+		SapiVoiceEngine sapiEngine = new SapiVoiceEngine();
+		sapiEngine.VoiceChanged += OnVoiceChanged;
+		sapiEngine.VoiceError += OnVoiceError;
+		voiceInfos.Add(voice, sapiEngine);
+		await RefreshVoicesAsync();
+		return true;
+	}
+}

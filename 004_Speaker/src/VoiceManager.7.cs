@@ -1,0 +1,84 @@
+using System;
+using System.Threading.Tasks;
+using Serilog;
+using Speaker.Enums;
+
+public partial class VoiceManager
+{
+    private async Task<bool> AddWatsonVoiceAsync(string text)
+    {
+        if (voiceInfos.ContainsKey(VoiceType.Watson)) throw new UnknownVoiceException(VoiceType.Watson);
+
+        WatsonSpeechEngine engine = new WatsonSpeechEngine(text);
+        engine.VoiceChanged += OnVoiceChanged;
+        engine.FinishedSpeaking += OnFinishedSpeaking;
+
+        voiceInfos.Add(VoiceType.Watson, engine);
+
+        try
+        {
+            await RefreshVoicesAsync();
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, nameof(AddWatsonVoiceAsync));
+
+            voiceInfos.Remove(VoiceType.Watson);
+
+            engine.VoiceChanged -= OnVoiceChanged;
+            engine.FinishedSpeaking -= OnFinishedSpeaking;
+
+            return false;
+        }
+
+        return true;
+    }
+
+    private async Task LoadVoiceProfilesAsync()
+    {
+        voiceProfiles.Clear();
+
+        foreach (var items in voiceInfos)
+        {
+            voiceProfiles.AddRange(await items.Value.GetVoicesAsync().ConfigureAwait(false));
+        }
+    }
+
+    private async Task RemoveVoiceAsync(VoiceType voice)
+    {
+        if (!voiceInfos.ContainsKey(voice))
+        {
+            throw new ArgumentException(string.Format("No Speaker with type [{0}]", voice));
+        }
+
+        voiceInfos.Remove(voice);
+
+        await RefreshVoicesAsync();
+    }
+
+    private async Task ProcessRequestAsync(SpeechItem args)
+    {
+        if (args.IsPrepared)
+        {
+            InfoMessageEventHandler?.Invoke(this, args);
+            return;
+        }
+
+        currentRequest = args;
+
+        if (!voiceInfos.ContainsKey(args.Provider)) throw new ArgumentException(string.Format("[{0}] State is not valid", args.Provider));
+
+        try
+        {
+            voiceInfos[args.Provider].Speak(args);
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(currentRequest.Provider.ToString() + ex.Source + ex.Message);
+            currentRequest.Label = ex.Message;
+            Log.Error(ex, currentRequest.Provider.ToString() + nameof(ProcessRequestAsync));
+            ErrorMessageEventHandler?.Invoke(this, currentRequest);
+            SetState(State.Error);
+        }
+    }
+}

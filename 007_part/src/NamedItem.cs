@@ -1,0 +1,7 @@
+using Newtonsoft.Json;
+
+public class NamedItem
+{
+    [JsonProperty("name")]
+    public string Name { get; set; }
+}

@@ -1,0 +1,8 @@
+using System;
+
+public class ApiMessageException : Exception
+{
+    public ApiMessageException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Twitch.Common.Enums
+{
+    public enum ViewerRole
+    {
+        Unknown,
+        Viewer,
+        Vip,
+        Moderator,
+        Broadcaster
+    }
+}

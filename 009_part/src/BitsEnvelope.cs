@@ -1,0 +1,7 @@
+using Newtonsoft.Json;
+
+public class BitsEnvelope : IMessage
+{
+    [JsonProperty("data")]
+    public EventMessage Data { get; set; }
+}

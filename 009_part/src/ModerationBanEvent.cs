@@ -1,0 +1,6 @@
+public class ModerationBanEvent : ModerationEventArgs {
+    public ModerationBanEvent() {
+    }
+    public ModerationBanEvent(ModerationMessage message) : base(message) {
+    }
+}

@@ -1,0 +1,6 @@
+public class ModerationDeleteEvent : ModerationEventArgs {
+    public ModerationDeleteEvent() {
+    }
+    public ModerationDeleteEvent(ModerationMessage message) : base(message) {
+    }
+}

@@ -1,0 +1,6 @@
+public class ModerationModEvent : ModerationEventArgs {
+    public ModerationModEvent() {
+    }
+    public ModerationModEvent(ModerationMessage message) : base(message) {
+    }
+}

@@ -1,0 +1,6 @@
+public class ModerationTimeoutEvent : ModerationEventArgs {
+    public ModerationTimeoutEvent() {
+    }
+    public ModerationTimeoutEvent(ModerationMessage message) : base(message) {
+    }
+}

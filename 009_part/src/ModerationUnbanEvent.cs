@@ -1,0 +1,6 @@
+public class ModerationUnbanEvent : ModerationEventArgs {
+    public ModerationUnbanEvent() {
+    }
+    public ModerationUnbanEvent(ModerationMessage message) : base(message) {
+    }
+}

@@ -1,0 +1,6 @@
+public class ModerationWarningEvent : ModerationEventArgs {
+    public ModerationWarningEvent() {
+    }
+    public ModerationWarningEvent(ModerationMessage message) : base(message) {
+    }
+}

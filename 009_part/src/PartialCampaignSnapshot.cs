@@ -1,0 +1,11 @@
+public class PartialCampaignSnapshot : CampaignSnapshot
+{
+    public PartialCampaignSnapshot()
+    {
+    }
+
+    public PartialCampaignSnapshot(RewardUpdateMessage message, bool isTest)
+        : base(message, isTest)
+    {
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json;
+
+public class PredictionEndedEvent : PredictionEventArgs
+{
+	private DateTime _EndedAt;
+	private PredictionChoice _WinningChoice;
+
+	[JsonProperty("endedAt")]
+	public DateTime EndedAt
+	{
+		get { return _EndedAt; }
+		set { _EndedAt = value; }
+	}
+	[JsonProperty("winningChoice")]
+	public PredictionChoice WinningChoice
+	{
+		get { return _WinningChoice; }
+		set { _WinningChoice = value; }
+	}
+
+	public PredictionEndedEvent()
+	{
+	}
+
+	public PredictionEndedEvent(DeleteMessageData response) : base(response)
+	{
+		EndedAt = response.Prediction.EndedAt ?? DateTime.Now;
+		WinningChoice = response.Prediction.Outcomes
+			.OrderByDescending(outcome => outcome.TotalPoints)
+			.First();
+	}
+}

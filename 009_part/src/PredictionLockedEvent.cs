@@ -1,0 +1,10 @@
+public class PredictionLockedEvent : PredictionEventArgs
+{
+	public PredictionLockedEvent()
+	{
+	}
+
+	public PredictionLockedEvent(DeleteMessageData response) : base(response)
+	{
+	}
+}

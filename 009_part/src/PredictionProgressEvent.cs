@@ -1,0 +1,6 @@
+public class PredictionProgressEvent : PredictionEventArgs {
+    public PredictionProgressEvent() {
+    }
+    public PredictionProgressEvent(DeleteMessageData response) : base(response) {
+    }
+}

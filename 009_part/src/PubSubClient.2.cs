@@ -1,0 +1,246 @@
+using System;
+using System.Threading;
+
+public partial class PubSubClient {
+
+	/// <summary>
+	/// Lock-free subscription: each accessor reads the handler field once, derives a new value from
+	/// that snapshot and publishes it with a compare-exchange. It retries until no other thread has
+	/// replaced the field in between. Every event below follows the same pattern, each on its own
+	/// field.
+	/// </summary>
+	public event EventHandler<CommunityGoalUpdateArgs>? Opened2 {
+		add {
+			// Snapshot of the field. Later steps work only from locals, so a concurrent writer
+			// cannot change the input partway through a pass.
+			EventHandler<CommunityGoalUpdateArgs> current = errorInfoHandler;
+			EventHandler<CommunityGoalUpdateArgs> previous;
+			do {
+				previous = current;
+				// Built from previous, not from the field, so the result matches exactly the value
+				// the compare-exchange checks against.
+				EventHandler<CommunityGoalUpdateArgs> combined = (EventHandler<CommunityGoalUpdateArgs>)CombineDelegates(previous, value);
+				// Stores combined only if the field still holds previous, and returns what the
+				// field held either way. The loop test casts to object so the comparison is by
+				// reference, matching the compare-exchange. The delegate == operator compares
+				// invocation lists, so an equal but distinct value would end the loop although
+				// nothing was stored, and this handler would be silently dropped. On failure,
+				// current already holds the newer value, so the next pass starts from it without
+				// rereading the field.
+				current = Interlocked.CompareExchange(ref errorInfoHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			// Reads the same field as add, so adds and removes on this event contend on one
+			// location, and the compare-exchange orders them.
+			EventHandler<CommunityGoalUpdateArgs> current = errorInfoHandler;
+			EventHandler<CommunityGoalUpdateArgs> previous;
+			do {
+				previous = current;
+				EventHandler<CommunityGoalUpdateArgs> remaining = (EventHandler<CommunityGoalUpdateArgs>)RemoveDelegate(previous, value);
+				// If another thread added or removed a handler since the snapshot, the exchange
+				// fails and the removal is redone against the newer value, so neither change is
+				// lost.
+				current = Interlocked.CompareExchange(ref errorInfoHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// Same compare-exchange retry as Opened2, here on authHandler.
+	/// </summary>
+	public event EventHandler<PartialCampaignSnapshot>? Closed5 {
+		add {
+			EventHandler<PartialCampaignSnapshot> current = authHandler;
+			EventHandler<PartialCampaignSnapshot> previous;
+			do {
+				previous = current;
+				EventHandler<PartialCampaignSnapshot> combined = (EventHandler<PartialCampaignSnapshot>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref authHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<PartialCampaignSnapshot> current = authHandler;
+			EventHandler<PartialCampaignSnapshot> previous;
+			do {
+				previous = current;
+				EventHandler<PartialCampaignSnapshot> remaining = (EventHandler<PartialCampaignSnapshot>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref authHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// Same compare-exchange retry, on changedHandler; add and remove share that field.
+	/// </summary>
+	public event EventHandler<ChangedEventArgs>? Changed {
+		add {
+			EventHandler<ChangedEventArgs> current = changedHandler;
+			EventHandler<ChangedEventArgs> previous;
+			do {
+				previous = current;
+				EventHandler<ChangedEventArgs> combined = (EventHandler<ChangedEventArgs>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref changedHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<ChangedEventArgs> current = changedHandler;
+			EventHandler<ChangedEventArgs> previous;
+			do {
+				previous = current;
+				EventHandler<ChangedEventArgs> remaining = (EventHandler<ChangedEventArgs>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref changedHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	public event EventHandler<FullCampaignSnapshot>? Updated2 {
+		add {
+			EventHandler<FullCampaignSnapshot> current = topicInfoHandler;
+			EventHandler<FullCampaignSnapshot> previous;
+			do {
+				previous = current;
+				EventHandler<FullCampaignSnapshot> combined = (EventHandler<FullCampaignSnapshot>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref topicInfoHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<FullCampaignSnapshot> current = topicInfoHandler;
+			EventHandler<FullCampaignSnapshot> previous;
+			do {
+				previous = current;
+				EventHandler<FullCampaignSnapshot> remaining = (EventHandler<FullCampaignSnapshot>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref topicInfoHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	public event EventHandler<CommunityGoalArgs>? Started {
+		add {
+			EventHandler<CommunityGoalArgs> current = listenRequestHandler;
+			EventHandler<CommunityGoalArgs> previous;
+			do {
+				previous = current;
+				EventHandler<CommunityGoalArgs> combined = (EventHandler<CommunityGoalArgs>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref listenRequestHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<CommunityGoalArgs> current = listenRequestHandler;
+			EventHandler<CommunityGoalArgs> previous;
+			do {
+				previous = current;
+				EventHandler<CommunityGoalArgs> remaining = (EventHandler<CommunityGoalArgs>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref listenRequestHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	public event EventHandler<CommunityGoalSummaryArgs>? Stopped {
+		add {
+			EventHandler<CommunityGoalSummaryArgs> current = stoppedHandler;
+			EventHandler<CommunityGoalSummaryArgs> previous;
+			do {
+				previous = current;
+				EventHandler<CommunityGoalSummaryArgs> combined = (EventHandler<CommunityGoalSummaryArgs>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref stoppedHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<CommunityGoalSummaryArgs> current = stoppedHandler;
+			EventHandler<CommunityGoalSummaryArgs> previous;
+			do {
+				previous = current;
+				EventHandler<CommunityGoalSummaryArgs> remaining = (EventHandler<CommunityGoalSummaryArgs>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref stoppedHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	public event EventHandler<PredictionProgressEvent>? Saved2 {
+		add {
+			EventHandler<PredictionProgressEvent> current = pingHandler;
+			EventHandler<PredictionProgressEvent> previous;
+			do {
+				previous = current;
+				EventHandler<PredictionProgressEvent> combined = (EventHandler<PredictionProgressEvent>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref pingHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<PredictionProgressEvent> current = pingHandler;
+			EventHandler<PredictionProgressEvent> previous;
+			do {
+				previous = current;
+				EventHandler<PredictionProgressEvent> remaining = (EventHandler<PredictionProgressEvent>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref pingHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	public event EventHandler<LoadedEventArgs>? Loaded2 {
+		add {
+			EventHandler<LoadedEventArgs> current = closeInfoHandler;
+			EventHandler<LoadedEventArgs> previous;
+			do {
+				previous = current;
+				EventHandler<LoadedEventArgs> combined = (EventHandler<LoadedEventArgs>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref closeInfoHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<LoadedEventArgs> current = closeInfoHandler;
+			EventHandler<LoadedEventArgs> previous;
+			do {
+				previous = current;
+				EventHandler<LoadedEventArgs> remaining = (EventHandler<LoadedEventArgs>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref closeInfoHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	public event EventHandler<FailedEventArgs>? Failed2 {
+		add {
+			EventHandler<FailedEventArgs> current = failedHandler;
+			EventHandler<FailedEventArgs> previous;
+			do {
+				previous = current;
+				EventHandler<FailedEventArgs> combined = (EventHandler<FailedEventArgs>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref failedHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<FailedEventArgs> current = failedHandler;
+			EventHandler<FailedEventArgs> previous;
+			do {
+				previous = current;
+				EventHandler<FailedEventArgs> remaining = (EventHandler<FailedEventArgs>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref failedHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// Same compare-exchange retry, on resetHandler.
+	/// </summary>
+	public event EventHandler<PredictionEndedEvent>? Reset {
+		add {
+			EventHandler<PredictionEndedEvent> current = resetHandler;
+			EventHandler<PredictionEndedEvent> previous;
+			do {
+				previous = current;
+				EventHandler<PredictionEndedEvent> combined = (EventHandler<PredictionEndedEvent>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref resetHandler, combined, previous);
+			} while ((object)current != previous);
+		}
+		remove {
+			EventHandler<PredictionEndedEvent> current = resetHandler;
+			EventHandler<PredictionEndedEvent> previous;
+			do {
+				previous = current;
+				EventHandler<PredictionEndedEvent> remaining = (EventHandler<PredictionEndedEvent>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref resetHandler, remaining, previous);
+			} while ((object)current != previous);
+		}
+	}
+}

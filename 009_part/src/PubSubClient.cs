@@ -1,0 +1,464 @@
+using System;
+using System.Net.WebSockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+using Serilog;
+
+/// <summary>   A pub subscribe. </summary>
+public partial class PubSubClient
+{
+	private const string DefaultEndpointUrl = "wss://pubsub-edge.twitch.tv:443";
+
+	private bool isListening;
+
+	private int retryCount;
+
+	private EventHandler<object> MessageReceived;
+
+	private EventHandler<object> MessageSent;
+
+	private WebSocketSharp.WebSocket socket;
+
+	private CancellationTokenSource cancellation;
+
+	private Channel<ChannelMessage> messageChannel;
+
+	private EventHandler Opened;
+
+	private EventHandler<WebSocketCloseStatus> Closed;
+
+	private EventHandler Reconnected;
+
+	private EventHandler<Exception> ErrorOccurred;
+
+	private EventHandler<ChatUser> pubSubMessageHandler;
+
+	private EventHandler<ChannelStatusEventArgs> responseHandler;
+
+	private EventHandler<CountdownEventArgs> openedHandler;
+
+	private EventHandler<ClosedEventArgs> closedHandler;
+
+	private EventHandler<UpdatedArgs> topicUpdateHandler;
+
+	private EventHandler<ChannelPointsEventArgs> channelPointsHandler;
+
+	private EventHandler<ExpiredArgs> expiredHandler;
+
+	private EventHandler<RewardRedemptionEventArgs> subscriptionHandler;
+
+	private EventHandler<BitsEventArgs> bitsHandler;
+
+	private EventHandler<RewardUpdateEventArgs> evictedHandler;
+
+	private EventHandler<LoadedArgs2> loadedHandler;
+
+	private EventHandler<ResponseBase> reconnectInfoHandler;
+
+	private EventHandler<CommunityGoalUpdateArgs> errorInfoHandler;
+
+	private EventHandler<PartialCampaignSnapshot> authHandler;
+
+	private EventHandler<ChangedEventArgs> changedHandler;
+
+	private EventHandler<FullCampaignSnapshot> topicInfoHandler;
+
+	private EventHandler<CommunityGoalArgs> listenRequestHandler;
+
+	private EventHandler<CommunityGoalSummaryArgs> stoppedHandler;
+
+	private EventHandler<PredictionProgressEvent> pingHandler;
+
+	private EventHandler<LoadedEventArgs> closeInfoHandler;
+
+	private EventHandler<FailedEventArgs> failedHandler;
+
+	private EventHandler<PredictionEndedEvent> resetHandler;
+
+	private EventHandler<PredictionLockedEvent> openedHandler2;
+
+	private EventHandler<CloseEventArgs> closedHandler2;
+
+	private EventHandler<FaultEventArgs> faultedHandler;
+
+	private EventHandler<EntryEventArgs> chatHandler;
+
+	private EventHandler<EntryEventArgs> chatRoomHandler;
+
+	private EventHandler<EntryEventArgs> chatStateHandler;
+
+	private EventHandler<LoadEventArgs> loadedHandler2;
+
+	private EventHandler<LoadEventArgs> savedHandler;
+
+	private EventHandler<ClearedEventArgs> clearedHandler;
+
+	private EventHandler<ExpiryEventArgs> expiredHandler2;
+
+	private EventHandler<LoadedArgs> hypeTrainHandler;
+
+	private EventHandler<ModerationTimeoutEvent> banHandler;
+
+	private EventHandler<ModerationBanEvent> clearHandler;
+
+	private EventHandler<ModerationUnbanEvent> pointsHandler;
+
+	private EventHandler<ModerationDeleteEvent> cheerHandler;
+
+	private EventHandler<ModerationModEvent> failHandler;
+
+	private EventHandler<ModerationWarningEvent> readHandler;
+
+	private EventHandler<AnnouncementEventArgs> announcementHandler;
+
+	private TaskCompletionSource<bool> connectionTaskSource;
+
+	private DateTime lastOpenedAt;
+
+	private DateTime lastMessageAt;
+
+	private int sequenceNumber;
+
+	private ConnectionState connectionState;
+
+	private int maxRetries;
+
+	private int reconnectDelay;
+
+	private int topicCount;
+
+	private int pendingRequestCount;
+
+	/// <summary>	The logger. </summary>
+	protected static ILogger Log
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return ForLogContext("", "", false);
+		}
+	}
+
+	public string Endpoint
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return "";
+		}
+	}
+
+	public bool IsSocketOpen
+	{
+		get
+		{
+			// Read the field once into a local, so that a concurrent write of null to socket
+			// between the null check and IsSocketAlive cannot cause a null dereference.
+			WebSocketSharp.WebSocket currentSocket = socket;
+			// A missing socket reports false instead of reaching IsSocketAlive.
+			if (currentSocket == null)
+			{
+				return false;
+			}
+			return IsSocketAlive(currentSocket);
+		}
+	}
+
+	public bool IsListening
+	{
+		get
+		{
+			return isListening;
+		}
+		protected set
+		{
+			isListening = value;
+		}
+	}
+
+	public int RetryCount
+	{
+		get
+		{
+			return retryCount;
+		}
+		// The setter accepts any value, including negatives, with no bounds check.
+		set
+		{
+			retryCount = value;
+		}
+	}
+
+	public string AuthToken
+	{
+		get
+		{
+			return Text;
+		}
+		// No check is made on the value; null or empty is stored as given.
+		set
+		{
+			Text = value;
+		}
+	}
+
+	/// <summary>
+	/// Lock-free subscribe. Each pass builds a new delegate from the snapshot in previous and
+	/// publishes it only if the field still holds that same snapshot. If another thread swapped in
+	/// a different list meanwhile, CompareExchange returns that list and the loop retries on it, so
+	/// no concurrent subscription is dropped. Every event accessor below follows the same pattern.
+	/// </summary>
+	public event EventHandler<object> MessageReceived2
+	{
+		add
+		{
+			EventHandler<object> current = MessageReceived;
+			EventHandler<object> previous;
+			do
+			{
+				previous = current;
+				EventHandler<object> combined = (EventHandler<object>)CombineDelegates(previous, value);
+				// The loop condition casts to object so the test is a reference comparison; it
+				// exits only once this exchange actually replaced the snapshot it was built from.
+				current = Interlocked.CompareExchange(ref MessageReceived, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			// Unsubscribe uses the same retry loop as add, so a concurrent add is not overwritten
+			// by a removal built from an older list.
+			EventHandler<object> current = MessageReceived;
+			EventHandler<object> previous;
+			do
+			{
+				previous = current;
+				EventHandler<object> remaining = (EventHandler<object>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref MessageReceived, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// ConnectionOpened subscribers live in the MessageSent field, so raising MessageSent is what
+	/// reaches them; keep both accessors pointed at the same field.
+	/// </summary>
+	public event EventHandler<object> ConnectionOpened
+	{
+		add
+		{
+			EventHandler<object> current = MessageSent;
+			EventHandler<object> previous;
+			do
+			{
+				previous = current;
+				EventHandler<object> combined = (EventHandler<object>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref MessageSent, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler<object> current = MessageSent;
+			EventHandler<object> previous;
+			do
+			{
+				previous = current;
+				EventHandler<object> remaining = (EventHandler<object>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref MessageSent, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// Heartbeat subscribers are held in the Opened field.
+	/// </summary>
+	public event EventHandler Heartbeat
+	{
+		add
+		{
+			EventHandler current = Opened;
+			EventHandler previous;
+			do
+			{
+				previous = current;
+				EventHandler combined = (EventHandler)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref Opened, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler current = Opened;
+			EventHandler previous;
+			do
+			{
+				previous = current;
+				EventHandler remaining = (EventHandler)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref Opened, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// Closed2 stores its subscribers in Closed; handlers receive the WebSocketCloseStatus value
+	/// directly as their argument.
+	/// </summary>
+	public event EventHandler<WebSocketCloseStatus> Closed2
+	{
+		add
+		{
+			EventHandler<WebSocketCloseStatus> current = Closed;
+			EventHandler<WebSocketCloseStatus> previous;
+			do
+			{
+				previous = current;
+				EventHandler<WebSocketCloseStatus> combined = (EventHandler<WebSocketCloseStatus>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref Closed, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler<WebSocketCloseStatus> current = Closed;
+			EventHandler<WebSocketCloseStatus> previous;
+			do
+			{
+				previous = current;
+				EventHandler<WebSocketCloseStatus> remaining = (EventHandler<WebSocketCloseStatus>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref Closed, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// Reconnecting subscribers are held in the Reconnected field.
+	/// </summary>
+	public event EventHandler Reconnecting
+	{
+		add
+		{
+			EventHandler current = Reconnected;
+			EventHandler previous;
+			do
+			{
+				previous = current;
+				EventHandler combined = (EventHandler)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref Reconnected, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler current = Reconnected;
+			EventHandler previous;
+			do
+			{
+				previous = current;
+				EventHandler remaining = (EventHandler)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref Reconnected, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// ErrorOccurred2 stores its subscribers in ErrorOccurred.
+	/// </summary>
+	public event EventHandler<Exception> ErrorOccurred2
+	{
+		add
+		{
+			EventHandler<Exception> current = ErrorOccurred;
+			EventHandler<Exception> previous;
+			do
+			{
+				previous = current;
+				EventHandler<Exception> combined = (EventHandler<Exception>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref ErrorOccurred, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler<Exception> current = ErrorOccurred;
+			EventHandler<Exception> previous;
+			do
+			{
+				previous = current;
+				EventHandler<Exception> remaining = (EventHandler<Exception>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref ErrorOccurred, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// PubSubMessageReceived subscribers are held in pubSubMessageHandler.
+	/// </summary>
+	public event EventHandler<ChatUser> PubSubMessageReceived
+	{
+		add
+		{
+			EventHandler<ChatUser> current = pubSubMessageHandler;
+			EventHandler<ChatUser> previous;
+			do
+			{
+				previous = current;
+				EventHandler<ChatUser> combined = (EventHandler<ChatUser>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref pubSubMessageHandler, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler<ChatUser> current = pubSubMessageHandler;
+			EventHandler<ChatUser> previous;
+			do
+			{
+				previous = current;
+				EventHandler<ChatUser> remaining = (EventHandler<ChatUser>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref pubSubMessageHandler, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+
+	/// <summary>
+	/// ChannelStatusReceived subscribers are held in responseHandler, so raising responseHandler is
+	/// what reaches them.
+	/// </summary>
+	public event EventHandler<ChannelStatusEventArgs> ChannelStatusReceived
+	{
+		add
+		{
+			EventHandler<ChannelStatusEventArgs> current = responseHandler;
+			EventHandler<ChannelStatusEventArgs> previous;
+			do
+			{
+				previous = current;
+				EventHandler<ChannelStatusEventArgs> combined = (EventHandler<ChannelStatusEventArgs>)CombineDelegates(previous, value);
+				current = Interlocked.CompareExchange(ref responseHandler, combined, previous);
+			}
+			while ((object)current != previous);
+		}
+		remove
+		{
+			EventHandler<ChannelStatusEventArgs> current = responseHandler;
+			EventHandler<ChannelStatusEventArgs> previous;
+			do
+			{
+				previous = current;
+				EventHandler<ChannelStatusEventArgs> remaining = (EventHandler<ChannelStatusEventArgs>)RemoveDelegate(previous, value);
+				current = Interlocked.CompareExchange(ref responseHandler, remaining, previous);
+			}
+			while ((object)current != previous);
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json.Linq;
+using Serilog;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Represents a listener for PubSub messages.
+/// </summary>
+public partial class PubSubListener
+{
+    private async Task MessageLoop()
+    {
+        while (await messageChannel.Reader.WaitToReadAsync())
+        {
+            if (messageChannel.Reader.TryRead(out var message))
+            {
+                OnMessageReceived(message.Payload);
+                ProcessEvent(message);
+            }
+        }
+    }
+    protected async Task SendMessage()
+    {
+        var json = new JObject();
+        json["nonce"] = "PLACEHOLDER";
+        SendJson(json);
+    }
+}

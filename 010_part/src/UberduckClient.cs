@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Serilog;
+
+public class UberduckClient : IDisposable
+{
+	private readonly string _publicKey;
+	private readonly string _secretKey;
+	private const string _baseUrl = "https://api.uberduck.ai/";
+	private readonly HttpClient _client;
+	
+	/// <summary>
+	/// Constructs a new UberDuck API Client
+	/// </summary>
+	/// <param name="publicKey">The public key to the UberDuck API</param>
+	/// <param name="secretKey">The secret key to the UberDuck API</param>
+	public UberduckClient(string publicKey, string secretKey)
+	{
+		_publicKey = publicKey;
+		_secretKey = secretKey;
+		_client = new HttpClient();
+		// 2 Minute Timeout for hosts that don't timeout properly
+		_client.Timeout = TimeSpan.FromMinutes(2);
+		_client.BaseAddress = new Uri(_baseUrl);
+	}
+
+	~UberduckClient()
+	{
+		Dispose();
+	}
+
+	public void Dispose()
+	{
+		_client?.Dispose();
+	}
+
+	/// <summary>
+	/// Gets TTS data for the given text and voice
+	/// </summary>
+	/// <param name="voice">The voice to speak with</param>
+	/// <param name="text">The text to speak</param>
+	public async Task<MemoryStream> SynthesizeSpeechAsync(Voice voice, string text)
+	{
+		const string endpoint = "speak";
+		try
+		{
+			var dataAsJObj = new JObject();
+			dataAsJObj["category"] = voice.Category;
+			dataAsJObj["model"] = voice.ModelId;
+			dataAsJObj["name"] = voice.Name;
+			dataAsJObj["speech"] = text;
+			var credentials = _publicKey + ":" + _secretKey;
+			credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
+			var headers = new Dictionary<string, string>();
+			headers["Authorization"] = "Basic " + credentials;
+
+			var sw = Stopwatch.StartNew();
+			// Send in a POST request.
+			var response = await _client.PostResource(endpoint, dataAsJObj, headers, "application/json");
+			sw.Stop();
+
+			var sw2 = $"This request took {sw.Elapsed.TotalMilliseconds} ms";
+			Log.Debug(sw2);
+			Console.WriteLine(sw2);
+
+			if (response == null)
+			{
+				Log.Error("Uberduck returned no response");
+				return null;
+			}
+
+			if (response.IsSuccessStatusCode)
+			{
+				// Return response value.
+				MemoryStream m = new MemoryStream();
+				using (Stream s = await response.Content.ReadAsStreamAsync())
+				{
+					var buffer = new byte[16 * 1024];
+					int read;
+					while ((read = await s.ReadAsync(buffer, 0, buffer.Length)) > 0)
+					{
+						m.Write(buffer, 0, read);
+					}
+				}
+
+				return m;
+			}
+
+			return null;
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, "Uberduck request failed");
+			throw new ApiException(ex.Message);
+		}
+	}
+	
+	/// <summary>
+	/// Gets voices.
+	/// </summary>
+	/// <param name="threshold">Minimum score a voice needs; 0 keeps all active voices</param>
+	public async Task<List<Voice>> GetVoices(int threshold = 0)
+	{
+		var voices = await FetchVoiceListAsync().ConfigureAwait(false);
+		var recordings = await FetchRecordingsAsync().ConfigureAwait(false);
+
+		foreach (var voice in voices)
+		{
+			if (recordings.TryGetValue(voice.Category + "-" + voice.Name, out var recording))
+			{
+				voice.Created = recording.Created;
+				voice.LastUpdated = recording.LastUpdated;
+				voice.Score = recording.Score;
+				voice.Tags = recording.Tags;
+			}
+		}
+
+		IEnumerable<Voice> lLoaded = voices.Where(p => p.IsActive);
+		if (threshold > 0)
+		{
+			lLoaded = lLoaded.Where(p => p.Score >= threshold);
+		}
+
+		return lLoaded.ToList();
+	}
+
+	private async Task<List<Voice>> FetchVoiceListAsync()
+	{
+		const string endpoint = "voices?language=";
+		try
+		{
+			var response = await _client.GetResource(endpoint, null, "application/json");
+			if (response != null)
+			{
+				if (response.IsSuccessStatusCode)
+				{
+					var content = await response.ReadAsJsonAsync();
+					var voices = content.Value<JArray>();
+
+					List<Voice> lLoaded = new List<Voice>();
+					foreach (var voice in voices)
+					{
+						var v = new Voice();
+						v.DisplayName = voice.Value<string>("display_name");
+						v.Architecture = voice.Value<string>("architecture");
+						v.Category = voice.Value<string>("category");
+						v.Language = voice.Value<string>("language");
+						if (string.IsNullOrEmpty(v.Language))
+						{
+							v.Language = "english";
+						}
+						v.LanguageCode = "en";
+						v.Name = voice.Value<string>("name");
+						v.ModelId = voice.Value<string>("model_id");
+						v.IsPrivate = voice.Value<bool>("is_private");
+						v.IsActive = voice.Value<bool>("is_active");
+						v.IsPrimary = voice.Value<bool>("is_primary");
+						v.HasEmotion = voice.Value<bool>("has_emotion");
+
+						switch (v.Language.ToLowerInvariant())
+						{
+							case "english":
+								v.LanguageCode = "en";
+								break;
+							case "spanish":
+								v.LanguageCode = "es";
+								break;
+							case "portuguese":
+								v.LanguageCode = "pt";
+								break;
+							case "german":
+								v.LanguageCode = "de";
+								break;
+							default:
+								v.LanguageCode = "en";
+								break;
+						}
+
+						lLoaded.Add(v);
+					}
+
+					return lLoaded;
+				}
+
+				var error = await response.Content.ReadAsStringAsync();
+				throw new ApiException(response.StatusCode, error);
+			}
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, "Uberduck request failed");
+			throw new ApiException(ex.Message);
+		}
+
+		return new List<Voice>();
+	}
+
+	private async Task<Dictionary<string, Recording>> FetchRecordingsAsync()
+	{
+		const string endpoint = "voices-by-category";
+		try
+		{
+			var response = await _client.GetResource(endpoint, null, "application/json");
+			if (response != null)
+			{
+				if (response.IsSuccessStatusCode)
+				{
+					var content = await response.ReadAsJsonAsync();
+					var recordings = content.Value<JArray>();
+
+					Dictionary<string, Recording> dLoaded = new Dictionary<string, Recording>();
+
+					foreach (var recording in recordings)
+					{
+						var c = new Recording();
+						c.Category = recording.Value<string>("category");
+						c.VoiceName = recording.Value<string>("voice");
+						c.LastUpdated = recording.Value<long>("last_updated");
+						c.Created = recording.Value<long>("created");
+						var key = c.Category + "-" + c.VoiceName;
+						if (!dLoaded.ContainsKey(key))
+						{
+							dLoaded.Add(key, c);
+						}
+					}
+
+					return dLoaded;
+				}
+
+				var error = await response.Content.ReadAsStringAsync();
+				throw new ApiException(response.StatusCode, error);
+			}
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, "Uberduck request failed");
+			throw new ApiException(ex.Message);
+		}
+
+		return new Dictionary<string, Recording>();
+	}
+}
