@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
 
-public class VoiceProfile
+public class CereVoice
 {
     [JsonProperty("name")]
     public string Name { get; set; }

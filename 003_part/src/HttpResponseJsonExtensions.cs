@@ -17,6 +17,10 @@ public static class HttpResponseJsonExtensions
             return (JObject)await JToken.ReadFromAsync(jsonReader).ConfigureAwait(false);
         }
     }
+    public static async Task<JToken> ReadAsJsonAsync(this HttpResponseMessage b)
+    {
+        return JToken.Parse(await b.Content.ReadAsStringAsync().ConfigureAwait(false));
+    }
     private static readonly JsonSerializer Serializer = CreateSerializer();
 
     internal static JsonSerializer CreateSerializer()
@@ -52,4 +56,22 @@ public class OperationFailedException : Exception
 {
     public OperationFailedException() { }
     public OperationFailedException(string message) : base(message) { }
+}
+public class ApiException : HttpStatusException
+{
+    public ApiException(string message) : base(message) { }
+    public ApiException(System.Net.HttpStatusCode statusCode, string message) : base(statusCode, message) { }
+}
+public class TtsException : HttpStatusException
+{
+    public TtsException(string message) : base(message) { }
+    public TtsException(System.Net.HttpStatusCode statusCode, string message) : base(statusCode, message) { }
+}
+public class AuthException : HttpStatusException
+{
+    public AuthException(string message) : base(message) { }
+}
+public class RequestException : HttpStatusException
+{
+    public RequestException(string message) : base(message) { }
 }

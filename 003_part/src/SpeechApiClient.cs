@@ -12,10 +12,10 @@ using Serilog;
 
 public class SpeechApiClient : IDisposable
 {
-    private const string ApiBaseUrl = "https://api.cerevoice.com/v2/";
+    public static string ApiBaseUrl = "https://api.cerevoice.com/v2/";
     private readonly HttpClient _httpClient;
     private readonly Timer _refreshTimer;
-    private const int SixtyMinutesInMilliseconds = 60000;
+    private const int SixtyMinutesInMilliseconds = 3600000;
 
     private string _credString;
     private string _accessToken;
@@ -111,7 +111,7 @@ public class SpeechApiClient : IDisposable
         }
     }
 
-    public async Task<List<VoiceProfile>> GetVoicesAsync()
+    public async Task<List<CereVoice>> GetVoicesAsync()
     {
         var request = "voices.json";
 
@@ -121,7 +121,7 @@ public class SpeechApiClient : IDisposable
 
             if (response == null)
             {
-                return new List<VoiceProfile>();
+                return new List<CereVoice>();
             }
 
             if (!response.IsSuccessStatusCode)
@@ -134,15 +134,15 @@ public class SpeechApiClient : IDisposable
 
             if (!voicesJson.ContainsKey("availableVoices"))
             {
-                return new List<VoiceProfile>();
+                return new List<CereVoice>();
             }
 
             var availableVoices = voicesJson.Value<JArray>("availableVoices");
-            var voices = new List<VoiceProfile>();
+            var voices = new List<CereVoice>();
 
             foreach (var voice in availableVoices)
             {
-                var voiceObj = new VoiceProfile();
+                var voiceObj = new CereVoice();
 
                 voiceObj.Name = voice.Value<string>("voiceName");
                 voiceObj.Gender = voice.Value<string>("gender") == "male" ? 0 : 1;
@@ -177,7 +177,7 @@ public class SpeechApiClient : IDisposable
         }
     }
 
-    public async Task<MemoryStream> SynthesiseTextAsync(VoiceProfile voice, string text)
+    public async Task<MemoryStream> SynthesiseTextAsync(CereVoice voice, string text)
     {
         var parameters = new Dictionary<string, string>
             {
@@ -188,7 +188,7 @@ public class SpeechApiClient : IDisposable
                 { "accent", voice.AccentCode }
             };
 
-        var request = "requestspeech.json" + QueryStringExtensions.ToQueryString(parameters);
+        var request = "requestspeech.json?" + QueryStringExtensions.ToQueryString(parameters);
 
         try
         {

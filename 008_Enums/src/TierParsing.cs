@@ -14,10 +14,10 @@ public static class TierParsing
                 {
                     return SubscriptionTier.Tier3;
                 }
-                return SubscriptionTier.Tier1;
+                return SubscriptionTier.Prime;
             }
             return SubscriptionTier.Tier2;
         }
-        return SubscriptionTier.Prime;
+        return SubscriptionTier.Tier1;
     }
 }

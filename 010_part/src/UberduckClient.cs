@@ -8,12 +8,13 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using Voice = UberDuckVoice;
 
 public class UberduckClient : IDisposable
 {
 	private readonly string _publicKey;
 	private readonly string _secretKey;
-	private const string _baseUrl = "https://api.uberduck.ai/";
+	public static string BaseUrl = "https://api.uberduck.ai/";
 	private readonly HttpClient _client;
 	
 	/// <summary>
@@ -28,7 +29,7 @@ public class UberduckClient : IDisposable
 		_client = new HttpClient();
 		// 2 Minute Timeout for hosts that don't timeout properly
 		_client.Timeout = TimeSpan.FromMinutes(2);
-		_client.BaseAddress = new Uri(_baseUrl);
+		_client.BaseAddress = new Uri(BaseUrl);
 	}
 
 	~UberduckClient()

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Acapela.Core;
 using Newtonsoft.Json.Linq;
 using Serilog;
 
@@ -16,7 +17,7 @@ namespace Acapela
 {
     public class AcapelaClient : IDisposable
     {
-        private const string BaseUrl = "https://www.acapela-cloud.com/api/";
+        public static string BaseUrl = "https://www.acapela-cloud.com/api/";
         private readonly HttpClient _httpClient;
         private string _accessToken;
 
@@ -93,7 +94,7 @@ namespace Acapela
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var body = await HttpResponseExtensions.ReadJsonAsync(response);
+                    var body = await HttpResponseJsonExtensions.ReadJsonAsync(response);
                     if (!body.ContainsKey("access_token"))
                         return false;
 
@@ -105,7 +106,7 @@ namespace Acapela
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    var error = await HttpResponseExtensions.ReadJsonAsync(response);
+                    var error = await HttpResponseJsonExtensions.ReadJsonAsync(response);
                     throw new AuthException(error.Value<string>("message"));
                 }
 
@@ -131,7 +132,7 @@ namespace Acapela
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    var error = await HttpResponseExtensions.ReadJsonAsync(response);
+                    var error = await HttpResponseJsonExtensions.ReadJsonAsync(response);
                     throw new RequestException(error.Value<string>("message"));
                 }
 
@@ -159,7 +160,7 @@ namespace Acapela
                         throw new ApiException(response.StatusCode, await response.Content.ReadAsStringAsync());
                     }
 
-                    var json = await HttpResponseExtensions.ReadJsonAsync(response);
+                    var json = await HttpResponseJsonExtensions.ReadJsonAsync(response);
                     if (json.ContainsKey("voices"))
                     {
                         var res = json.Value<JArray>("voices");

@@ -43,5 +43,11 @@ namespace Acapela.Core
         /// </summary>
         [JsonProperty("gender")]
         public int Gender { get; set; }
+
+        /// <summary>
+        /// Gets or sets the voice code
+        /// </summary>
+        [JsonProperty("code")]
+        public string Code { get; set; }
     }
 }
