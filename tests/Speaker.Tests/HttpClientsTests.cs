@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Acapela;
+
+[Collection("services")]
+public class AcapelaClientTests
+{
+    [Fact]
+    public async Task SignsInListsVoicesAndSpeaksTheText()
+    {
+        using var client = new AcapelaClient();
+        Assert.True(await client.Authenticate(ServicesCollection.Login, ServicesCollection.Password));
+        await client.SubmitAsync();
+
+        var voices = await client.GetVoicesAsync();
+        var scottish = voices.Single(v => v.Id == "English_(Scotland)");
+        Assert.Equal("English (Scotland)", scottish.Name);
+        Assert.Equal("en-gb-scotland", scottish.Language);
+        Assert.Equal("gmw/en-GB-scotland", scottish.Code);
+        Assert.Equal(0, scottish.Gender);
+
+        var shortAudio = await client.SynthesizeAsync(scottish, "hi", 100, 100);
+        var longAudio = await client.SynthesizeAsync(scottish, "hello there, this sentence is a good deal longer", 100, 100);
+        Assert.True(shortAudio.Length > 2000 && longAudio.Length > 3 * shortAudio.Length);
+        Assert.Contains(longAudio.ToArray(), b => b != 0);
+    }
+
+    [Fact]
+    public async Task RefusedLoginThrowsAuthExceptionAndUnsignedCallsThrowApiException()
+    {
+        using var client = new AcapelaClient();
+        var refused = await Assert.ThrowsAsync<AuthException>(() => client.Authenticate(ServicesCollection.Login, "wrong"));
+        Assert.Equal("Wrong login or password", refused.Message);
+        await Assert.ThrowsAsync<ApiException>(() => client.GetVoicesAsync());
+        await client.SubmitAsync();
+    }
+
+    [Fact]
+    public async Task UnreachableServiceGivesNoToken()
+    {
+        var saved = AcapelaClient.BaseUrl;
+        AcapelaClient.BaseUrl = "http://127.0.0.1:9/api/";
+        try
+        {
+            using var client = new AcapelaClient();
+            Assert.False(await client.Authenticate(ServicesCollection.Login, ServicesCollection.Password));
+        }
+        finally
+        {
+            AcapelaClient.BaseUrl = saved;
+        }
+    }
+}
+
+[Collection("services")]
+public class SpeechApiClientTests
+{
+    [Fact]
+    public async Task SignsInListsVoicesSpeaksAWavAndRefreshes()
+    {
+        using var client = new SpeechApiClient();
+        Assert.True(await client.SignInAsync(ServicesCollection.Login, ServicesCollection.Password));
+
+        var voices = await client.GetVoicesAsync();
+        var voice = voices.Single(v => v.Name == "English_(America)");
+        Assert.Equal(22050, voice.SampleRate);
+        Assert.Equal("en_US", voice.Locale);
+        Assert.Equal(0, voice.Gender);
+
+        var wav = (await client.SynthesiseTextAsync(voice, "good morning")).ToArray();
+        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
+        Assert.Equal(22050, BitConverter.ToInt32(wav, 24));
+        Assert.True(wav.Length > 10000);
+
+        await client.RefreshSessionAsync();
+        Assert.NotEmpty(await client.GetVoicesAsync());
+    }
+
+    [Fact]
+    public async Task RefusedSignInAndUnsignedCallsThrow()
+    {
+        using var client = new SpeechApiClient();
+        var refused = await Assert.ThrowsAsync<DataProcessingException>(() => client.SignInAsync(ServicesCollection.Login, "wrong"));
+        Assert.Equal("Wrong username or password", refused.Message);
+        await Assert.ThrowsAsync<HttpStatusException>(() => client.GetVoicesAsync());
+        await client.RefreshSessionAsync();
+    }
+}
+
+[Collection("services")]
+public class UberduckClientTests
+{
+    [Fact]
+    public async Task ListsVoicesWithTheirDatesAndSpeaks()
+    {
+        using var client = new UberduckClient(ServicesCollection.Login, ServicesCollection.Password);
+        var voices = await client.GetVoices();
+        var german = voices.Single(v => v.Category == "gmw" && v.Name == "de");
+        Assert.Equal("de", german.LanguageCode);
+        Assert.True(german.Created > 0 && german.LastUpdated >= german.Created);
+        Assert.Empty(await client.GetVoices(1));
+
+        var audio = await client.SynthesizeSpeechAsync(german, "guten Tag");
+        Assert.True(audio.Length > 10000);
+    }
+
+    [Fact]
+    public async Task WrongSecretGetsNoAudio()
+    {
+        using var client = new UberduckClient(ServicesCollection.Login, "wrong");
+        var voice = (await client.GetVoices()).First();
+        Assert.Null(await client.SynthesizeSpeechAsync(voice, "hello"));
+    }
+}
+
+public class TtsClientTests
+{
+    [Fact]
+    public async Task HiddenUrlsEndInTtsException()
+    {
+        var client = new TtsClient("key", "token");
+        await Assert.ThrowsAsync<TtsException>(() => client.GetVoicesAsync());
+        await Assert.ThrowsAsync<TtsException>(() => client.DownloadAudioAsync(new NamedItem { Name = "voice" }, "hello"));
+    }
+}
+
+public class SubscriptionTierTests
+{
+    [Fact]
+    public void TierCodesRoundTripAndLabelsAreGiven()
+    {
+        foreach (SubscriptionTier tier in Enum.GetValues<SubscriptionTier>())
+        {
+            Assert.Equal(tier, tier.GetTierCode().ParseTier());
+        }
+        Assert.Equal("Tier 2", SubscriptionTier.Tier2.GetTierLabel());
+        Assert.Equal("Tier 3", SubscriptionTier.Tier3.GetTierLabel());
+    }
+
+    [Fact]
+    public void ApiErrorExceptionReadsTheRateLimitHeaders()
+    {
+        var response = new HttpResponseMessage(HttpStatusCode.TooManyRequests);
+        response.Headers.Add("Ratelimit-Limit", "800");
+        response.Headers.Add("Ratelimit-Remaining", "0");
+        response.Headers.Add("Ratelimit-Reset", "1700000000");
+        var error = new ApiErrorException(response).Error;
+        Assert.Equal(800, error.Limit);
+        Assert.Equal(0, error.Remaining);
+        Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(1700000000), error.Reset);
+
+        Assert.Throws<Exception>(() => new ApiErrorException(new HttpResponseMessage(HttpStatusCode.BadRequest)));
+    }
+}
