@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using NAudio.Wave;
-using static Speaker.Enums;
+using Speaker.Enums;
+using CloudClient = Acapela.AcapelaClient;
+using AcapelaVoice = Acapela.Core.UserProfile;
 
 internal class CloudSpeaker : VoicePlayer
 {
@@ -19,16 +21,16 @@ internal class CloudSpeaker : VoicePlayer
     }
 
     public async Task<bool> IsAvailableAsync() {
-        return await client._r6dPM6kMInssDOrlWfKdozN96wC(login, password);
+        return await client.Authenticate(login, password);
     }
 
     public async Task ConnectAsync() {
-        await client._tcfnHGBWDgxO6O4XMejdQ5SiEGE();
+        await client.SubmitAsync();
     }
 
     public override async Task<List<VoiceProfile2>> GetVoicesAsync() {
         List<AcapelaVoice> voices =
-            await client._YJ8DeCLdXenfycLWvV9jfHDw0fb().ConfigureAwait(false);
+            await client.GetVoicesAsync().ConfigureAwait(false);
         List<VoiceProfile2> profiles = new List<VoiceProfile2>();
         profiles.AddRange(voices.Select(v =>
             new VoiceProfile2(v)).OrderBy(p => p.VoiceName));
@@ -58,8 +60,8 @@ internal class CloudSpeaker : VoicePlayer
                 pitch = 150;
         }
 
-        item.Priority = item._bcHDa2xearsNGEBvf0WRQLLPaJ6A.Length;
-        MemoryStream stream = await client._afdJIjYapYMwR8uPJPKk7BwEiqS(voice, item._bcHDa2xearsNGEBvf0WRQLLPaJ6A, (int)rate,
+        item.Priority = item.Text.Length;
+        MemoryStream stream = await client.SynthesizeAsync(voice, item.Text, (int)rate,
             (int)pitch);
         byte[] buffer = stream.GetBuffer();
         WaveFormat audioFormat = new WaveFormat(22050, 16, 1);

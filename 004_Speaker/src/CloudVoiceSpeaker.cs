@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using NAudio.Wave;
 using Speaker.Enums;
 using Module = Speaker.Helpers.Module;
+using VoiceCloudClient = SpeechApiClient;
 internal class CloudVoiceSpeaker : VoicePlayer
 {
  private readonly string _clientId;
@@ -22,7 +23,7 @@ internal class CloudVoiceSpeaker : VoicePlayer
   return Run();
   async System.Threading.Tasks.Task<bool> Run()
   {
-   bool authTokenCreated = await _client.AuthenticateAsync(_clientId, _secretKey);
+   bool authTokenCreated = await _client.SignInAsync(_clientId, _secretKey);
    return authTokenCreated;
   }
  }
@@ -31,7 +32,7 @@ internal class CloudVoiceSpeaker : VoicePlayer
   return Run();
   async System.Threading.Tasks.Task Run()
   {
-   await _client.StartAsync();
+   await _client.RefreshSessionAsync();
   }
  }
  public async override System.Threading.Tasks.Task<List<VoiceProfile2>> GetVoicesAsync()
@@ -97,9 +98,9 @@ internal class CloudVoiceSpeaker : VoicePlayer
   parameters.Ssml = _SsmlBuilder.ToString();
   parameters.Priority = parameters.Text.Length;
   parameters.Retries = _SsmlBuilder.Length;
-  var _CloudAudio = await _client.SynthesizeAsync(_CereVoice, parameters.Ssml);
+  var _CloudAudio = await _client.SynthesiseTextAsync(_CereVoice, parameters.Ssml);
   var _AudioBytes = _CloudAudio.GetBuffer();
-  var _WaveFormat = new WaveFormat(_CereVoice.GetSampleRate(), 16, 1);
+  var _WaveFormat = new WaveFormat(_CereVoice.SampleRate, 16, 1);
   var _Provider = new BufferedWaveProvider(_WaveFormat);
   _Provider.BufferLength = _AudioBytes.Length;
   _Provider.ReadFully = false;

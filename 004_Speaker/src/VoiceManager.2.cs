@@ -28,8 +28,8 @@ public partial class VoiceManager
     {
         WriteConsoleLine(ConcatText(voiceType.ToString(), Module.r<string>(-371813355)));
         SpeakingStopped?.Invoke(this, currentRequest);
-        // Speaking ends in Idle or Busy depending on IsIdle, never back in Speaking.
-        SetState(IsIdle ? State.Idle : State.Busy);
+        // Speaking ends in Paused or Waiting depending on IsIdle, never back in Speaking.
+        SetState(IsIdle ? State.Paused : State.Waiting);
         ResetEvent(pausedSignal);
     }
 

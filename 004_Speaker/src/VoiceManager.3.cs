@@ -15,7 +15,7 @@ public partial class VoiceManager
     {
         var randomVoice = GetVoiceProfile(string.Empty, true);
         RandomizeParameters(true, randomVoice.Provider, ref rate, ref degree);
-        return new VoiceProfile(randomVoice, rate, 1d, degree);
+        return new VoiceProfile(randomVoice, 1d, rate, degree);
     }
     
     /// <summary>
@@ -57,7 +57,7 @@ public partial class VoiceManager
         }
 
         submittedHandler?.Invoke(this, dialogue);
-        _cSvL5JCsnpxANU5chnnHrici6DD.Enqueue(dialogue);
+        _queue.Enqueue(dialogue);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ public partial class VoiceManager
     /// </summary>
     public List<SpeechItem> GetSpeaking()
     {
-        return _cSvL5JCsnpxANU5chnnHrici6DD.ToList();
+        return _queue.ToList();
     }
     
     /// <summary>
@@ -81,7 +81,7 @@ public partial class VoiceManager
     /// </summary>
     public void ClearQueue()
     {
-        while (_cSvL5JCsnpxANU5chnnHrici6DD.TryDequeue(out _))
+        while (_queue.TryDequeue(out _))
         {
             
         }
@@ -97,6 +97,7 @@ public partial class VoiceManager
         {
             SetState(State.Paused);
         }
+        pausedHandler?.Invoke(this, currentRequest);
     }
 
     /// <summary>
@@ -110,6 +111,7 @@ public partial class VoiceManager
         }
         resumeSignal.Reset();
         SetState(State.Waiting);
+        resumedHandler?.Invoke(this, currentRequest);
     }
 
     /// <summary>
@@ -119,21 +121,16 @@ public partial class VoiceManager
     {
         foreach (var pair in voiceInfos)
         {
-            if (pair.Value.IsSpeaking)
+            if (pair.Value.IsIdle())
             {
                 pair.Value.Stop();
             }
         }
     }
     
-    private async Task ProcessRequestAsync(SpeechItem dialogue)
-    {
-        await voiceInfos[dialogue.Voice.Provider].Speak(dialogue);
-    }
-
     private async void RunQueueAsync()
     {
-        await ConsumeQueueAsync(queueCancellation);
+        await SubmitQueue(cancellation);
     }
     
     /// <summary>
@@ -167,7 +164,7 @@ public partial class VoiceManager
             Pause();
         }
             
-        foreach (var d in _cSvL5JCsnpxANU5chnnHrici6DD)
+        foreach (var d in _queue)
         {
             if (!predicate(d)) continue;
             d.IsPrepared = true;

@@ -7,12 +7,116 @@ using Amazon.Polly;
 
 public partial class VoiceManager
 {
+	public Task<bool> ConnectAcapelaAsync(string login, string password)
+	{
+		AcapelaVoiceLoaderStateMachine stateMachine = default(AcapelaVoiceLoaderStateMachine);
+		stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
+		stateMachine.owner = this;
+		stateMachine.apiKey = login;
+		stateMachine.region = password;
+		stateMachine.state = -1;
+		stateMachine.builder.Start(ref stateMachine);
+		return stateMachine.builder.Task;
+	}
+
+	public Task<bool> ConnectAmazonPollyAsync(string accessKey, string secretKey)
+	{
+		AmazonVoiceLoaderStateMachine stateMachine = default(AmazonVoiceLoaderStateMachine);
+		stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
+		stateMachine.owner = this;
+		stateMachine.apiKey = accessKey;
+		stateMachine.region = secretKey;
+		stateMachine.state = -1;
+		stateMachine.builder.Start(ref stateMachine);
+		return stateMachine.builder.Task;
+	}
+
+	internal static void WriteConsoleLine(string text)
+	{
+		Console.WriteLine(text);
+	}
+
+	internal static string ConcatText(string left, string right)
+	{
+		return left + right;
+	}
+
+	internal static void SetEvent(System.Threading.ManualResetEventSlim signal)
+	{
+		signal.Set();
+	}
+
+	internal static void ResetEvent(System.Threading.ManualResetEventSlim signal)
+	{
+		signal.Reset();
+	}
+
+	internal static bool IsNullOrEmptyText(string text)
+	{
+		return string.IsNullOrEmpty(text);
+	}
+
+	private sealed class PredicateCache
+	{
+		public static readonly PredicateCache Instance = new PredicateCache();
+
+		internal bool IsEnabled(ISpeechEngine engine)
+		{
+			return engine != null;
+		}
+
+		internal string DescribeProfile(VoiceProfile2 profile)
+		{
+			return profile.VoiceName;
+		}
+
+		internal void MarkUnavailable(VoiceProfile2 profile)
+		{
+			profile.IsDefault = false;
+		}
+
+		internal bool IsAvailable(VoiceProfile2 profile)
+		{
+			return !profile.IsDefault;
+		}
+	}
+
+	private sealed class ExactNameFilter
+	{
+		internal bool MatchesName(VoiceProfile2 profile)
+		{
+			return string.Equals(profile.VoiceName, this.expectedName, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public string expectedName;
+	}
+
+	private sealed class AliasFilter
+	{
+		internal bool MatchesAlias(VoiceProfile2 profile)
+		{
+			return string.Equals(profile.VoiceName, this.expectedAlias, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public string expectedAlias;
+	}
+
 	private sealed partial class KeyFilter
 	{
 		internal static bool TextEquals(string left, string right, StringComparison comparison)
 		{
 			return string.Equals(left, right, comparison);
 		}
+
+		/// <summary>
+		/// The key is the engine's, as voiceInfos is keyed: every voice of that engine matches.
+		/// </summary>
+		internal bool MatchesKey(VoiceProfile2 profile)
+		{
+			return KeyFilter.TextEquals(profile.Provider.ToString(), this.expectedKey, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public string expectedKey;
 	}
 
 	private sealed class VoiceNameMatcher
@@ -82,8 +186,8 @@ public partial class VoiceManager
 						this.state = currentState = -1;
 					}
 					availableAwaiter.GetResult();
-					this.acapelaClient.VoiceChanged += manager.OnVoiceChanged;
-					this.acapelaClient.StatusChanged += manager.OnStatusChanged;
+					this.acapelaClient.VoiceChanged += manager.OnSpeakingStarted;
+					this.acapelaClient.VoiceStopped += manager.OnSpeakingStopped;
 					manager.voiceInfos.Add(Speaker.Enums.VoiceType.AcapelaCloud, this.acapelaClient);
 				}
 				try
@@ -91,7 +195,7 @@ public partial class VoiceManager
 					TaskAwaiter refreshAwaiter;
 					if (currentState != 1)
 					{
-						refreshAwaiter = AcapelaVoiceLoaderStateMachine.GetTaskAwaiter(manager.RefreshVoicesAsync());
+						refreshAwaiter = AcapelaVoiceLoaderStateMachine.GetTaskAwaiter(manager.LoadVoiceProfilesAsync());
 						if (!refreshAwaiter.IsCompleted)
 						{
 							this.state = currentState = 1;
@@ -113,8 +217,8 @@ public partial class VoiceManager
 				{
 					AcapelaVoiceLoaderStateMachine.LogError(ex, Module.o<string>(-642334665));
 					manager.voiceInfos.Remove(Speaker.Enums.VoiceType.AcapelaCloud);
-					this.acapelaClient.VoiceChanged -= manager.OnVoiceChanged;
-					this.acapelaClient.StatusChanged -= manager.OnStatusChanged;
+					this.acapelaClient.VoiceChanged -= manager.OnSpeakingStarted;
+					this.acapelaClient.VoiceStopped -= manager.OnSpeakingStopped;
 					result = false;
 				}
 			}
@@ -181,8 +285,8 @@ public partial class VoiceManager
 						throw new UnknownVoiceException(Speaker.Enums.VoiceType.AmazonPolly);
 					}
 					this.pollyClient = new PollyVoiceProvider(this.apiKey, this.region);
-					this.pollyClient.VoiceChanged += manager.OnVoiceChanged;
-					this.pollyClient.StatusChanged += manager.OnStatusChanged;
+					this.pollyClient.VoiceChanged += manager.OnSpeakingStarted;
+					this.pollyClient.VoiceStopped += manager.OnSpeakingStopped;
 					manager.voiceInfos.Add(Speaker.Enums.VoiceType.AmazonPolly, this.pollyClient);
 				}
 				try
@@ -190,7 +294,7 @@ public partial class VoiceManager
 					TaskAwaiter refreshAwaiter;
 					if (currentState != 0)
 					{
-						refreshAwaiter = AmazonVoiceLoaderStateMachine.GetTaskAwaiter(manager.RefreshVoicesAsync());
+						refreshAwaiter = AmazonVoiceLoaderStateMachine.GetTaskAwaiter(manager.LoadVoiceProfilesAsync());
 						if (!refreshAwaiter.IsCompleted)
 						{
 							this.state = currentState = 0;
@@ -212,8 +316,8 @@ public partial class VoiceManager
 				{
 					AmazonVoiceLoaderStateMachine.LogError(ex, Module.o<string>(1426063077));
 					manager.voiceInfos.Remove(Speaker.Enums.VoiceType.AmazonPolly);
-					this.pollyClient.VoiceChanged -= manager.OnVoiceChanged;
-					this.pollyClient.StatusChanged -= manager.OnStatusChanged;
+					this.pollyClient.VoiceChanged -= manager.OnSpeakingStarted;
+					this.pollyClient.VoiceStopped -= manager.OnSpeakingStopped;
 					result = false;
 				}
 			}
@@ -258,25 +362,5 @@ public partial class VoiceManager
 		private PollyVoiceProvider pollyClient;
 
 		private TaskAwaiter awaiter;
-	}
-
-	[StructLayout(LayoutKind.Auto)]
-	private partial struct CereVoiceConnectStateMachine : IAsyncStateMachine
-	{
-		public int State;
-
-		public AsyncTaskMethodBuilder<bool> Builder;
-
-		public VoiceManager Owner;
-
-		public string Endpoint;
-
-		public string Credential;
-
-		private CloudVoiceSpeaker cloudClient;
-
-		private TaskAwaiter<bool> boolAwaiter;
-
-		private TaskAwaiter voidAwaiter;
 	}
 }

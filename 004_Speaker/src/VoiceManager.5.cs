@@ -15,20 +15,20 @@ public partial class VoiceManager
 		CloudVoiceSpeaker cloudClient;
 		cloudClient = new CloudVoiceSpeaker(endpoint, credential);
 		await cloudClient.ValidateVoiceAsync();
-		cloudClient.VoiceChanged += OnVoiceChanged;
-		cloudClient.VoiceError += OnVoiceError;
+		cloudClient.VoiceChanged += OnSpeakingStarted;
+		cloudClient.VoiceStopped += OnSpeakingStopped;
 		voiceInfos.Add(VoiceType.CereVoiceCloud, cloudClient);
 		try
 		{
-			await RefreshVoicesAsync();
+			await LoadVoiceProfilesAsync();
 			return true;
 		}
 		catch (Exception ex)
 		{
 			Log.Error(ex, "CereVoiceCloudHeadless\n");
 			voiceInfos.Remove(VoiceType.CereVoiceCloud);
-			cloudClient.VoiceChanged -= OnVoiceChanged;
-			cloudClient.VoiceError -= OnVoiceError;
+			cloudClient.VoiceChanged -= OnSpeakingStarted;
+			cloudClient.VoiceStopped -= OnSpeakingStopped;
 		}
 		return false;
 	}
@@ -40,12 +40,12 @@ public partial class VoiceManager
 			throw new UnknownVoiceException(VoiceType.Google);
 		}
 		GoogleSpeechEngine googleClient = new GoogleSpeechEngine(credential);
-		googleClient.VoiceChanged += OnVoiceChanged;
-		googleClient.VoiceError += OnVoiceError;
+		googleClient.VoiceChanged += OnSpeakingStarted;
+		googleClient.VoiceStopped += OnSpeakingStopped;
 		voiceInfos.Add(VoiceType.Google, googleClient);
 		try
 		{
-			await RefreshVoicesAsync();
+			await LoadVoiceProfilesAsync();
 			return true;
 		}
 		catch (RpcException ex)
@@ -54,8 +54,8 @@ public partial class VoiceManager
 			Status status = ex.Status;
 			Log.Error(status.ToString());
 			voiceInfos.Remove(VoiceType.Google);
-			googleClient.VoiceChanged -= OnVoiceChanged;
-			googleClient.VoiceError -= OnVoiceError;
+			googleClient.VoiceChanged -= OnSpeakingStarted;
+			googleClient.VoiceStopped -= OnSpeakingStopped;
 		}
 		return false;
 	}
@@ -66,15 +66,15 @@ public partial class VoiceManager
 		{
 			throw new UnknownVoiceException(voice);
 		}
-		if (voice != VoiceType.Sapi)
+		if (voice != VoiceType.SAPI5)
 		{
 			throw new ArgumentOutOfRangeException(string.Format("{0} engine init failed", voice));
 		}
 		SapiVoiceEngine sapiEngine = new SapiVoiceEngine();
-		sapiEngine.VoiceChanged += OnVoiceChanged;
-		sapiEngine.VoiceError += OnVoiceError;
+		sapiEngine.VoiceChanged += OnSpeakingStarted;
+		sapiEngine.VoiceStopped += OnSpeakingStopped;
 		voiceInfos.Add(voice, sapiEngine);
-		await RefreshVoicesAsync();
+		await LoadVoiceProfilesAsync();
 		return true;
 	}
 }

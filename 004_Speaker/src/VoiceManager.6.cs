@@ -13,20 +13,20 @@ public partial class VoiceManager
         }
 
         AzureSpeaker azureSpeechClient = new AzureSpeaker(apiKey, region);
-        azureSpeechClient.VoiceChanged += OnVoiceChanged;
-        azureSpeechClient.VoiceStateChanged += OnVoiceStateChanged;
+        azureSpeechClient.VoiceChanged += OnSpeakingStarted;
+        azureSpeechClient.VoiceStopped += OnSpeakingStopped;
         voiceInfos.Add(VoiceType.MicrosoftAzure, azureSpeechClient);
 
         try
         {
-            await LoadVoicesAsync();
+            await LoadVoiceProfilesAsync();
         }
         catch (Exception exception)
         {
             Log.Error(exception, Module.s<string>(-863330079));
             voiceInfos.Remove(VoiceType.MicrosoftAzure);
-            azureSpeechClient.VoiceChanged -= OnVoiceChanged;
-            azureSpeechClient.VoiceStateChanged -= OnVoiceStateChanged;
+            azureSpeechClient.VoiceChanged -= OnSpeakingStarted;
+            azureSpeechClient.VoiceStopped -= OnSpeakingStopped;
             return false;
         }
 
@@ -41,20 +41,20 @@ public partial class VoiceManager
         }
 
         VoiceProvider ttsMonsterClient = new VoiceProvider(apiKey, apiSecret);
-        ttsMonsterClient.VoiceChanged += OnVoiceChanged;
-        ttsMonsterClient.VoiceStateChanged += OnVoiceStateChanged;
+        ttsMonsterClient.VoiceChanged += OnSpeakingStarted;
+        ttsMonsterClient.VoiceStopped += OnSpeakingStopped;
         voiceInfos.Add(VoiceType.TtsMonster, ttsMonsterClient);
 
         try
         {
-            await LoadVoicesAsync();
+            await LoadVoiceProfilesAsync();
         }
         catch (Exception exception)
         {
             Log.Error(exception, Module.p<string>(-813577725));
             voiceInfos.Remove(VoiceType.TtsMonster);
-            ttsMonsterClient.VoiceChanged -= OnVoiceChanged;
-            ttsMonsterClient.VoiceStateChanged -= OnVoiceStateChanged;
+            ttsMonsterClient.VoiceChanged -= OnSpeakingStarted;
+            ttsMonsterClient.VoiceStopped -= OnSpeakingStopped;
             return false;
         }
 
@@ -69,20 +69,20 @@ public partial class VoiceManager
         }
 
         UberDuckClient uberDuckClient = new UberDuckClient(apiKey, apiSecret, timeout);
-        uberDuckClient.VoiceChanged += OnVoiceChanged;
-        uberDuckClient.VoiceStateChanged += OnVoiceStateChanged;
+        uberDuckClient.VoiceChanged += OnSpeakingStarted;
+        uberDuckClient.VoiceStopped += OnSpeakingStopped;
         voiceInfos.Add(VoiceType.UberDuck, uberDuckClient);
 
         try
         {
-            await LoadVoicesAsync();
+            await LoadVoiceProfilesAsync();
         }
         catch (Exception exception)
         {
             Log.Error(exception, Module.p<string>(-922603175));
             voiceInfos.Remove(VoiceType.UberDuck);
-            uberDuckClient.VoiceChanged -= OnVoiceChanged;
-            uberDuckClient.VoiceStateChanged -= OnVoiceStateChanged;
+            uberDuckClient.VoiceChanged -= OnSpeakingStarted;
+            uberDuckClient.VoiceStopped -= OnSpeakingStopped;
             return false;
         }
 

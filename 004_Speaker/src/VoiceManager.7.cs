@@ -5,19 +5,19 @@ using Speaker.Enums;
 
 public partial class VoiceManager
 {
-    private async Task<bool> AddWatsonVoiceAsync(string text)
+    public async Task<bool> AddWatsonVoiceAsync(string text)
     {
         if (voiceInfos.ContainsKey(VoiceType.Watson)) throw new UnknownVoiceException(VoiceType.Watson);
 
         WatsonSpeechEngine engine = new WatsonSpeechEngine(text);
-        engine.VoiceChanged += OnVoiceChanged;
-        engine.FinishedSpeaking += OnFinishedSpeaking;
+        engine.VoiceChanged += OnSpeakingStarted;
+        engine.VoiceStopped += OnSpeakingStopped;
 
         voiceInfos.Add(VoiceType.Watson, engine);
 
         try
         {
-            await RefreshVoicesAsync();
+            await LoadVoiceProfilesAsync();
         }
         catch (Exception ex)
         {
@@ -25,8 +25,8 @@ public partial class VoiceManager
 
             voiceInfos.Remove(VoiceType.Watson);
 
-            engine.VoiceChanged -= OnVoiceChanged;
-            engine.FinishedSpeaking -= OnFinishedSpeaking;
+            engine.VoiceChanged -= OnSpeakingStarted;
+            engine.VoiceStopped -= OnSpeakingStopped;
 
             return false;
         }
@@ -44,7 +44,7 @@ public partial class VoiceManager
         }
     }
 
-    private async Task RemoveVoiceAsync(VoiceType voice)
+    public async Task RemoveVoiceAsync(VoiceType voice)
     {
         if (!voiceInfos.ContainsKey(voice))
         {
@@ -53,7 +53,7 @@ public partial class VoiceManager
 
         voiceInfos.Remove(voice);
 
-        await RefreshVoicesAsync();
+        await LoadVoiceProfilesAsync();
     }
 
     private async Task ProcessRequestAsync(SpeechItem args)

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 public partial class VoiceManager
 {
-    private async Task EnumerateVoicesAsync()
+    public async Task EnumerateVoicesAsync()
     {
         foreach (var voiceInfo in voiceInfos)
         {
@@ -19,8 +19,8 @@ public partial class VoiceManager
             if (cloudVoiceSpeaker != null)
                 await cloudVoiceSpeaker.InitializeAsync();
         }
-        _BzuNJANU8ibzpvQyKe5UkvtmH7f.Cancel();
-        _rN7CFPIWiYZiGhAgdDLkjEdW8tD.Join();
+        cancellation.Cancel();
+        worker.Join();
     }
 
     //Consumes the speech queue
@@ -28,9 +28,9 @@ public partial class VoiceManager
     {
         while (true)
         {
-            if (!_dAmGwNZAA6woG3up1lL3YPQgKLF && !resumeSignal.IsSet && !_cSvL5JCsnpxANU5chnnHrici6DD.IsEmpty)
+            if (!_dAmGwNZAA6woG3up1lL3YPQgKLF && !resumeSignal.IsSet && !_queue.IsEmpty)
             {
-                if (_cSvL5JCsnpxANU5chnnHrici6DD.TryDequeue(out SpeechItem result))
+                if (_queue.TryDequeue(out SpeechItem result))
                     await ProcessRequestAsync(result);
             }
             if (cancellation.IsCancellationRequested)

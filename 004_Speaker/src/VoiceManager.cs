@@ -6,10 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using NAudio.Wave;
 using Serilog;
-using Speaker.DeviceStuff;
 using Speaker.Enums;
-using Speaker.Utils;
-using Speaker.Voice;
 
 // ReSharper disable TooManyDependencies
 // ReSharper disable ClassTooBig
@@ -27,6 +24,8 @@ public partial class VoiceManager
 	private readonly ManualResetEventSlim pausedSignal;
 	private readonly ManualResetEventSlim resumeSignal;
 	private readonly Dictionary<VoiceType, ISpeechEngine> voiceInfos = new();
+	private readonly Dictionary<VoiceType, VoiceProfile2> chosenVoices = new();
+	private bool _dAmGwNZAA6woG3up1lL3YPQgKLF;
 
 	private EventHandler<SpeechItem> SpeakingStarted;
 	private EventHandler<SpeechItem> SpeakingStopped;
@@ -34,6 +33,8 @@ public partial class VoiceManager
 	private EventHandler<SpeechItem> resumedHandler;
 	private EventHandler<SpeechItem> submittedHandler;
 	private EventHandler<State> StateChanged2;
+	private EventHandler<SpeechItem> InfoMessageEventHandler;
+	private EventHandler<SpeechItem> ErrorMessageEventHandler;
 
 
 	/// <summary>
@@ -99,43 +100,32 @@ public partial class VoiceManager
 
 	public async Task<bool> SelectVoiceAsync(VoiceType voiceType)
 	{
-		// An existing entry is kept. A duplicate returns false, the same result as a failed Init.
+		// An existing entry is kept. A duplicate returns false, the same result as an engine that can't be made.
 		if (voiceInfos.ContainsKey(voiceType))
 		{
-			Log.Information("Already have this voice: "+ voiceType.GetEnumDescription());
+			Log.Information("Already have this voice: "+ voiceType.ToString());
 			return false;
 		}
 
-		VoiceAbstract voice = VoiceFactory.CreateVoice(voiceType);
-
-		if (voice.Init())
+		try
 		{
-			voice.PlaybackEndedAction = OnPlaybackEnded;
-			// Returns true once Init succeeds, but the voice is registered only when it reports
-			// device info.
-			if (voice.GetDeviceInfo != null)
-			{
-				voiceInfos[voiceType] = new ISpeechEngine(voice, voice.GetDeviceInfo.Value);
-				Log.Information("Init done, voice {0} : {1}", voiceInfos[voiceType].GetDeviceInfo.Friendly, voiceType.GetEnumDescription());
-			}
-
-			return true;
+			return await StartVoiceAsync(voiceType);
 		}
-
-		Log.Warning("I don't know this voice yet: "+voiceType.GetEnumDescription());
-		return false;
+		catch (ArgumentOutOfRangeException)
+		{
+			Log.Warning("I don't know this voice yet: "+voiceType.ToString());
+			return false;
+		}
 	}
 
 	public async Task<bool> SpeakAsync(string message, string voice)
 	{
 		// Parsing ignores case and also accepts numeric strings. An unrecognised name falls back
-		// to AwsPolly and overwrites any existing AwsPolly entry with a new engine and an empty
-		// DeviceInfo.
+		// to AmazonPolly.
 		bool exists = Enum.TryParse(voice, true, out VoiceType enumValue);
 		if (!exists)
 		{
-			voiceInfos[VoiceType.AwsPolly] = new ISpeechEngine(VoiceFactory.CreateVoice(VoiceType.AwsPolly), new DeviceInfo());
-			return await PushAsync(message, VoiceType.AwsPolly);
+			return await PushAsync(message, VoiceType.AmazonPolly);
 		}
 
 		return await PushAsync(message, enumValue);
@@ -150,21 +140,34 @@ public partial class VoiceManager
 			return false;
 		}
 	
-		VoiceAbstract voice = VoiceFactory.CreateVoice(voiceType);
-		// Unlike SelectVoiceAsync, this overwrites an existing engine of the same type.
-		if (voice.Init(voiceName))
+		// The named voice of this engine becomes the one PushAsync speaks its messages with.
+		VoiceProfile2 voice = voiceProfiles.FirstOrDefault(p => p.Provider == voiceType && string.Equals(p.VoiceName, voiceName, StringComparison.OrdinalIgnoreCase));
+		if (voice != null)
 		{
-			voice.PlaybackEndedAction = OnPlaybackEnded;
-			if (voice.GetDeviceInfo != null)
-			{
-				voiceInfos[voiceType] = new ISpeechEngine(voice, voice.GetDeviceInfo.Value);
-				Log.Information("Init done, voice {0} : {1}", voiceInfos[voiceType].GetDeviceInfo.Friendly, voiceType.GetEnumDescription());
-			}
-
+			chosenVoices[voiceType] = voice;
+			Log.Information("Init done, voice {0} : {1}", voice.VoiceName, voiceType.ToString());
 			return true;
 		}
 		
-		Log.Warning("I don't know this voice yet: "+voiceType.GetEnumDescription());
+		Log.Warning("I don't know this voice yet: "+voiceType.ToString());
 		return false;
+	}
+
+	/// <summary>
+	/// Queues the message with the engine's voice chosen by SpeakWithAsync, else its first voice; false when
+	/// the engine has no voice.
+	/// </summary>
+	public async Task<bool> PushAsync(string message, VoiceType voiceType)
+	{
+		if (!chosenVoices.TryGetValue(voiceType, out VoiceProfile2 voice))
+		{
+			voice = voiceProfiles.FirstOrDefault(p => p.Provider == voiceType);
+		}
+		if (voice == null)
+		{
+			return false;
+		}
+		Enqueue(new SpeechItem(message, false, voice));
+		return true;
 	}
 }

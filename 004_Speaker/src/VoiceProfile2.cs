@@ -94,12 +94,12 @@ public class VoiceProfile2
     /// </summary>
     /// <param name="acapelaVoice">An Acapela cloud voice.</param>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public VoiceProfile2(AcapelaVoice acapelaVoice)
+    public VoiceProfile2(Acapela.Core.UserProfile acapelaVoice)
     {
-        this.VoiceName = $"{acapelaVoice.GetName()} | {acapelaVoice.GetGender()}";
+        this.VoiceName = $"{acapelaVoice.Name} | {acapelaVoice.Gender}";
         this.Provider = VoiceType.AcapelaCloud;
         this.Source = acapelaVoice;
-        this.Locale = acapelaVoice.GetLanguage();
+        this.Locale = acapelaVoice.Language;
     }
 
     /// <summary>
@@ -109,10 +109,10 @@ public class VoiceProfile2
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public VoiceProfile2(CereVoice cereVoice)
     {
-        this.VoiceName = $"{cereVoice.GetName()} | {cereVoice.GetGender()} | {cereVoice.GetLanguage()}";
+        this.VoiceName = $"{cereVoice.Name} | {cereVoice.Gender} | {cereVoice.Language}";
         this.Provider = VoiceType.CereVoiceCloud;
         this.Source = cereVoice;
-        this.Locale = cereVoice.GetLocale();
+        this.Locale = cereVoice.Locale;
     }
 
     /// <summary>
@@ -122,10 +122,10 @@ public class VoiceProfile2
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public VoiceProfile2(UberDuckVoice voice)
     {
-        this.VoiceName = $"{voice.GetName()} | {voice.GetGender()} | {voice.GetLanguage()}";
+        this.VoiceName = $"{voice.Name} | {voice.Category} | {voice.Language}";
         this.Provider = VoiceType.UberDuck;
         this.Source = voice;
-        this.Locale = voice.GetLocale();
+        this.Locale = voice.LanguageCode;
     }
 
     /// <summary>
@@ -133,9 +133,9 @@ public class VoiceProfile2
     /// </summary>
     /// <param name="voice">An TtsMonster cloud voice.</param>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public VoiceProfile2(TtsMonsterVoice voice)
+    public VoiceProfile2(NamedItem voice)
     {
-        this.VoiceName = $"{voice.GetName()}";
+        this.VoiceName = $"{voice.Name}";
         this.Provider = VoiceType.TtsMonster;
         this.Source = voice;
         this.Locale = "en-US";

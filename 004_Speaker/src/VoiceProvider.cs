@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using NAudio.Wave;
 using Speaker.Enums;
+using SpeechClient = TtsClient;
+using TtsMonsterVoice = NamedItem;
 
 internal class VoiceProvider : VoicePlayer
 {
@@ -49,7 +51,7 @@ internal class VoiceProvider : VoicePlayer
 
         b.Priority = b.Text.Length;
 
-        var stream = await _client.RequestAudioAsync(by, b.Text);
+        var stream = await _client.DownloadAudioAsync(by, b.Text);
 
         var @is = stream.GetBuffer();
 
@@ -68,6 +70,6 @@ internal class VoiceProvider : VoicePlayer
 
         b.AudioData = @is;
 
-        StartPlayback(@in, VoiceType.UberDuck, b.ParentId, b.Volume);
+        StartPlayback(@in, VoiceType.TtsMonster, b.ParentId, b.Volume);
     }
 }

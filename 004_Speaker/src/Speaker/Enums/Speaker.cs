@@ -102,6 +102,8 @@ internal interface ISpeechEngine {
 
 	void Speak(SpeechItem item);
 
+	bool IsIdle();
+
 }
 
 namespace Speaker.Enums {
