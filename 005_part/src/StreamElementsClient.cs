@@ -16,7 +16,7 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 
 public partial class StreamElementsClient
 {
-	public const string RealtimeSocketUrl =
+	public static string RealtimeSocketUrl =
 		"wss://realtime.streamelements.com/socket.io/?EIO=3&transport=websocket";
 
 	private const string DefaultBaseUrl = "http://localhost:8113/";
@@ -260,7 +260,7 @@ public partial class StreamElementsClient
 				return true;
 			}
 
-			socket?.Dispose();
+			(socket as IDisposable)?.Dispose();
 			socket = null;
 			return false;
 		}
@@ -273,7 +273,7 @@ public partial class StreamElementsClient
 				pingTimer = null;
 			}
 
-			socket?.Dispose();
+			(socket as IDisposable)?.Dispose();
 			socket = null;
 			SocketError?.Invoke(this, EventArgs.Empty);
 			return false;
@@ -292,7 +292,7 @@ public partial class StreamElementsClient
 			try
 			{
 				socket.Close(CloseStatusCode.Normal, "");
-				socket?.Dispose();
+				(socket as IDisposable)?.Dispose();
 			}
 			catch
 			{
@@ -466,12 +466,12 @@ public partial class StreamElementsClient
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void HandleYouTubeEvent(string eventType, JToken data)
 	{
-		if (eventType == "TEST")
+		if (eventType == "test")
 		{
 			EventReceived?.Invoke(this,
 				new EventReceivedEventArgs(data.ToObject<EventPayload>(), "test"));
 		}
-		else if (eventType == "TIPLIKE")
+		else if (eventType == "tiplike")
 		{
 			DataReceived?.Invoke(this,
 				new DataReceivedEventArgs(data.ToObject<EventData>(), "TIPLIKE"));
@@ -481,17 +481,17 @@ public partial class StreamElementsClient
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void HandleProviderEvent(string eventType, JToken data)
 	{
-		if (eventType == "TEST")
+		if (eventType == "test")
 		{
 			EventReceived?.Invoke(this,
 				new EventReceivedEventArgs(data.ToObject<EventPayload>(), "subscriber"));
 		}
-		else if (eventType == "TIPLIKE")
+		else if (eventType == "tiplike")
 		{
 			DataReceived?.Invoke(this,
 				new DataReceivedEventArgs(data.ToObject<EventData>(), "subscriber"));
 		}
-		else if (eventType == "ANONSUBSCRIBER")
+		else if (eventType == "anonsubscriber")
 		{
 			AckReceived?.Invoke(this,
 				new AckReceivedEventArgs(data.ToObject<AckData>()));

@@ -11,6 +11,9 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using WebSocketSharp;
+using EventType = SocketPacketType;
+using PacketType = EnginePacketType;
+using ProtocolHelper = JsonHelper;
 
 
 /// <summary>
@@ -23,7 +26,7 @@ public class SocketClient
     /// <summary>
     /// STREAMLABS ENDPOINT
     /// </summary>
-    public const string ServerUrl = "wss://sockets.streamlabs.com/socket.io/";
+    public static string ServerUrl = "wss://sockets.streamlabs.com/socket.io/";
 
     private Channel<string> SocketEventChannel;
 
