@@ -162,6 +162,7 @@ public class SocketClient
                 _socket = null;
 
                 _socket = new WebSocketSharp.WebSocket( Endpoint );
+                _socket.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
                 _socket.OnOpen += Socket_OnOpen;
                 _socket.OnClose += EventBase_SocketClose;
                 _socket.OnError += Socket_OnError;
