@@ -21,6 +21,8 @@ public class ServicesFixture : IAsyncLifetime
         Acapela.AcapelaClient.BaseUrl = HttpUrl + "api/";
         SpeechApiClient.ApiBaseUrl = HttpUrl + "v2/";
         UberduckClient.BaseUrl = HttpUrl;
+        StreamElementsClient.RealtimeSocketUrl = WssUrl + "streamelements/socket.io/?EIO=3&transport=websocket";
+        SocketClient.ServerUrl = WssUrl + "streamlabs/socket.io/";
     }
 
     public Task DisposeAsync() => App.StopAsync();
