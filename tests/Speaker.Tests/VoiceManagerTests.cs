@@ -38,6 +38,16 @@ public sealed class Speaking : IAsyncDisposable
 
     public bool NothingRaised => !raised.Reader.TryPeek(out _);
 
+    /// <summary>Waits until the manager is in the state (it is set just after Stopped is raised).</summary>
+    public async Task Becomes(State state)
+    {
+        for (int i = 0; i < 100 && Manager.GetState() != state; i++)
+        {
+            await Task.Delay(50);
+        }
+        Assert.Equal(state, Manager.GetState());
+    }
+
     /// <summary>The WAV files the device wrote: name, seconds of audio and loudest sample.</summary>
     public List<(string Name, double Seconds, float Peak)> Played()
     {
@@ -88,8 +98,8 @@ public class VoiceManagerTests
         Assert.Equal("hello there, how are you today?", queued.Text);
         Assert.Same(queued, await speaking.Next("started"));
         Assert.Same(queued, await speaking.Next("stopped"));
+        await speaking.Becomes(State.Waiting);
         Assert.Equal(new[] { State.Speaking, State.Waiting }, speaking.States);
-        Assert.Equal(State.Waiting, manager.GetState());
 
         var played = Assert.Single(speaking.Played());
         Assert.StartsWith("Speakers-", played.Name);
