@@ -71,7 +71,7 @@ public partial class PubSubClient
 	/// <param name="accessToken">The OAuth access token scoped to the subscribed topics.</param>
 	public void BuildPayload(String accessToken)
 	{
-		this.logger.Debug(String.Format(@"{0}", this.Subscriptions.Count));
+		Log.Debug(String.Format(@"{0}", this.Subscriptions.Count));
 		var data =
 			new JObject
 			{ // data = {
@@ -98,9 +98,9 @@ public partial class PubSubClient
 	/// </summary>
 	public void SendJson(JObject message)
 	{
-		if (!this.isConnected)
+		if (!this.IsSocketOpen)
 		{
-			this.logger.Error(@"_4pVd8I0P9c65tWOxSWveOE7PaMi");
+			Log.Error(@"_4pVd8I0P9c65tWOxSWveOE7PaMi");
 
 			return;
 		} // if
@@ -114,7 +114,7 @@ public partial class PubSubClient
 		} // try
 		catch (WebSocketException webSocketException)
 		{
-			this.logger.Debug(@"The connection has closed abnormally: " + webSocketException.Message);
+			Log.Debug(@"The connection has closed abnormally: " + webSocketException.Message);
 		} // catch
 		finally
 		{
@@ -168,7 +168,7 @@ public partial class PubSubClient
 			DateTime.UtcNow;
 		this.lastOpenedAt =
 			DateTime.UtcNow;
-		_ = Task.Run(new Func<Task>(this.HeartbeatAsync));
+		_ = Task.Run(new Func<Task>(this.HeartbeatLoop));
 		this.OnReconnected();
 	} // HandleOpen
 
@@ -180,18 +180,18 @@ public partial class PubSubClient
 		this.socket.OnError -= this.HandleError;
 		this.socket.OnMessage -= this.HandleMessage;
 		this.socket = null;
-		this.logger.Debug("WebSocket connection closed.");
+		Log.Debug("WebSocket connection closed.");
 		this.OnClosed(arguments.WasClean ? System.Net.WebSockets.WebSocketCloseStatus.NormalClosure : System.Net.WebSockets.WebSocketCloseStatus.InternalServerError);
 	} // HandleClose
 
 	private void HandleError(Object sender, ErrorEventArgs arguments)
 	{
-		this.logger.Error
+		Log.Error
 		(
 			arguments.Exception,
 			@"A PubSub error has been raised: " + (arguments.Exception?.Message ?? arguments.Message) + @"."
 		);
-		this.OnError(arguments.Exception);
+		this.RaiseOnError(arguments.Exception);
 	} // HandleError
 	/// <summary>
 	/// Queues every incoming PubSub message for processing.

@@ -1,16 +1,16 @@
 using System.Threading;
 using System.Threading.Tasks;
 
-public partial class PubSubConnection
+public partial class PubSubClient
 {
 	private async Task HeartbeatLoop()
 	{
-		CancellationToken token = cancellationSource.Token;
+		CancellationToken token = cancellation.Token;
 		while (socket != null && socket.IsAlive && !token.IsCancellationRequested)
 		{
 			if (Clock.Now() > lastOpenedAt.AddMinutes(3d))
 			{
-				if (!await PingAsync())
+				if (!await TimedReceive())
 				{
 					CloseSocket();
 					return;
@@ -19,7 +19,7 @@ public partial class PubSubConnection
 			}
 			else if (Clock.Now() > lastMessageAt.AddSeconds(30d))
 			{
-				if (!await PingAsync())
+				if (!await TimedReceive())
 				{
 					CloseSocket();
 					return;
@@ -42,11 +42,11 @@ public partial class PubSubConnection
 		{
 			return true;
 		}
-		pongSource = new TaskCompletionSource<bool>();
-		await SendPing();
+		connectionTaskSource = new TaskCompletionSource<bool>();
+		await SendMessage();
 		using (CancellationTokenSource timeoutSource = new CancellationTokenSource())
 		{
-			Task<bool> pongTask = pongSource.Task;
+			Task<bool> pongTask = connectionTaskSource.Task;
 			Task completed = await Task.WhenAny(new Task[]
 			{
 				pongTask,
@@ -54,12 +54,12 @@ public partial class PubSubConnection
 			});
 			if (completed != pongTask)
 			{
-				Logger.Debug("");
+				Log.Debug("");
 				return false;
 			}
-			Logger.Verbose("");
+			Log.Verbose("");
 			timeoutSource.Cancel();
-			pongSource = null;
+			connectionTaskSource = null;
 		}
 		return true;
 	}

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// Represents a listener for PubSub messages.
 /// </summary>
-public partial class PubSubListener
+public partial class PubSubClient
 {
     private async Task MessageLoop()
     {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 
-public partial class Twitch_PubSub
+public partial class PubSubClient
 {
     public void OnOpened()
     {
@@ -67,18 +67,18 @@ public partial class Twitch_PubSub
         await this.ConnectionLock.WaitAsync();
         try
         {
-            if (this.ConnectAttempt) return true;
-            Logger.Debug("Connecting to PubSub service");
-            Logger.Debug("Websocket Connected");
+            if (this.IsSocketOpen) return true;
+            Log.Debug("Connecting to PubSub service");
+            Log.Debug("Websocket Connected");
 
             this.Subscriptions.Clear();
-            this._MessagePumpCancellation = new CancellationTokenSource();
+            this.cancellation = new CancellationTokenSource();
             this.messageChannel = Channel.CreateUnbounded<ChannelMessage>(new UnboundedChannelOptions
             {
                 SingleReader = true
             });
 
-            _ = Task.Factory.StartNew<Task>(this.RunAsync, TaskCreationOptions.LongRunning);
+            _ = Task.Factory.StartNew<Task>(this.MessageLoop, TaskCreationOptions.LongRunning);
 
             this.socket = new WebSocket(this.Url, Array.Empty<string>())
             {
@@ -91,7 +91,7 @@ public partial class Twitch_PubSub
             this.socket.OnClose += this.HandleClose;
             this.socket.OnError += this.HandleError;
             this.socket.OnMessage += this.HandleMessage;
-            this.socket.ConnectAsync();
+            _ = Task.Run(this.socket.Connect);
         }
         catch (WebSocketException exception)
         {

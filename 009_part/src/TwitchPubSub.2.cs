@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 /// Allows access to Twitch's PubSub service
 /// </summary>
-public partial class TwitchPubSub
+public partial class PubSubClient
 {
     /// <summary>
     /// Handles the incoming socket message
@@ -17,7 +17,7 @@ public partial class TwitchPubSub
         var stopwatch = Stopwatch.StartNew();
         var receiveTime = DateTime.UtcNow;
 
-        _logger.Verbose(string.Format(Module.p<string>(1074265653), (receiveTime - message.Timestamp).TotalMilliseconds,
+        Log.Verbose(string.Format(Module.p<string>(1074265653), (receiveTime - message.Timestamp).TotalMilliseconds,
             message.Payload.ToString(Formatting.None)));
 
         var rawType = message.Payload.SelectToken(Module.q<string>(-473503754))?.ToString();
@@ -25,18 +25,18 @@ public partial class TwitchPubSub
 
         if (type == Module.q<string>(1973426000))
         {
-            if (_pongCompletion != null)
+            if (connectionTaskSource != null)
             {
-                _pongCompletion.SetResult(true);
+                connectionTaskSource.SetResult(true);
             }
             else
             {
-                _logger.Debug(Module.o<string>(-1897348785));
+                Log.Debug(Module.o<string>(-1897348785));
             }
         }
         else if (type == Module.o<string>(-922903074))
         {
-            _logger.Debug(Module.q<string>(1752070010));
+            Log.Debug(Module.q<string>(1752070010));
             CloseSocket();
         }
         else if (type == Module.s<string>(-232271132))
@@ -47,7 +47,7 @@ public partial class TwitchPubSub
             if (string.Equals(nonce.ToLower(), Module.r<string>(801851742), StringComparison.OrdinalIgnoreCase)
                 && string.IsNullOrEmpty(error))
             {
-                _isListening = true;
+                isListening = true;
                 OnOpened();
             }
         }
@@ -73,8 +73,8 @@ public partial class TwitchPubSub
                 switch (moderation.Kind)
                 {
                     case ModerationEventKind.Unknown:
-                        _logger.Debug(Module.p<string>(468545343) + moderation.TypeName);
-                        _logger.Debug(string.Format(Module.q<string>(-772049366),
+                        Log.Debug(Module.p<string>(468545343) + moderation.TypeName);
+                        Log.Debug(string.Format(Module.q<string>(-772049366),
                             message.Payload.SelectToken(Module.q<string>(-1669487190))
                                 ?.SelectToken(Module.p<string>(597830633))));
                         break;
@@ -110,8 +110,8 @@ public partial class TwitchPubSub
                         break;
                     }
                     case ModerationEventKind.ChatChannelModeration:
-                        _logger.Debug(Module.o<string>(1418531984) + moderation.TypeName);
-                        _logger.Debug(string.Format(Module.o<string>(1574872454),
+                        Log.Debug(Module.o<string>(1418531984) + moderation.TypeName);
+                        Log.Debug(string.Format(Module.o<string>(1574872454),
                             message.Payload.SelectToken(Module.r<string>(-1258231097))
                                 ?.SelectToken(Module.s<string>(1547257480))));
                         break;
@@ -123,8 +123,8 @@ public partial class TwitchPubSub
                 var replyKind = reply.Kind;
                 if (replyKind == CreateOrUpdateKind.Unknown)
                 {
-                    _logger.Debug(Module.r<string>(162434012) + reply.KindName);
-                    _logger.Debug(string.Format(Module.s<string>(-401897976),
+                    Log.Debug(Module.r<string>(162434012) + reply.KindName);
+                    Log.Debug(string.Format(Module.s<string>(-401897976),
                         message.Payload.SelectToken(Module.s<string>(-1183835256))
                             ?.SelectToken(Module.s<string>(1547257480))));
                 }
@@ -139,8 +139,8 @@ public partial class TwitchPubSub
                 var donationKind = donation.Kind;
                 if (donationKind == DonationKind.Unknown)
                 {
-                    _logger.Debug(Module.o<string>(445246477) + donation.TypeName);
-                    _logger.Debug(string.Format(Module.s<string>(-401897976),
+                    Log.Debug(Module.o<string>(445246477) + donation.TypeName);
+                    Log.Debug(string.Format(Module.s<string>(-401897976),
                         message.Payload.SelectToken(Module.q<string>(-1669487190))
                             ?.SelectToken(Module.s<string>(1547257480))));
                 }
@@ -216,8 +216,8 @@ public partial class TwitchPubSub
                          rewardType != Module.p<string>(836048143) &&
                          rewardType != Module.q<string>(1270763219))
                 {
-                    _logger.Debug(Module.o<string>(-1372201016) + reward.TypeName);
-                    _logger.Debug(string.Format(Module.s<string>(-401897976),
+                    Log.Debug(Module.o<string>(-1372201016) + reward.TypeName);
+                    Log.Debug(string.Format(Module.s<string>(-401897976),
                         message.Payload.SelectToken(Module.q<string>(-1669487190))
                             ?.SelectToken(Module.q<string>(830604458))));
                 }
@@ -326,16 +326,16 @@ public partial class TwitchPubSub
                 switch (channelState.EventKind)
                 {
                     case ChannelEventKind.Unknown:
-                        _logger.Debug(string.Format(Module.o<string>(-703475021), channelState.EventKind));
-                        _logger.Debug(string.Format(Module.o<string>(1574872454),
+                        Log.Debug(string.Format(Module.o<string>(-703475021), channelState.EventKind));
+                        Log.Debug(string.Format(Module.o<string>(1574872454),
                             message.Payload.SelectToken(Module.s<string>(-1183835256))
                                 ?.SelectToken(Module.r<string>(745884103))));
                         break;
                     case ChannelEventKind.Created:
                         if (channelState.Status != ModerationStatus.Active)
                         {
-                            _logger.Debug(string.Format(Module.s<string>(239890433), channelState.Status));
-                            _logger.Debug(string.Format(Module.s<string>(-401897976),
+                            Log.Debug(string.Format(Module.s<string>(239890433), channelState.Status));
+                            Log.Debug(string.Format(Module.s<string>(-401897976),
                                 message.Payload.SelectToken(Module.q<string>(-1669487190))
                                     ?.SelectToken(Module.s<string>(1547257480))));
                         }
@@ -349,8 +349,8 @@ public partial class TwitchPubSub
                         switch (channelState.Status)
                         {
                             case ModerationStatus.Unknown:
-                                _logger.Debug(string.Format(Module.p<string>(1496349317), channelState.Status));
-                                _logger.Debug(string.Format(Module.o<string>(1574872454),
+                                Log.Debug(string.Format(Module.p<string>(1496349317), channelState.Status));
+                                Log.Debug(string.Format(Module.o<string>(1574872454),
                                     message.Payload.SelectToken(Module.o<string>(1474126086))
                                         ?.SelectToken(Module.r<string>(745884103))));
                                 break;
@@ -387,8 +387,8 @@ public partial class TwitchPubSub
                 switch (actionData.Action)
                 {
                     case ActionKind.Unknown:
-                        _logger.Debug(Module.r<string>(1195924782) + actionData.ActionName);
-                        _logger.Debug(string.Format(Module.r<string>(-112805049),
+                        Log.Debug(Module.r<string>(1195924782) + actionData.ActionName);
+                        Log.Debug(string.Format(Module.r<string>(-112805049),
                             message.Payload.SelectToken(Module.o<string>(1474126086))
                                 ?.SelectToken(Module.q<string>(830604458))));
                         break;
@@ -424,8 +424,8 @@ public partial class TwitchPubSub
                 }
                 else
                 {
-                    _logger.Debug(Module.o<string>(-1947141867) + update.EventType);
-                    _logger.Debug(string.Format(Module.r<string>(-112805049),
+                    Log.Debug(Module.o<string>(-1947141867) + update.EventType);
+                    Log.Debug(string.Format(Module.r<string>(-112805049),
                         message.Payload.SelectToken(Module.o<string>(1474126086))
                             ?.SelectToken(Module.p<string>(597830633))));
                 }
@@ -441,6 +441,6 @@ public partial class TwitchPubSub
         }
 
         stopwatch.Stop();
-        _logger.Verbose(string.Format(Module.r<string>(1846840347), stopwatch.Elapsed.TotalMilliseconds));
+        Log.Verbose(string.Format(Module.r<string>(1846840347), stopwatch.Elapsed.TotalMilliseconds));
     }
 }

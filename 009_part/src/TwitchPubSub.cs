@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-public partial class TwitchPubSub
+public partial class PubSubClient
 {
     #region Events
     /// <summary>
