@@ -165,9 +165,9 @@ public class CampaignSnapshot : EventArgs
         Title = message.Data.CommunityGoal.Title;
         Description = message.Data.CommunityGoal.Description;
         InStock = message.Data.CommunityGoal.IsInStock;
-        Amount = message.Data.CommunityGoal.Amount;
-        Contributed = message.Data.CommunityGoal.Contributed;
-        Duration = message.Data.CommunityGoal.Duration;
+        Amount = message.Data.CommunityGoal.GoalAmount;
+        Contributed = message.Data.CommunityGoal.PointsContributed;
+        Duration = message.Data.CommunityGoal.DurationDays;
         IsTest = isTest;
     }
 }

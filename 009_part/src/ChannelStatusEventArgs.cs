@@ -55,12 +55,12 @@ public class ChannelStatusEventArgs : EventArgs
         PreviousGame = new GameInfo
         {
             GameId = eventArgs.OldGameId,
-            GameName = eventArgs.OldGameName
+            GameName = eventArgs.OldGame
         };
         CurrentGame = new GameInfo
         {
             GameId = eventArgs.GameId,
-            GameName = eventArgs.GameName
+            GameName = eventArgs.Game
         };
     }
 }

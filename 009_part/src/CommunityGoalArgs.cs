@@ -160,25 +160,25 @@ public class CommunityGoalArgs : EventArgs
 
     public CommunityGoalArgs(RewardUpdateMessage message, bool isTest)
     {
-        Timestamp = message.Data._hrQccuwcZD7YYlj7FcrKHBeB9dM;
-        ChannelId = message.Data._ztvC3AiDATICdViFmil26urUhTo._4kxcwFQ557Gix17Y7QNotMFEjWC;
-        Id = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._4q6zvRih1cF8fRu7xnYj9R0LnTA;
-        Title = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._HmxcYSDF6Fu3ZvgEVNU2TjIjO90;
-        Description = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._uENqdgJLLIrIluO3ueWcjMPAlNs;
-        IsInStock = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._gUydko6az0fVVhd45r5QH0nZKTg;
-        Amount = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._B5xhEoQCh1ccym6DN0Ny6sayWsMA;
-        Contributed = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._Lwcht7zgoZXfe7Q2HxAoXMjhIMH;
-        Duration = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._dvt0HandvG698QaN4ZR77o4KlHk;
-        StartedAt = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._cgPoW0LwcABiVRXCVBBQt6VYgct;
-        EndsAt = message.Data._ztvC3AiDATICdViFmil26urUhTo._pBgcD94rhxWNjnwdpPjjqWHjWtX._E5jIR9Tq73UdDifWVbn0cEJqhG;
+        Timestamp = message.Data.Timestamp;
+        ChannelId = message.Data.Contribution.ChannelId;
+        Id = message.Data.Contribution.CommunityGoal.Id;
+        Title = message.Data.Contribution.CommunityGoal.Title;
+        Description = message.Data.Contribution.CommunityGoal.Description;
+        IsInStock = message.Data.Contribution.CommunityGoal.IsInStock;
+        Amount = message.Data.Contribution.CommunityGoal.GoalAmount;
+        Contributed = message.Data.Contribution.CommunityGoal.PointsContributed;
+        Duration = message.Data.Contribution.CommunityGoal.DurationDays;
+        StartedAt = message.Data.Contribution.CommunityGoal.StartedAt;
+        EndsAt = message.Data.Contribution.CommunityGoal.EndsAt;
         var timeLeft = EndsAt - DateTime.Now;
         DaysLeft = (int)RoundToWholeNumber(timeLeft.TotalDays);
-        UserId = message.Data._ztvC3AiDATICdViFmil26urUhTo._yn4tSTFbhK3lsIqjVjJBGSjFaAnA._uYZzhzA0jA1n2R10NgdBR9fcMUq;
-        UserName = message.Data._ztvC3AiDATICdViFmil26urUhTo._yn4tSTFbhK3lsIqjVjJBGSjFaAnA._NcHfoHrrtfqCbN0yaCkBZPJMCl1;
-        DisplayName = message.Data._ztvC3AiDATICdViFmil26urUhTo._yn4tSTFbhK3lsIqjVjJBGSjFaAnA._bdLyyYPods3WbWveu8I7xlu7dlr;
-        UserContributed = message.Data._ztvC3AiDATICdViFmil26urUhTo._iHG8KpNiFq18epTbv1B7mdOkhyb;
-        UserStreamContributed = message.Data._ztvC3AiDATICdViFmil26urUhTo._CTLJDUrA6ElmCMwuq0pS6bAPJnI;
-        UserTotalContributed = message.Data._ztvC3AiDATICdViFmil26urUhTo._0mmKDV96MA2cNeQzURvG0G9uXHc;
+        UserId = message.Data.Contribution.User.Id;
+        UserName = message.Data.Contribution.User.Login;
+        DisplayName = message.Data.Contribution.User.DisplayName;
+        UserContributed = message.Data.Contribution.UserPointsContributed;
+        UserStreamContributed = message.Data.Contribution.UserPointsContributedThisStream;
+        UserTotalContributed = message.Data.Contribution.UserPointsContributedTotal;
         IsTest = isTest;
     }
 

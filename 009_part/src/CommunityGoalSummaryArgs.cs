@@ -88,15 +88,15 @@ public class CommunityGoalSummaryArgs : EventArgs
 
     public CommunityGoalSummaryArgs(RewardUpdateMessage message, bool isTest)
     {
-        Timestamp = message.Data._hrQccuwcZD7YYlj7FcrKHBeB9dM;
-        ChannelId = message.Data.CommunityGoal._rFyBUetAYFUALLpZY4gvK2cLtUnA;
-        Id = message.Data.CommunityGoal._JS4a1IhbTmUA4U4eYhL450xfzz9;
-        Title = message.Data.CommunityGoal._4ekw4jkCoWlBj1FYFpVHpPJVgTI;
-        Description = message.Data.CommunityGoal._01971a8ebYR6OsIS49Ozl3t3oHf;
-        IsInStock = message.Data.CommunityGoal._naqcvya4CPpOsCr2y1yORiANEOd;
-        Amount = message.Data.CommunityGoal._WJ09SFXrdPGH25Aa4oWPWBhrqtW;
-        Contributed = message.Data.CommunityGoal._QQGyFed5iXs7rUCvHlxY4pFOCaj;
-        Duration = message.Data.CommunityGoal._4IUcNukBp2yujowF3hAHyXgj0df;
+        Timestamp = message.Data.Timestamp;
+        ChannelId = message.Data.CommunityGoal.ChannelId;
+        Id = message.Data.CommunityGoal.Id;
+        Title = message.Data.CommunityGoal.Title;
+        Description = message.Data.CommunityGoal.Description;
+        IsInStock = message.Data.CommunityGoal.IsInStock;
+        Amount = message.Data.CommunityGoal.GoalAmount;
+        Contributed = message.Data.CommunityGoal.PointsContributed;
+        Duration = message.Data.CommunityGoal.DurationDays;
         IsTest = isTest;
     }
 }

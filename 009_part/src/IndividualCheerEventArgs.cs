@@ -78,7 +78,7 @@ public class IndividualCheerEventArgs : EventArgs
         UserId = eventArgs.UserId;
         Username = eventArgs.UserName;
         Anonymous = eventArgs.IsAnonymous;
-        ChannelId = eventArgs.ChannelId;
+        ChannelId = eventArgs.ChannelID;
         ChannelName = eventArgs.ChannelName;
         Context = eventArgs.Context;
         BitCount = eventArgs.BitsUsed;

@@ -102,38 +102,38 @@ public class ModerationEventArgs : EventArgs
 
 	public ModerationEventArgs(ModerationMessage message)
 	{
-		ChannelId = message.Data.ChannelId;
-		TargetUserId = message.Data.TargetUserId;
-		TargetUserLogin = message.Data.TargetUserLogin;
-		CreatedAt = message.Data.CreatedAt;
-		CreatedByUserId = message.Data.CreatedByUserId;
-		CreatedBy = message.Data.CreatedBy;
-		ModerationAction = message.Data.ModerationAction;
-		Type = message.Data.Type;
-		if (IsEmpty(message.Data.ModerationAction)) return;
-		string action = ToLowerText(message.Data.ModerationAction);
+		ChannelId = message.ModerationActionProperties.ChannelId;
+		TargetUserId = message.ModerationActionProperties.TargetUserId;
+		TargetUserLogin = message.ModerationActionProperties.TargetUserLogin;
+		CreatedAt = message.ModerationActionProperties.CreatedAt;
+		CreatedByUserId = message.ModerationActionProperties.CreatedByUserId;
+		CreatedBy = message.ModerationActionProperties.CreatedBy;
+		ModerationAction = message.ModerationActionProperties.ModerationAction;
+		Type = message.ModerationActionProperties.Type;
+		if (IsEmpty(message.ModerationActionProperties.ModerationAction)) return;
+		string action = ToLowerText(message.ModerationActionProperties.ModerationAction);
 		if (AreEqual(action, ""))
 		{
-			if (message.Data.Args.Count == 3)
+			if (message.ModerationActionProperties.Arguments.Count == 3)
 			{
-				TargetUserDisplay = message.Data.Args[0];
-				Duration = ParseDuration(message.Data.Args[1]);
-				Reason = message.Data.Args[2];
+				TargetUserDisplay = message.ModerationActionProperties.Arguments[0];
+				Duration = ParseDuration(message.ModerationActionProperties.Arguments[1]);
+				Reason = message.ModerationActionProperties.Arguments[2];
 			}
 		}
 		else if (AreEqual(action, ""))
 		{
-			if (message.Data.Args.Count == 2)
+			if (message.ModerationActionProperties.Arguments.Count == 2)
 			{
-				TargetUserDisplay = message.Data.Args[0];
-				Reason = message.Data.Args[1];
+				TargetUserDisplay = message.ModerationActionProperties.Arguments[0];
+				Reason = message.ModerationActionProperties.Arguments[1];
 			}
 		}
 		else if (AreEqual(action, "vip") || AreEqual(action, "unvip"))
 		{
-			if (message.Data.Args.Count == 1)
+			if (message.ModerationActionProperties.Arguments.Count == 1)
 			{
-				TargetUserDisplay = message.Data.Args[0];
+				TargetUserDisplay = message.ModerationActionProperties.Arguments[0];
 			}
 		}
 	}

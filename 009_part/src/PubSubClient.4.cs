@@ -9,7 +9,7 @@ public partial class PubSubClient
 	/// Every event in this class uses this same lock-free add and remove pattern, each on its own
 	/// backing field.
 	/// </summary>
-	public event EventHandler<LoadedArgs> Loaded
+	public event EventHandler<LoadedArgs> Loaded4
 	{
 		add
 		{

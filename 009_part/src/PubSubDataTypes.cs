@@ -172,27 +172,27 @@ public class RewardUpdateEventArgs : EventArgs
 	{
 		UpdatedAt = message.Data.Timestamp;
 
-		ChannelId = message.Data.Reward.ChannelId;
+		ChannelId = message.Data.UpdatedReward.ChannelId;
 
-		Cost = message.Data.Reward.BitRewardPrice;
+		Cost = message.Data.UpdatedReward.BitRewardPrice;
 
-		RewardId = message.Data.Reward.Id;
+		RewardId = message.Data.UpdatedReward.Id;
 
-		Title = message.Data.Reward.Title;
+		Title = message.Data.UpdatedReward.Title;
 
-		Prompt = message.Data.Reward.Prompt;
+		Prompt = message.Data.UpdatedReward.Prompt;
 
-		InputRequired = message.Data.Reward.IncludeUserInput;
+		InputRequired = message.Data.UpdatedReward.IncludeUserInput;
 
-		BackgroundColor = message.Data.Reward.BackgroundColor;
+		BackgroundColor = message.Data.UpdatedReward.BackgroundColor;
 
-		IsEnabled = message.Data.Reward.Enabled;
+		IsEnabled = message.Data.UpdatedReward.Enabled;
 
-		IsPaused = message.Data.Reward.Paused;
+		IsPaused = message.Data.UpdatedReward.Paused;
 
-		SubOnly = message.Data.Reward.SubscriptionRequired;
+		SubOnly = message.Data.UpdatedReward.SubscriptionRequired;
 
-		GlobalCooldown = message.Data.Reward.GlobalCooldownRequired == null ? 0 : message.Data.Reward.GlobalCooldownRequired.Duration;
+		GlobalCooldown = message.Data.UpdatedReward.GlobalCooldownRequired == null ? 0 : message.Data.UpdatedReward.GlobalCooldownRequired.Duration;
 	}
 	/// <summary>
 	/// Returns DateTime representing the date and time the reward was updated.

@@ -57,14 +57,14 @@ public partial class PubSubClient
             var channelMessage =
                 new global::ChannelMessage(message.Payload.SelectToken(Module.p<string>(-2145254167)));
             var topic = channelMessage.Topic.ToLower();
-            var data = channelMessage.Data;
+            var data = channelMessage.MessageData;
 
             if (topic == Module.r<string>(1233495885))
             {
                 var typedMessage = data as TypedMessageData;
                 if (typedMessage.MessageType == Module.p<string>(420901841))
                 {
-                    TypedMessageReceived?.Invoke(this, new TypedMessageEventArgs(typedMessage));
+                    closedHandler?.Invoke(this, new TypedMessageEventArgs(typedMessage));
                 }
             }
             else if (topic == Module.p<string>(-600136902))
@@ -79,32 +79,32 @@ public partial class PubSubClient
                                 ?.SelectToken(Module.p<string>(597830633))));
                         break;
                     case ModerationEventKind.VipAdded:
-                        ModerationWarning?.Invoke(this, new ModerationWarningEvent(moderation));
+                        readHandler?.Invoke(this, new ModerationWarningEvent(moderation));
                         break;
                     case ModerationEventKind.ModeratorAdded:
                         break;
                     case ModerationEventKind.ModerationAction:
                     {
-                        var action = moderation.Details.Action.ToLower();
+                        var action = moderation.ModerationActionProperties.ModerationAction.ToLower();
                         if (action == Module.p<string>(5698162))
                         {
-                            ModerationTimeout?.Invoke(this, new ModerationTimeoutEvent(moderation));
+                            banHandler?.Invoke(this, new ModerationTimeoutEvent(moderation));
                         }
                         else if (action == Module.p<string>(1006269081))
                         {
-                            ModerationBan?.Invoke(this, new ModerationBanEvent(moderation));
+                            clearHandler?.Invoke(this, new ModerationBanEvent(moderation));
                         }
                         else if (action == Module.p<string>(1298952701))
                         {
-                            ModerationUnban?.Invoke(this, new ModerationUnbanEvent(moderation));
+                            pointsHandler?.Invoke(this, new ModerationUnbanEvent(moderation));
                         }
                         else if (action == Module.o<string>(1818036844))
                         {
-                            ModerationDelete?.Invoke(this, new ModerationDeleteEvent(moderation));
+                            cheerHandler?.Invoke(this, new ModerationDeleteEvent(moderation));
                         }
                         else if (action == Module.r<string>(596377722))
                         {
-                            ModerationMod?.Invoke(this, new ModerationModEvent(moderation));
+                            failHandler?.Invoke(this, new ModerationModEvent(moderation));
                         }
 
                         break;
@@ -130,7 +130,7 @@ public partial class PubSubClient
                 }
                 else if (replyKind == CreateOrUpdateKind.Create)
                 {
-                    ReplyCreated?.Invoke(this, new ReplyEventArgs(reply));
+                    topicUpdateHandler?.Invoke(this, new ReplyEventArgs(reply));
                 }
             }
             else if (topic == Module.p<string>(1571168497))
@@ -146,19 +146,19 @@ public partial class PubSubClient
                 }
                 else if (donationKind == DonationKind.Donation)
                 {
-                    if (donation.DonationTotal != donation.GoalTotal)
+                    if (donation.DonationTotal != donation.GoalTarget)
                     {
-                        DonationProgress?.Invoke(this, new DonationProgressEventArgs(donation));
+                        channelPointsHandler?.Invoke(this, new DonationProgressEventArgs(donation));
                     }
                     else
                     {
-                        DonationGoalReached?.Invoke(this, new DonationGoalEventArgs(donation));
+                        expiredHandler?.Invoke(this, new DonationGoalEventArgs(donation));
                     }
                 }
             }
             else if (topic == Module.o<string>(24325688))
             {
-                FileReceived?.Invoke(this, new FileEventArgs(data as FileMessageData));
+                loadedHandler?.Invoke(this, new FileEventArgs(data as FileMessageData));
             }
             else if (topic == Module.r<string>(472944609))
             {
@@ -167,48 +167,48 @@ public partial class PubSubClient
 
                 if (rewardType == Module.p<string>(1251251822))
                 {
-                    RewardUpdated?.Invoke(this, new RewardUpdateEventArgs(reward));
+                    evictedHandler?.Invoke(this, new RewardUpdateEventArgs(reward));
                 }
                 else if (rewardType == Module.o<string>(1100677971))
                 {
-                    CommunityGoalUpdated?.Invoke(this, new CommunityGoalUpdateArgs(reward, hasExtra));
+                    errorInfoHandler?.Invoke(this, new CommunityGoalUpdateArgs(reward, hasExtra));
                 }
                 else if (rewardType == Module.o<string>(-1521580262))
                 {
-                    CommunityGoalReceived?.Invoke(this, new CommunityGoalArgs(reward, hasExtra));
+                    listenRequestHandler?.Invoke(this, new CommunityGoalArgs(reward, hasExtra));
 
                     if (string.Equals(Module.r<string>(-1255931530), reward.Data.Redemption.Reward.Kind,
                             StringComparison.OrdinalIgnoreCase))
                     {
-                        CommunityGoalSummary?.Invoke(this, new UserInfo(reward, hasExtra));
+                        stoppedHandler?.Invoke(this, new UserInfo(reward, hasExtra));
                     }
                 }
                 else if (rewardType == Module.o<string>(26646096))
                 {
-                    RewardNotification?.Invoke(this, new RewardNotificationEventArgs(reward));
+                    clearedHandler?.Invoke(this, new RewardNotificationEventArgs(reward));
                 }
                 else if (rewardType == Module.r<string>(-1580239529))
                 {
-                    RewardRemoved?.Invoke(this, new RewardRemovedEventArgs(reward));
+                    expiredHandler2?.Invoke(this, new RewardRemovedEventArgs(reward));
                 }
                 else if (rewardType == Module.r<string>(2115180707))
                 {
                     var goalStatus = reward.Data.CommunityGoal.Status.ToLower();
                     if (goalStatus == Module.q<string>(-1645459462))
                     {
-                        CampaignPartial?.Invoke(this, new PartialCampaignSnapshot(reward, hasExtra));
+                        authHandler?.Invoke(this, new PartialCampaignSnapshot(reward, hasExtra));
                     }
                     else if (goalStatus == Module.o<string>(-1771705876))
                     {
-                        CampaignFull?.Invoke(this, new FullCampaignSnapshot(reward, hasExtra));
+                        topicInfoHandler?.Invoke(this, new FullCampaignSnapshot(reward, hasExtra));
                     }
                     else if (goalStatus == Module.s<string>(-933015487))
                     {
-                        CampaignEnded?.Invoke(this, new CampaignSnapshotArgs(reward, hasExtra));
+                        changedHandler?.Invoke(this, new CampaignSnapshotArgs(reward, hasExtra));
                     }
                     else if (goalStatus == Module.s<string>(1739121303))
                     {
-                        CommunityGoalSummary?.Invoke(this, new CommunityGoalSummaryArgs(reward, hasExtra));
+                        stoppedHandler?.Invoke(this, new CommunityGoalSummaryArgs(reward, hasExtra));
                     }
                 }
                 else if (rewardType != Module.o<string>(-422651846) &&
@@ -236,7 +236,7 @@ public partial class PubSubClient
                     _progressTotal = context.Level.Progress.Total;
                     _levelRemaining = context.Level.Remaining;
 
-                    LevelChanged?.Invoke(this,
+                    reconnectInfoHandler?.Invoke(this,
                         new LevelProgress(_progressValue, _levelValue, _levelGoal, _progressTotal, _levelRemaining));
                 }
                 else if (stateType == Module.r<string>(2059213068))
@@ -247,13 +247,13 @@ public partial class PubSubClient
                     _progressTotal = context.Level.Progress.Total;
                     _levelRemaining = context.Level.Remaining;
 
-                    LevelChanged?.Invoke(this,
+                    reconnectInfoHandler?.Invoke(this,
                         new LevelProgress2(context.Level.Progress.Value, Listeners.Count, _levelValue, _levelGoal,
                             _progressTotal, _levelRemaining));
                 }
                 else if (stateType == Module.p<string>(-2070377610))
                 {
-                    LevelChanged?.Invoke(this,
+                    reconnectInfoHandler?.Invoke(this,
                         new LevelStatus(_progressValue, _levelValue, _levelGoal, _progressTotal, _levelRemaining,
                             _currentListener, Listeners));
 
@@ -285,7 +285,7 @@ public partial class PubSubClient
                     _progressTotal = context.Level.Progress.Total;
                     _levelRemaining = context.Level.Remaining;
 
-                    LevelChanged?.Invoke(this,
+                    reconnectInfoHandler?.Invoke(this,
                         new UserLevelProgress(context.UserId, context.UserLogin, context.UserDisplayName,
                             _progressValue, Listeners.Count, _levelValue, _levelGoal, _progressTotal,
                             _levelRemaining));
@@ -305,28 +305,28 @@ public partial class PubSubClient
                 var location = data as LocationMessageData;
                 if (location != null)
                 {
-                    CountdownReceived?.Invoke(this, new CountdownEventArgs(location));
+                    openedHandler?.Invoke(this, new CountdownEventArgs(location));
                 }
                 else
                 {
                     var contact = data as ContactMessageData;
                     if (contact != null)
                     {
-                        ContactReceived?.Invoke(this, new ContactEventArgs(contact));
+                        hypeTrainHandler?.Invoke(this, new ContactEventArgs(contact));
                     }
                 }
             }
             else if (topic == Module.p<string>(-1695994825))
             {
-                RewardRedeemed?.Invoke(this, new RewardRedemptionEventArgs(data as PubSubMessage));
+                subscriptionHandler?.Invoke(this, new RewardRedemptionEventArgs(data as PubSubMessage));
             }
             else if (topic == Module.p<string>(1986372176))
             {
                 var channelState = data as ChannelState;
-                switch (channelState.EventKind)
+                switch (channelState.Action)
                 {
                     case ChannelEventKind.Unknown:
-                        Log.Debug(string.Format(Module.o<string>(-703475021), channelState.EventKind));
+                        Log.Debug(string.Format(Module.o<string>(-703475021), channelState.Action));
                         Log.Debug(string.Format(Module.o<string>(1574872454),
                             message.Payload.SelectToken(Module.s<string>(-1183835256))
                                 ?.SelectToken(Module.r<string>(745884103))));
@@ -341,7 +341,7 @@ public partial class PubSubClient
                         }
                         else
                         {
-                            ChannelStateCreated?.Invoke(this, new ChannelStateCreatedArgs(channelState));
+                            closedHandler2?.Invoke(this, new ChannelStateCreatedArgs(channelState));
                         }
 
                         break;
@@ -355,22 +355,22 @@ public partial class PubSubClient
                                         ?.SelectToken(Module.r<string>(745884103))));
                                 break;
                             case ModerationStatus.Active:
-                                ChannelStateActive?.Invoke(this, new ChannelStateActiveArgs(channelState));
+                                faultedHandler?.Invoke(this, new ChannelStateActiveArgs(channelState));
                                 break;
                             case ModerationStatus.Locked:
-                                ChannelStateLocked?.Invoke(this, new ChannelStateChangedArgs(channelState));
+                                chatHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
                                 break;
                             case ModerationStatus.ResolvePending:
-                                ChannelStateResolvePending?.Invoke(this, new ChannelStateChangedArgs(channelState));
+                                chatRoomHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
                                 break;
                             case ModerationStatus.Resolved:
-                                ChannelStateResolved?.Invoke(this, new ChannelStateChangedArgs(channelState));
+                                chatStateHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
                                 break;
                             case ModerationStatus.CancelPending:
-                                ChannelStateCancelPending?.Invoke(this, new ChannelStateCancelArgs(channelState));
+                                loadedHandler2?.Invoke(this, new ChannelStateCancelArgs(channelState));
                                 break;
                             case ModerationStatus.Canceled:
-                                ChannelStateCanceled?.Invoke(this, new ChannelStateCancelArgs(channelState));
+                                savedHandler?.Invoke(this, new ChannelStateCancelArgs(channelState));
                                 break;
                         }
 
@@ -379,7 +379,7 @@ public partial class PubSubClient
             }
             else if (topic == Module.o<string>(-1873612448))
             {
-                ChatUserReceived?.Invoke(this, new ChatUser(data as ChatUserSource));
+                pubSubMessageHandler?.Invoke(this, new ChatUser(data as ChatUserSource));
             }
             else if (topic == Module.o<string>(-724890950))
             {
@@ -393,19 +393,19 @@ public partial class PubSubClient
                                 ?.SelectToken(Module.q<string>(830604458))));
                         break;
                     case ActionKind.Create:
-                        ActionCreated?.Invoke(this, new PredictionProgressEvent(actionData));
+                        pingHandler?.Invoke(this, new PredictionProgressEvent(actionData));
                         break;
                     case ActionKind.Update:
-                        ActionUpdated?.Invoke(this, new ActionUpdatedEvent(actionData));
+                        closeInfoHandler?.Invoke(this, new ActionUpdatedEvent(actionData));
                         break;
                     case ActionKind.Terminate:
-                        ActionTerminated?.Invoke(this, new ActionTerminatedEvent(actionData));
+                        failedHandler?.Invoke(this, new ActionTerminatedEvent(actionData));
                         break;
                     case ActionKind.Complete:
-                        ActionCompleted?.Invoke(this, new PredictionEndedEvent(actionData));
+                        resetHandler?.Invoke(this, new PredictionEndedEvent(actionData));
                         break;
                     case ActionKind.Archive:
-                        ActionArchived?.Invoke(this, new PredictionLockedEvent(actionData));
+                        openedHandler2?.Invoke(this, new PredictionLockedEvent(actionData));
                         break;
                 }
             }
@@ -419,7 +419,7 @@ public partial class PubSubClient
                                   !string.Equals(update.Status, update.OldStatus, StringComparison.OrdinalIgnoreCase);
                     if (changed)
                     {
-                        ChannelStatusChanged?.Invoke(this, new ChannelStatusEventArgs(update));
+                        responseHandler?.Invoke(this, new ChannelStatusEventArgs(update));
                     }
                 }
                 else
@@ -432,11 +432,11 @@ public partial class PubSubClient
             }
             else if (topic == Module.o<string>(148808393))
             {
-                ReactionReceived?.Invoke(this, new ReactionEventArgs(data as ReactionMessageData));
+                announcementHandler?.Invoke(this, new ReactionEventArgs(data as ReactionMessageData));
             }
             else if (topic == Module.s<string>(1407108609))
             {
-                BitsReceived?.Invoke(this, new BitsEventArgs(data as BitsEnvelope));
+                bitsHandler?.Invoke(this, new BitsEventArgs(data as BitsEnvelope));
             }
         }
 

@@ -51,7 +51,7 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to closedHandler.
     /// </summary>
-    public event EventHandler<ClosedEventArgs> Closed
+    public event EventHandler<ClosedEventArgs> Closed6
     {
         add
         {

@@ -59,9 +59,9 @@ public class UserInfo : CommunityGoalSummaryArgs
         Title = message.Data.Contribution.CommunityGoal.Title;
         Description = message.Data.Contribution.CommunityGoal.Description;
         IsInStock = message.Data.Contribution.CommunityGoal.IsInStock;
-        Amount = message.Data.Contribution.CommunityGoal.Amount;
-        Contributed = message.Data.Contribution.CommunityGoal.Contributed;
-        Duration = message.Data.Contribution.CommunityGoal.Duration;
+        Amount = message.Data.Contribution.CommunityGoal.GoalAmount;
+        Contributed = message.Data.Contribution.CommunityGoal.PointsContributed;
+        Duration = message.Data.Contribution.CommunityGoal.DurationDays;
         UserId = message.Data.Contribution.User.Id;
         UserName = message.Data.Contribution.User.Login;
         DisplayName = message.Data.Contribution.User.DisplayName;
