@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 public class PredictionEndedEvent : PredictionEventArgs
 {
 	private DateTime _EndedAt;
-	private PredictionChoice _WinningChoice;
+	private PredictionOutcome _WinningChoice;
 
 	[JsonProperty("endedAt")]
 	public DateTime EndedAt
@@ -14,7 +14,7 @@ public class PredictionEndedEvent : PredictionEventArgs
 		set { _EndedAt = value; }
 	}
 	[JsonProperty("winningChoice")]
-	public PredictionChoice WinningChoice
+	public PredictionOutcome WinningChoice
 	{
 		get { return _WinningChoice; }
 		set { _WinningChoice = value; }

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-public class PubSubMessage : IMessage
+public class AdConfigMessage : IMessage
 {
     [JsonProperty("type")]
     public string MessageType { get; set; }

@@ -61,4 +61,10 @@ public class ChannelGoalProperties
 
     [JsonProperty("duration_days")]
     public int DurationDays { get; set; }
+
+    [JsonProperty("started_at")]
+    public System.DateTime StartedAt { get; set; }
+
+    [JsonProperty("ends_at")]
+    public System.DateTime EndsAt { get; set; }
 }

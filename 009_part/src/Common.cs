@@ -1,0 +1,36 @@
+using Newtonsoft.Json;
+
+public class Common
+{
+    /// <summary>
+    /// A user as the PubSub messages carry it (a listener, a redeeming or contributing user). Two
+    /// users are the same user when their ids are equal.
+    /// </summary>
+    public class User
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+
+        [JsonProperty("login")]
+        public string Login { get; set; }
+
+        [JsonProperty("display_name")]
+        public string DisplayName { get; set; }
+
+        [JsonIgnore]
+        public string Name => Login;
+
+        [JsonIgnore]
+        public string Display => DisplayName;
+
+        public string GetId() => Id;
+
+        public string GetLogin() => Login;
+
+        public string GetDisplayName() => DisplayName;
+
+        public override bool Equals(object obj) => obj is User other && other.Id == Id;
+
+        public override int GetHashCode() => Id?.GetHashCode() ?? 0;
+    }
+}
