@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using PredictionPredictor = ChannelPointsUserInfo;
 
 /// <summary>
 /// Id is what Prediction.WinningOutcome matches against. Color and Title are raw text and are not

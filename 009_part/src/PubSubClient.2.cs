@@ -1,5 +1,8 @@
 using System;
 using System.Threading;
+using ChangedEventArgs = CampaignSnapshotArgs;
+using LoadedEventArgs = ActionUpdatedEvent;
+using FailedEventArgs = ActionTerminatedEvent;
 
 public partial class PubSubClient {
 

@@ -1,4 +1,10 @@
 using System;
+using CloseEventArgs = ChannelStateCreatedArgs;
+using FaultEventArgs = ChannelStateActiveArgs;
+using EntryEventArgs = ChannelStateChangedArgs;
+using LoadEventArgs = ChannelStateCancelArgs;
+using ClearEventArgs = RewardNotificationEventArgs;
+using ExpiryEventArgs = RewardRemovedEventArgs;
 
 public partial class PubSubClient
 {

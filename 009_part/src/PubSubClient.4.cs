@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using System.Timers;
 using Newtonsoft.Json.Linq;
+using LoadedArgs = ContactEventArgs;
+using AnnouncementEvent = ReactionEventArgs;
 
 public partial class PubSubClient
 {

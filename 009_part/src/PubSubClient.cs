@@ -5,6 +5,23 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using Serilog;
+using ClosedEventArgs = TypedMessageEventArgs;
+using UpdatedArgs = ReplyEventArgs;
+using ChannelPointsEventArgs = DonationProgressEventArgs;
+using ExpiredArgs = DonationGoalEventArgs;
+using BitsEventArgs = IndividualCheerEventArgs;
+using LoadedArgs2 = FileEventArgs;
+using ChangedEventArgs = CampaignSnapshotArgs;
+using LoadedEventArgs = ActionUpdatedEvent;
+using FailedEventArgs = ActionTerminatedEvent;
+using CloseEventArgs = ChannelStateCreatedArgs;
+using FaultEventArgs = ChannelStateActiveArgs;
+using EntryEventArgs = ChannelStateChangedArgs;
+using LoadEventArgs = ChannelStateCancelArgs;
+using ClearedEventArgs = RewardNotificationEventArgs;
+using ExpiryEventArgs = RewardRemovedEventArgs;
+using LoadedArgs = ContactEventArgs;
+using AnnouncementEventArgs = ReactionEventArgs;
 
 /// <summary>   A pub subscribe. </summary>
 public partial class PubSubClient
@@ -130,6 +147,30 @@ public partial class PubSubClient
 	private int topicCount;
 
 	private int pendingRequestCount;
+
+	private bool pingEnabled = true;
+
+	private bool Stale;
+
+	private int _progressValue;
+
+	private int _levelGoal;
+
+	private int _levelValue;
+
+	private int _progressTotal;
+
+	private int _levelRemaining;
+
+	private Common.User _currentListener;
+
+	/// <summary>	The address of the PubSub socket that Connect opens. </summary>
+	public string Url { get; set; } = DefaultEndpointUrl;
+
+	/// <summary>	The status of the last Connect: 200, or the status of the refused handshake. </summary>
+	public int ResponseError { get; private set; }
+
+	public string ResponseMessage { get; private set; }
 
 	/// <summary>	The logger. </summary>
 	protected static ILogger Log
@@ -460,5 +501,25 @@ public partial class PubSubClient
 			}
 			while ((object)current != previous);
 		}
+	}
+
+	private static Delegate CombineDelegates(Delegate a, Delegate b)
+	{
+		return Delegate.Combine(a, b);
+	}
+
+	private static Delegate RemoveDelegate(Delegate source, Delegate value)
+	{
+		return Delegate.Remove(source, value);
+	}
+
+	private static ILogger ForLogContext(string propertyName, object value, bool destructureObjects)
+	{
+		return Serilog.Log.ForContext(propertyName, value, destructureObjects);
+	}
+
+	private static bool IsSocketAlive(WebSocketSharp.WebSocket webSocket)
+	{
+		return webSocket.ReadyState == WebSocketSharp.WebSocketState.Open;
 	}
 }

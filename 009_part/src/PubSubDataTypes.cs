@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using StringSource = Common.User;
 
 public class RewardRedemptionEventArgs : EventArgs
 {

@@ -6,6 +6,7 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
+using Connection = Common.User;
 
 public partial class PubSubClient
 {

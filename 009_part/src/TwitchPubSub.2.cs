@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using BitsEventArgs = IndividualCheerEventArgs;
+using ListenerInfo = Common.User;
 
 /// <summary>
 /// Allows access to Twitch's PubSub service

@@ -1,5 +1,15 @@
 using System;
 using System.Threading;
+using PongMessage = CountdownEventArgs;
+using ClosedEventArgs = TypedMessageEventArgs;
+using TopicUpdate = ReplyEventArgs;
+using ChannelPointsEvent = DonationProgressEventArgs;
+using WhisperEvent = DonationGoalEventArgs;
+using SubscriptionEvent = RewardRedemptionEventArgs;
+using BitsEvent = IndividualCheerEventArgs;
+using ModerationEvent = RewardUpdateEventArgs;
+using StreamStateEvent = FileEventArgs;
+using ReconnectInfo = ResponseBase;
 
 public partial class PubSubClient
 {
