@@ -56,6 +56,7 @@ namespace StandIn
             AcapelaService.Map(app, accounts);
             CereVoiceService.Map(app, accounts);
             UberduckService.Map(app, accounts);
+            PubSubService.Map(app, accounts);
             return app;
         }
 
