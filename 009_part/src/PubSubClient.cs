@@ -167,7 +167,7 @@ public partial class PubSubClient
 	/// <summary>	The address of the PubSub socket that Connect opens. </summary>
 	public string Url { get; set; } = DefaultEndpointUrl;
 
-	/// <summary>	The status of the last Connect: 200, or the status of the refused handshake. </summary>
+	/// <summary>	The HTTP status and message that Connect sets. </summary>
 	public int ResponseError { get; private set; }
 
 	public string ResponseMessage { get; private set; }
