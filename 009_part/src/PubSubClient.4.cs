@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using System.Timers;
 using Newtonsoft.Json.Linq;
+using LoadedArgs = ContactEventArgs;
+using AnnouncementEvent = ReactionEventArgs;
 
 public partial class PubSubClient
 {
@@ -9,7 +11,7 @@ public partial class PubSubClient
 	/// Every event in this class uses this same lock-free add and remove pattern, each on its own
 	/// backing field.
 	/// </summary>
-	public event EventHandler<LoadedArgs> Loaded
+	public event EventHandler<LoadedArgs> Loaded4
 	{
 		add
 		{

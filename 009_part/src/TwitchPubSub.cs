@@ -1,7 +1,17 @@
 using System;
 using System.Threading;
+using PongMessage = CountdownEventArgs;
+using ClosedEventArgs = TypedMessageEventArgs;
+using TopicUpdate = ReplyEventArgs;
+using ChannelPointsEvent = DonationProgressEventArgs;
+using WhisperEvent = DonationGoalEventArgs;
+using SubscriptionEvent = RewardRedemptionEventArgs;
+using BitsEvent = IndividualCheerEventArgs;
+using ModerationEvent = RewardUpdateEventArgs;
+using StreamStateEvent = FileEventArgs;
+using ReconnectInfo = ResponseBase;
 
-public partial class TwitchPubSub
+public partial class PubSubClient
 {
     #region Events
     /// <summary>
@@ -51,7 +61,7 @@ public partial class TwitchPubSub
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to closedHandler.
     /// </summary>
-    public event EventHandler<ClosedEventArgs> Closed
+    public event EventHandler<ClosedEventArgs> Closed6
     {
         add
         {

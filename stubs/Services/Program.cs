@@ -58,6 +58,7 @@ namespace StandIn
             UberduckService.Map(app, accounts);
             StreamElementsService.Map(app, accounts);
             StreamlabsService.Map(app, accounts);
+            PubSubService.Map(app, accounts);
             return app;
         }
 
