@@ -43,7 +43,7 @@ public static class HttpClientExtensions
 
     internal static HttpContent JsonContent(JObject body)
     {
-        return body == null ? null : new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json");
+        return new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json");
     }
 
     public static Task<HttpResponseMessage> SendPostAsync(HttpClient client, string url, JObject data, string mediaType)

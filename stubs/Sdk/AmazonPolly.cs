@@ -35,7 +35,6 @@ namespace Amazon.Polly
     public class TextType : ConstantClass
     {
         public static readonly TextType Ssml = new TextType("ssml");
-        public static readonly TextType Text = new TextType("text");
 
         public TextType(string value) : base(value)
         {

@@ -26,13 +26,11 @@ namespace Microsoft.CognitiveServices.Speech
     public enum ResultReason
     {
         Canceled,
-        SynthesizingAudioCompleted,
-        VoicesListRetrieved
+        SynthesizingAudioCompleted
     }
 
     public enum CancellationErrorCode
     {
-        NoError,
         BadRequest
     }
 

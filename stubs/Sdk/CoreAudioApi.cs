@@ -29,8 +29,7 @@ namespace NAudio.CoreAudioApi
     public enum DataFlow
     {
         Render,
-        Capture,
-        All
+        Capture
     }
 
     [Flags]
@@ -38,28 +37,21 @@ namespace NAudio.CoreAudioApi
     {
         Active = 1,
         Disabled = 2,
-        NotPresent = 4,
-        Unplugged = 8,
         All = 15
     }
 
     public enum Role
     {
-        Console,
-        Multimedia,
-        Communications
+        Console
     }
 
     public enum AudioClientShareMode
     {
-        Shared,
-        Exclusive
+        Shared
     }
 
     public struct PropertyKey
     {
-        public Guid formatId;
-        public int propertyId;
     }
 
     public class MMDevice
@@ -92,7 +84,7 @@ namespace NAudio.CoreAudioApi
         {
             lock (Sync)
             {
-                return Present.Where(d => (dataFlow == DataFlow.All || d.DataFlow == dataFlow) && (d.State & stateMask) != 0).ToList();
+                return Present.Where(d => d.DataFlow == dataFlow && (d.State & stateMask) != 0).ToList();
             }
         }
 

@@ -15,8 +15,7 @@ namespace Google.Cloud.TextToSpeech.V1
     {
         Unspecified,
         Male,
-        Female,
-        Neutral
+        Female
     }
 
     public enum AudioEncoding

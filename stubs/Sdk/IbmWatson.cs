@@ -28,10 +28,7 @@ namespace IBM.Cloud.SDK.Core.Authentication.Iam
             {
                 throw new ArgumentNullException(nameof(apikey), "The apikey shouldn't be null or empty.");
             }
-            Apikey = apikey;
         }
-
-        public string Apikey { get; }
     }
 }
 

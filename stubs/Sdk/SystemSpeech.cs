@@ -12,13 +12,11 @@ namespace System.Speech.AudioFormat
 {
     public enum AudioBitsPerSample
     {
-        Eight = 8,
         Sixteen = 16
     }
 
     public enum AudioChannel
     {
-        Mono = 1,
         Stereo = 2
     }
 
@@ -27,12 +25,10 @@ namespace System.Speech.AudioFormat
         public SpeechAudioFormatInfo(int samplesPerSecond, AudioBitsPerSample bitsPerSample, AudioChannel channel)
         {
             SamplesPerSecond = samplesPerSecond;
-            BitsPerSample = (int)bitsPerSample;
             ChannelCount = (int)channel;
         }
 
         public int SamplesPerSecond { get; }
-        public int BitsPerSample { get; }
         public int ChannelCount { get; }
     }
 }
@@ -67,11 +63,11 @@ namespace System.Speech.Synthesis
             VoiceInfo = voiceInfo;
         }
 
-        public bool Enabled { get; set; } = true;
+        public bool Enabled { get; } = true;
         public VoiceInfo VoiceInfo { get; }
     }
 
-    public class SpeechSynthesizer : IDisposable
+    public class SpeechSynthesizer
     {
         private static ReadOnlyCollection<InstalledVoice> installed;
         private VoiceInfo voice;
@@ -117,11 +113,6 @@ namespace System.Speech.Synthesis
             var wav = Espeak.Wav(textToSpeak, voice?.File, true, wordsPerMinute, Math.Clamp(Volume, 0, 100));
             var pcm = Espeak.Pcm(wav, format.SamplesPerSecond, format.ChannelCount);
             output.Write(pcm, 0, pcm.Length);
-        }
-
-        public void Dispose()
-        {
-            output = null;
         }
     }
 }

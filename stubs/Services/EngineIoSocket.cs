@@ -1,6 +1,7 @@
-// Part of the stand-in socket services (StreamElements, Streamlabs): one socket.io v2 connection over engine.io v3
-// on an ASP.NET Core websocket. It sends the open packet after a short pause (websocket-sharp can't take a frame
-// while its OnOpen runs), then "40"; answers "2" with "3"; takes "hb"; hands each "42[name, data]" to the service.
+// Part of the stand-in socket services (StreamElements, Streamlabs, PubSub): TextSocket is an ASP.NET Core websocket's
+// text frames, one send at a time; EngineIoSocket is one socket.io v2 connection over engine.io v3 on it. It sends the
+// open packet after a short pause (websocket-sharp can't take a frame while its OnOpen runs), then "40"; answers "2"
+// with "3"; takes "hb"; hands each "42[name, data]" to the service.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -14,16 +15,65 @@ using Microsoft.AspNetCore.Http;
 
 namespace StandIn
 {
-    public class EngineIoSocket
+    public class TextSocket
+    {
+        protected readonly WebSocket socket;
+        private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1);
+
+        public TextSocket(WebSocket socket)
+        {
+            this.socket = socket;
+        }
+
+        public async Task SendAsync(string text)
+        {
+            await sendLock.WaitAsync();
+            try
+            {
+                await socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            finally
+            {
+                sendLock.Release();
+            }
+        }
+
+        /// <summary>The next text frame; null once the client has closed (the close is answered).</summary>
+        public async Task<string> ReceiveAsync(CancellationToken stopping)
+        {
+            var buffer = new byte[4096];
+            var text = new MemoryStream();
+            while (true)
+            {
+                var result = await socket.ReceiveAsync(buffer, stopping);
+                if (result.MessageType == WebSocketMessageType.Close)
+                {
+                    await sendLock.WaitAsync();
+                    try
+                    {
+                        await socket.CloseAsync(result.CloseStatus ?? WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                    }
+                    finally
+                    {
+                        sendLock.Release();
+                    }
+                    return null;
+                }
+                text.Write(buffer, 0, result.Count);
+                if (result.EndOfMessage)
+                {
+                    return Encoding.UTF8.GetString(text.ToArray());
+                }
+            }
+        }
+    }
+
+    public class EngineIoSocket : TextSocket
     {
         public const int PingInterval = 25000;
 
-        private readonly WebSocket socket;
-        private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1);
-
-        private EngineIoSocket(WebSocket socket)
+        private EngineIoSocket(WebSocket socket) : base(socket)
         {
-            this.socket = socket;
         }
 
         /// <summary>Set by the service once the client has authenticated.</summary>
@@ -78,48 +128,6 @@ namespace StandIn
         public Task EmitAsync(string name, JsonNode data)
         {
             return SendAsync("42" + new JsonArray(name, data?.DeepClone()).ToJsonString());
-        }
-
-        public async Task SendAsync(string text)
-        {
-            await sendLock.WaitAsync();
-            try
-            {
-                await socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
-            }
-            finally
-            {
-                sendLock.Release();
-            }
-        }
-
-        /// <summary>The next text frame; null once the client has closed (the close is answered).</summary>
-        private async Task<string> ReceiveAsync(CancellationToken stopping)
-        {
-            var buffer = new byte[4096];
-            var text = new MemoryStream();
-            while (true)
-            {
-                var result = await socket.ReceiveAsync(buffer, stopping);
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    await sendLock.WaitAsync();
-                    try
-                    {
-                        await socket.CloseAsync(result.CloseStatus ?? WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
-                    }
-                    finally
-                    {
-                        sendLock.Release();
-                    }
-                    return null;
-                }
-                text.Write(buffer, 0, result.Count);
-                if (result.EndOfMessage)
-                {
-                    return Encoding.UTF8.GetString(text.ToArray());
-                }
-            }
         }
     }
 }

@@ -35,11 +35,19 @@ namespace StandIn
                 clients[client] = true;
                 try
                 {
-                    await client.Receive(frame =>
+                    string frame;
+                    while ((frame = await client.ReceiveAsync(app.Lifetime.ApplicationStopping)) != null)
                     {
                         received.Enqueue(frame);
-                        return Answer(frame);
-                    });
+                        var reply = Answer(frame);
+                        if (reply != null)
+                        {
+                            await client.Send(reply);
+                        }
+                    }
+                }
+                catch (Exception ex) when (ex is WebSocketException || ex is OperationCanceledException)
+                {
                 }
                 finally
                 {
@@ -89,73 +97,27 @@ namespace StandIn
         }
     }
 
-    /// <summary>A connected client: one send at a time, the first one ~200 ms after the socket opened.</summary>
-    public class PubSubConnection
+    /// <summary>A connected client: its first frame goes out ~200 ms after the socket opened.</summary>
+    public class PubSubConnection : TextSocket
     {
-        private readonly WebSocket socket;
-        private readonly SemaphoreSlim sending = new SemaphoreSlim(1);
         private readonly Task ready = Task.Delay(200);
 
-        public PubSubConnection(WebSocket socket)
+        public PubSubConnection(WebSocket socket) : base(socket)
         {
-            this.socket = socket;
-        }
-
-        /// <summary>Reads text frames until the client closes, sending what answer gives for each.</summary>
-        public async Task Receive(Func<string, string> answer)
-        {
-            var buffer = new byte[8192];
-            var frame = new MemoryStream();
-            try
-            {
-                while (socket.State == WebSocketState.Open)
-                {
-                    var result = await socket.ReceiveAsync(buffer, CancellationToken.None);
-                    if (result.MessageType == WebSocketMessageType.Close)
-                    {
-                        await sending.WaitAsync();
-                        await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                        sending.Release();
-                        return;
-                    }
-                    frame.Write(buffer, 0, result.Count);
-                    if (result.EndOfMessage)
-                    {
-                        var reply = answer(Encoding.UTF8.GetString(frame.ToArray()));
-                        frame.SetLength(0);
-                        if (reply != null)
-                        {
-                            await Send(reply);
-                        }
-                    }
-                }
-            }
-            catch (WebSocketException)
-            {
-            }
         }
 
         /// <summary>Sends a text frame; false when the socket is no longer open.</summary>
         public async Task<bool> Send(string frame)
         {
             await ready;
-            await sending.WaitAsync();
             try
             {
-                if (socket.State != WebSocketState.Open)
-                {
-                    return false;
-                }
-                await socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, CancellationToken.None);
+                await SendAsync(frame);
                 return true;
             }
-            catch (WebSocketException)
+            catch (Exception ex) when (ex is WebSocketException || ex is ObjectDisposedException)
             {
                 return false;
-            }
-            finally
-            {
-                sending.Release();
             }
         }
     }
