@@ -52,6 +52,7 @@ public partial class VoiceManager
         }
 
         voiceInfos.Remove(voice);
+        chosenVoices.Remove(voice);
 
         await LoadVoiceProfilesAsync();
     }

@@ -124,10 +124,12 @@ public class VoiceManagerTests
         await speaking.Next("started");
         await speaking.Next("stopped");
 
-        var settings = manager.CreateSettings();
-        Assert.Equal(1d, settings.Volume);
-        Assert.InRange(settings.Rate, -2, 2);
-        Assert.InRange(settings.Pitch, -10, 10);
+        // The rate is random, 1 once in five: over many settings a rate given as the volume shows.
+        var settings = Enumerable.Range(0, 50).Select(_ => manager.CreateSettings()).ToList();
+        Assert.All(settings, s => Assert.Equal(1d, s.Volume));
+        Assert.All(settings, s => Assert.InRange(s.Rate, -2, 2));
+        Assert.All(settings, s => Assert.InRange(s.Pitch, -10, 10));
+        Assert.Contains(settings, s => s.Rate != 1d);
     }
 
     [Fact]
@@ -144,13 +146,14 @@ public class VoiceManagerTests
             {
                 await speaking.Next("completed");
             }
-            for (int i = 0; i < 2; i++)
-            {
-                await speaking.Next("started");
-                await speaking.Next("stopped");
-            }
-            var names = speaking.Played().Select(p => p.Name.Split('-')[0]).OrderBy(n => n);
-            Assert.Equal(new[] { "Speakers", "USB Headset" }, names);
+            Assert.Equal("one", (await speaking.Next("started")).Text);
+            await speaking.Next("stopped");
+            Assert.Equal("two", (await speaking.Next("started")).Text);
+            await speaking.Next("stopped");
+            // <device>-<date>-<time>-<n>.wav, n counting the files in the order they were played
+            var devices = speaking.Played().Select(p => Path.GetFileNameWithoutExtension(p.Name).Split('-'))
+                .OrderBy(parts => int.Parse(parts[3])).Select(parts => parts[0]);
+            Assert.Equal(new[] { "USB Headset", "Speakers" }, devices);
         }
         finally
         {
@@ -258,6 +261,8 @@ public class VoiceManagerTests
         await manager.RemoveVoiceAsync(VoiceType.SAPI5);
         Assert.Empty(manager.Voices);
         Assert.Empty(manager.GetVoiceProfiles());
+        Assert.False(await manager.SpeakAsync("hello", "SAPI5"));
+        Assert.True(speaking.NothingRaised);
         await Assert.ThrowsAsync<ArgumentException>(() => manager.RemoveVoiceAsync(VoiceType.SAPI5));
     }
 }
