@@ -47,8 +47,12 @@ public class CloudEngineTests
     public Task AmazonPolly() => SpeaksThrough(m => m.ConnectAmazonPollyAsync("AKIDEXAMPLE", "secret"),
         VoiceType.AmazonPolly, "English (America) | (en-US) | standard", 16000);
 
+    /// <summary>
+    /// The path goes into an environment variable whose name is a hidden string, so it has no effect: the stand-in
+    /// reads GOOGLE_APPLICATION_CREDENTIALS as the host set it.
+    /// </summary>
     [Fact]
-    public Task Google() => SpeaksThrough(m => m.ConnectGoogleAsync("credentials.json"),
+    public Task Google() => SpeaksThrough(m => m.ConnectGoogleAsync(null),
         VoiceType.Google, "gmw/en-US | Male", 22050, true);
 
     [Fact]
@@ -81,7 +85,7 @@ public class CloudEngineTests
         Environment.SetEnvironmentVariable("GOOGLE_APPLICATION_CREDENTIALS", "/nonexistent/key.json");
         try
         {
-            await Assert.ThrowsAsync<InvalidOperationException>(() => manager.ConnectGoogleAsync("credentials.json"));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => manager.ConnectGoogleAsync(null));
         }
         finally
         {
@@ -102,5 +106,12 @@ public class CloudEngineTests
         await speaking.Next("completed");
         await speaking.Becomes(State.Error);
         Assert.Empty(speaking.Played());
+
+        Assert.True(await manager.StartVoiceAsync(VoiceType.SAPI5));
+        manager.Speak("the queue goes on", "English (America)");
+        Assert.Equal("the queue goes on", (await speaking.Next("completed")).Text);
+        await speaking.Next("started");
+        await speaking.Next("stopped");
+        Assert.StartsWith("Speakers-", Assert.Single(speaking.Played()).Name);
     }
 }
