@@ -24,8 +24,8 @@ namespace StandIn
             });
 
             api.MapGet("/getnewaccesstoken.json", (HttpRequest request) =>
-                accounts.Authorized(request, "CereAuth")
-                    ? Results.Json(new { access_token = request.Headers.Authorization.ToString().Substring(9) })
+                accounts.Authorized(request, "CereAuth", out var login)
+                    ? Results.Json(new { access_token = accounts.Issue(login) })
                     : refused);
 
             api.MapGet("/voices.json", (HttpRequest request) =>

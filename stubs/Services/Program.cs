@@ -136,8 +136,16 @@ namespace StandIn
         /// <summary>True when the Authorization header is "scheme token" with a token issued here.</summary>
         public bool Authorized(HttpRequest request, string scheme)
         {
+            return Authorized(request, scheme, out _);
+        }
+
+        /// <summary>As above; login is the account the token was issued to.</summary>
+        public bool Authorized(HttpRequest request, string scheme, out string login)
+        {
+            login = null;
             string header = request.Headers.Authorization;
-            return header != null && header.StartsWith(scheme + " ") && IsIssued(header.Substring(scheme.Length + 1).Trim());
+            return header != null && header.StartsWith(scheme + " ")
+                && tokens.TryGetValue(header.Substring(scheme.Length + 1).Trim(), out login);
         }
     }
 }
