@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
 using Acapela;
+using Module = Speaker.Helpers.Module;
 
 [Collection("services")]
 public class AcapelaClientTests
@@ -13,7 +15,6 @@ public class AcapelaClientTests
     {
         using var client = new AcapelaClient();
         Assert.True(await client.Authenticate(ServicesCollection.Login, ServicesCollection.Password));
-        await client.SubmitAsync();
 
         var voices = await client.GetVoicesAsync();
         var scottish = voices.Single(v => v.Id == "English_(Scotland)");
@@ -35,7 +36,6 @@ public class AcapelaClientTests
         var refused = await Assert.ThrowsAsync<AuthException>(() => client.Authenticate(ServicesCollection.Login, "wrong"));
         Assert.Equal("Wrong login or password", refused.Message);
         await Assert.ThrowsAsync<ApiException>(() => client.GetVoicesAsync());
-        await client.SubmitAsync();
     }
 
     [Fact]
@@ -75,7 +75,13 @@ public class SpeechApiClientTests
         Assert.Equal(22050, BitConverter.ToInt32(wav, 24));
         Assert.True(wav.Length > 10000);
 
-        await client.RefreshSessionAsync();
+        // The timer's refresh signs in again: the next calls carry the new token that the stand-in issued.
+        var headers = ((HttpClient)typeof(SpeechApiClient).GetField("_httpClient", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(client)).DefaultRequestHeaders;
+        var token = headers.Authorization.Parameter;
+        Assert.True(await client.AuthenticateAsync());
+        Assert.Equal("CereAuth", headers.Authorization.Scheme);
+        Assert.NotEqual(token, headers.Authorization.Parameter);
         Assert.NotEmpty(await client.GetVoicesAsync());
     }
 
@@ -86,7 +92,6 @@ public class SpeechApiClientTests
         var refused = await Assert.ThrowsAsync<DataProcessingException>(() => client.SignInAsync(ServicesCollection.Login, "wrong"));
         Assert.Equal("Wrong username or password", refused.Message);
         await Assert.ThrowsAsync<HttpStatusException>(() => client.GetVoicesAsync());
-        await client.RefreshSessionAsync();
     }
 }
 
@@ -118,12 +123,17 @@ public class UberduckClientTests
 
 public class TtsClientTests
 {
+    /// <summary>The hidden URLs are relative: the request itself is refused, and TtsException carries its message.</summary>
     [Fact]
     public async Task HiddenUrlsEndInTtsException()
     {
+        using var http = new HttpClient();
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(
+            () => http.SendAsync(new HttpRequestMessage(HttpMethod.Post, Module.q<string>(-1317248059))));
         var client = new TtsClient("key", "token");
-        await Assert.ThrowsAsync<TtsException>(() => client.GetVoicesAsync());
-        await Assert.ThrowsAsync<TtsException>(() => client.DownloadAudioAsync(new NamedItem { Name = "voice" }, "hello"));
+        Assert.Equal(refused.Message, (await Assert.ThrowsAsync<TtsException>(() => client.GetVoicesAsync())).Message);
+        Assert.Equal(refused.Message, (await Assert.ThrowsAsync<TtsException>(
+            () => client.DownloadAudioAsync(new NamedItem { Name = "voice" }, "hello"))).Message);
     }
 }
 
