@@ -174,6 +174,7 @@ public partial class PubSubClient
 
 	private void HandleClose(Object sender, CloseEventArgs arguments)
 	{
+		this.cancellation.Cancel();
 		this.messageChannel.Writer.Complete();
 		this.socket.OnOpen -= this.HandleOpen;
 		this.socket.OnClose -= this.HandleClose;

@@ -449,28 +449,34 @@ public class PubSubClientTests
     }
 
     [Fact]
-    public async Task AfterSilenceTheClientPingsAPongCompletesThePingAndNoAnswerClosesTheSocket()
+    public async Task AfterAReconnectASilentClientPingsAPongKeepsItOpenAndNoAnswerClosesIt()
     {
         await using var session = await PubSubSession.Open(services);
         var client = session.Client;
+        // The closed connection's heartbeat must end with it: a loop left running would ping beside the new one.
+        await session.Next<WebSocketCloseStatus>(h => client.Closed2 += h, () => Task.Run(client.CloseSocket));
+        await session.Next<EventArgs>(h => client.Reconnecting += (s, e) => h(s, e), async () => Assert.True(await client.Connect()));
+        var closed = PubSubSession.Signal<WebSocketCloseStatus>();
+        client.Closed2 += (s, e) => closed.TrySetResult(e);
+
         // The heartbeat pings once no message came for 30 s; the last message's time is set back instead of waiting.
         var lastMessageAt = typeof(PubSubClient).GetField("lastMessageAt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        void Silence() => lastMessageAt.SetValue(client, DateTime.UtcNow.AddMinutes(-1));
         Task<object> Ping() => session.Next<object>(h => client.ConnectionOpened += h, () =>
         {
-            Silence();
+            lastMessageAt.SetValue(client, DateTime.UtcNow.AddMinutes(-1));
             return Task.CompletedTask;
         });
 
         var ping = (JObject)await Ping();
         Assert.Equal("PLACEHOLDER", (string)ping["nonce"]);
-        var pong = PubSubSession.Frame(Module.q<string>(1973426000));
-        await session.Next<object>(h => client.MessageReceived2 += h, () => session.Emit(pong));
-
-        var closed = PubSubSession.Signal<WebSocketCloseStatus>();
-        client.Closed2 += (s, e) => closed.TrySetResult(e);
-        await Ping();
+        // The pong comes 3 s into the 5 s that the ping waits; the client stays open past them.
+        await Task.Delay(3000);
+        await session.Next<object>(h => client.MessageReceived2 += h, () => session.Emit(PubSubSession.Frame(Module.q<string>(1973426000))));
+        await Task.Delay(3500);
         Assert.False(closed.Task.IsCompleted);
+        Assert.True(client.IsSocketOpen);
+
+        await Ping();
         Assert.Equal(WebSocketCloseStatus.NormalClosure, await closed.Task.WaitAsync(PubSubSession.Timeout));
         Assert.False(client.IsSocketOpen);
     }
