@@ -56,8 +56,8 @@ namespace StandIn
             AcapelaService.Map(app, accounts);
             CereVoiceService.Map(app, accounts);
             UberduckService.Map(app, accounts);
-            StreamElementsService.Map(app, accounts);
-            StreamlabsService.Map(app, accounts);
+            StreamElementsService.Map(app);
+            StreamlabsService.Map(app);
             PubSubService.Map(app, accounts);
             return app;
         }

@@ -13,7 +13,7 @@ namespace StandIn
     {
         public const int ExpiresIn = 3600;
 
-        public static void Map(WebApplication app, Accounts accounts)
+        public static void Map(WebApplication app)
         {
             var accessTokens = new Accounts(null);
             var refreshTokens = new Accounts(null);

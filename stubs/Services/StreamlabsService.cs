@@ -11,7 +11,7 @@ namespace StandIn
 {
     public static class StreamlabsService
     {
-        public static void Map(WebApplication app, Accounts accounts)
+        public static void Map(WebApplication app)
         {
             var clients = new ConcurrentDictionary<EngineIoSocket, bool>();
 
