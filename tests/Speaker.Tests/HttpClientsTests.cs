@@ -2,10 +2,9 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading.Tasks;
 using Acapela;
-using Module = Speaker.Helpers.Module;
+using Speaker.Helpers;
 
 [Collection("services")]
 public class AcapelaClientTests
@@ -76,8 +75,8 @@ public class SpeechApiClientTests
         Assert.True(wav.Length > 10000);
 
         // The timer's refresh signs in again: the next calls carry the new token that the stand-in issued.
-        var headers = ((HttpClient)typeof(SpeechApiClient).GetField("_httpClient", BindingFlags.NonPublic | BindingFlags.Instance)
-            .GetValue(client)).DefaultRequestHeaders;
+        var httpClient = typeof(SpeechApiClient).GetField("_httpClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var headers = ((HttpClient)httpClient.GetValue(client)).DefaultRequestHeaders;
         var token = headers.Authorization.Parameter;
         Assert.True(await client.AuthenticateAsync());
         Assert.Equal("CereAuth", headers.Authorization.Scheme);
