@@ -58,7 +58,7 @@ namespace StandIn
             UberduckService.Map(app, accounts);
             StreamElementsService.Map(app);
             StreamlabsService.Map(app);
-            PubSubService.Map(app, accounts);
+            PubSubService.Map(app);
             return app;
         }
 

@@ -18,7 +18,7 @@ namespace StandIn
 {
     public static class PubSubService
     {
-        public static void Map(WebApplication app, Accounts accounts)
+        public static void Map(WebApplication app)
         {
             var clients = new ConcurrentDictionary<PubSubConnection, bool>();
             var received = new ConcurrentQueue<string>();
