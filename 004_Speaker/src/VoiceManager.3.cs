@@ -218,7 +218,6 @@ public partial class VoiceManager
                     rate = random.Next(-2, 3);
                     break;
                 default:
-                    rate = 1d;
                     break;
             }
 
@@ -228,7 +227,6 @@ public partial class VoiceManager
                     degree = random.Next(-10, 11);
                     break;
                 default:
-                    degree = 0d;
                     break;
             }
         }

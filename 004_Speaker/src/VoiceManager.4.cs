@@ -123,7 +123,7 @@ public partial class VoiceManager
 	{
 		internal bool Matches(VoiceProfile2 profile)
 		{
-			return VoiceNameMatcher.EqualsIgnoreCase(profile.Locale, this.targetName, StringComparison.OrdinalIgnoreCase);
+			return VoiceNameMatcher.EqualsIgnoreCase(profile.VoiceName, this.targetName, StringComparison.OrdinalIgnoreCase);
 		}
 
 		internal static bool EqualsIgnoreCase(string left, string right, StringComparison comparison)

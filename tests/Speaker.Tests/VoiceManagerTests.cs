@@ -130,6 +130,8 @@ public class VoiceManagerTests
         Assert.All(settings, s => Assert.InRange(s.Rate, -2, 2));
         Assert.All(settings, s => Assert.InRange(s.Pitch, -10, 10));
         Assert.Contains(settings, s => s.Rate != 1d);
+        var given = manager.CreateSettings(2d, 5d);
+        Assert.Equal((2d, 5d), (given.Rate, given.Pitch));
     }
 
     [Fact]
@@ -213,7 +215,7 @@ public class VoiceManagerTests
     }
 
     [Fact]
-    public async Task DefaultsFollowAliasesKeysAndLocales()
+    public async Task DefaultsFollowAliasesKeysAndNames()
     {
         await using var speaking = await WithSapi();
         var manager = speaking.Manager;
@@ -225,7 +227,7 @@ public class VoiceManagerTests
         Assert.False(manager.SetDefaultByAlias("nobody"));
         Assert.Equal(count - 1, manager.GetAvailableVoiceProfiles().Count);
 
-        manager.SetDefaultVoices(new List<string> { English }, new List<string> { "de" });
+        manager.SetDefaultVoices(new List<string> { English }, new List<string> { "german" });
         var defaults = manager.GetVoiceProfiles().Where(p => p.IsDefault).Select(p => p.VoiceName).OrderBy(n => n);
         Assert.Equal(new[] { English, "German" }, defaults);
 
