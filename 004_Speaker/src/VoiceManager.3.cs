@@ -121,7 +121,7 @@ public partial class VoiceManager
     {
         foreach (var pair in voiceInfos)
         {
-            if (pair.Value.IsIdle())
+            if (!pair.Value.IsIdle())
             {
                 pair.Value.Stop();
             }

@@ -54,7 +54,7 @@ namespace NAudio.CoreAudioApi
     {
     }
 
-    public class MMDevice
+    public class MMDevice : IDisposable
     {
         internal MMDevice(string friendlyName, DataFlow dataFlow)
         {
@@ -67,9 +67,13 @@ namespace NAudio.CoreAudioApi
         public string FriendlyName { get; }
         public DataFlow DataFlow { get; }
         public DeviceState State { get; internal set; } = DeviceState.Active;
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class MMDeviceEnumerator
+    public class MMDeviceEnumerator : IDisposable
     {
         private static readonly object Sync = new object();
         private static readonly List<MMDevice> Present = new List<MMDevice>
@@ -104,6 +108,10 @@ namespace NAudio.CoreAudioApi
                 Clients.Add(client);
             }
             return 0;
+        }
+
+        public void Dispose()
+        {
         }
 
         internal static MMDevice DefaultRender()

@@ -28,18 +28,18 @@ namespace Speaker
 
         public VoicePlayer() : base()
         {
-            idleSignal = new ManualResetEventSlim(initialState: false);
+            idleSignal = new ManualResetEventSlim(initialState: true);
         }
 
         protected virtual void OnVoiceChanged(VoiceType voiceType)
         {
             VoiceChanged?.Invoke(this, voiceType);
-            idleSignal.Set();
+            idleSignal.Reset();
         }
 
         protected virtual void OnVoiceStopped(VoiceType voiceType)
         {
-            idleSignal.Reset();
+            idleSignal.Set();
             VoiceStopped?.Invoke(this, voiceType);
         }
 
@@ -87,7 +87,7 @@ namespace Speaker
             {
                 return null;
             }
-            var enumerator = new MMDeviceEnumerator();
+            using var enumerator = new MMDeviceEnumerator();
             using (var devices = enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active).GetEnumerator())
             {
                 while (devices.MoveNext())
@@ -97,6 +97,7 @@ namespace Speaker
                     {
                         return device;
                     }
+                    device.Dispose();
                 }
             }
             return null;
@@ -106,12 +107,12 @@ namespace Speaker
 
         public virtual void Stop()
         {
-            if (!idleSignal.IsSet)
+            if (idleSignal.IsSet)
             {
                 return;
             }
-            audioOutput.Stop();
-            if (!idleSignal.IsSet)
+            audioOutput?.Stop();
+            if (idleSignal.IsSet)
             {
                 return;
             }
