@@ -38,7 +38,7 @@ internal class AzureSpeaker : VoicePlayer
     public override async Task<List<VoiceProfile2>> GetVoicesAsync()
     {
         var speechConfig = SpeechConfig.FromSubscription(SubscriptionKey, Region);
-        var synthesizer = new SpeechSynthesizer(speechConfig);
+        using var synthesizer = new SpeechSynthesizer(speechConfig);
         var voices = await synthesizer.GetVoicesAsync("");
 
         apiVoices = voices.Voices.ToList();
@@ -72,37 +72,37 @@ internal class AzureSpeaker : VoicePlayer
         speechConfig.SetSpeechSynthesisOutputFormat(SpeechSynthesisOutputFormat.Riff48Khz16BitMonoPcm); // 48Khz 16bit mono
         speechConfig.SpeechSynthesisVoiceName = s.Name;
 
-        var synthesizer = new SpeechSynthesizer(speechConfig, null);
+        using var synthesizer = new SpeechSynthesizer(speechConfig, null);
 
         var text = StringExtensions.NormalizeCommand(req.Text);
         var xmlRate = new List<string>();
-        var prosodyRateCalculation = (req.Pitch * 5);
+        var prosodyRateCalculation = (1 - req.Rate) * 5 * -1;
         if (prosodyRateCalculation != 0)
         {
             if (prosodyRateCalculation < -50)
                 prosodyRateCalculation = -50;
             if (prosodyRateCalculation > 100)
                 prosodyRateCalculation = 100;
-            xmlRate.Add($"{prosodyRateCalculation.ToString()}%");
+            xmlRate.Add($"rate='{prosodyRateCalculation.ToString()}%'");
         }
 
-        var pitch = (1 - req.Rate) * 5 * -1;
+        var pitch = req.Pitch * 5;
         if (pitch != 0)
         {
             if (pitch < -50)
                 pitch = -50;
             if (pitch > 50)
                 pitch = 50;
-            xmlRate.Add($"{pitch.ToString()}Hz");
+            xmlRate.Add($"pitch='{pitch.ToString()}Hz'");
         }
 
         var xml = new StringBuilder();
-        xml.Append($"<speak version='1.0' xmlns='https://www.w3.org/2001/10/synthesis' xml:lang='{s.Locale}'>");
+        xml.Append($"<speak version='1.0' xmlns='http://www.w3.org/2001/10/synthesis' xml:lang='{s.Locale}'>");
         xml.Append($"<voice name='{s.ShortName}'>");
         if (xmlRate.Count > 0)
         {
-            var r = string.Join(",", xmlRate);
-            xml.Append($"<prosody rate='{r}'>");
+            var r = string.Join(" ", xmlRate);
+            xml.Append($"<prosody {r}>");
             xml.Append(text);
             xml.Append($"</prosody>");
         }
@@ -117,7 +117,7 @@ internal class AzureSpeaker : VoicePlayer
         req.Priority = req.Text.Length;
         req.Retries = xml.Length;
 
-        var result = await synthesizer.SpeakSsmlAsync(xml.ToString());
+        using var result = await synthesizer.SpeakSsmlAsync(xml.ToString());
         if (result.Reason == ResultReason.SynthesizingAudioCompleted)
         {
             using (var stream = AudioDataStream.FromResult(result))
@@ -136,7 +136,7 @@ internal class AzureSpeaker : VoicePlayer
                     var waveFormat = new WaveFormat(48000, 16, 1);
 
                     provider = new BufferedWaveProvider(waveFormat);
-                    var bytes = audio.GetBuffer();
+                    var bytes = audio.ToArray();
                     provider.BufferLength = bytes.Length;
                     provider.ReadFully = false;
                     provider.AddSamples(audio.GetBuffer(), 0, (int)audio.Length);
@@ -153,6 +153,7 @@ internal class AzureSpeaker : VoicePlayer
             Log.Debug("CANCELED: " + req.VoiceName + "." + s.ShortName);
             Log.Debug("CANCELED: Reason=" + cancellation.ErrorDetails);
             Log.Debug(string.Format("CANCELED: ErrorCode={0}", cancellation.ErrorCode));
+            throw new SpeakerException(string.Format("Could not get voice {0} @ {1}, Reason: {2}", req.VoiceName, VoiceType.MicrosoftAzure, cancellation.ErrorDetails));
         }
         else
         {

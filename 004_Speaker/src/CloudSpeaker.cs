@@ -44,7 +44,7 @@ internal class CloudSpeaker : VoicePlayer
     internal async Task SpeakAsync(SpeechItem item) {
         AcapelaVoice voice = item.VoiceSource as AcapelaVoice;
 
-        double rate = (item.Pitch - 1d) * 10d + 100d;
+        double rate = (item.Rate - 1d) * 10d + 100d;
         if (rate != 0) {
             if (rate < 30)
                 rate = 30;
@@ -52,7 +52,7 @@ internal class CloudSpeaker : VoicePlayer
                 rate = 300;
         }
 
-        double pitch = item.Rate * 5d + 100d;
+        double pitch = item.Pitch * 5d + 100d;
         if (pitch != 0) {
             if (pitch < 50)
                 pitch = 50;
@@ -63,7 +63,7 @@ internal class CloudSpeaker : VoicePlayer
         item.Priority = item.Text.Length;
         MemoryStream stream = await client.SynthesizeAsync(voice, item.Text, (int)rate,
             (int)pitch);
-        byte[] buffer = stream.GetBuffer();
+        byte[] buffer = stream.ToArray();
         WaveFormat audioFormat = new WaveFormat(22050, 16, 1);
         item.AudioData = buffer;
         BufferedWaveProvider bwp = new BufferedWaveProvider(audioFormat);

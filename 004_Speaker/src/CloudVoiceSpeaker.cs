@@ -99,7 +99,7 @@ internal class CloudVoiceSpeaker : VoicePlayer
   parameters.Priority = parameters.Text.Length;
   parameters.Retries = _SsmlBuilder.Length;
   var _CloudAudio = await _client.SynthesiseTextAsync(_CereVoice, parameters.Ssml);
-  var _AudioBytes = _CloudAudio.GetBuffer();
+  var _AudioBytes = _CloudAudio.ToArray();
   var _WaveFormat = new WaveFormat(_CereVoice.SampleRate, 16, 1);
   var _Provider = new BufferedWaveProvider(_WaveFormat);
   _Provider.BufferLength = _AudioBytes.Length;

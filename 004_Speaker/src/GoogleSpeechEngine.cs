@@ -122,7 +122,7 @@ internal class GoogleSpeechEngine : VoicePlayer
         using (MemoryStream stream = new MemoryStream())
         {
             response.AudioContent.WriteTo(stream);
-            byte[] audio = stream.GetBuffer();
+            byte[] audio = stream.ToArray();
 
             WaveFormat format = new WaveFormat(voice.NaturalSampleRateHertz, 16, 1);
             BufferedWaveProvider provider = new BufferedWaveProvider(format);

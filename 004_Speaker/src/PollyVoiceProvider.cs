@@ -59,10 +59,12 @@ internal class PollyVoiceProvider : VoicePlayer
         var text = value.Text;
         if (request.Engine.Equals(Engine.Neural) == false)
             text = StringExtensions.NormalizeCommand(text);
+        else
+            text = System.Security.SecurityElement.Escape(text);
 
         var attributes = new List<string>();
 
-        var percent = value.Pitch * 5;
+        var percent = (1 - value.Rate) * 5 * -1;
         if (percent != 0)
         {
             if (percent > 100)
@@ -75,7 +77,7 @@ internal class PollyVoiceProvider : VoicePlayer
 
         if (request.Engine.Equals(Engine.Neural) == false)
         {
-            var pitch = (1 - value.Rate) * 5 * -1;
+            var pitch = value.Pitch * 5;
             if (pitch != 0)
             {
                 if (pitch > 50)
@@ -115,8 +117,9 @@ internal class PollyVoiceProvider : VoicePlayer
         using (var memStream = new MemoryStream())
         {
             await response.AudioStream.CopyToAsync(memStream);
+            response.AudioStream.Dispose();
 
-            var sound = memStream.GetBuffer();
+            var sound = memStream.ToArray();
             var waveInBuffer = new WaveFormat(16000, 16, 1);
             var waveProvider = new BufferedWaveProvider(waveInBuffer);
             waveProvider.BufferLength = sound.Length;

@@ -46,12 +46,12 @@ internal class SapiVoiceEngine : VoicePlayer
         {
             throw new ArgumentOutOfRangeException("Voice loaded from set is not installed, loadFromSetWithIds(): " + s.VoiceName);
         }
-        _synthesizer.Rate = (int)s.Pitch;
+        _synthesizer.Rate = (int)s.Rate;
         _synthesizer.Volume = 100;
         string text = StringExtensions.NormalizeCommand(s.Text);
         StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.Append($"<speak version=\"1.0\" xml:lang=\"{installedVoice.VoiceInfo.Culture}\">");
-        stringBuilder.Append("<voice name=\"" + _voiceNames[(int)s.Rate + 2] + "\">");
+        stringBuilder.Append("<voice name=\"" + installedVoice.VoiceInfo.Name + "\">");
         stringBuilder.Append(text);
         stringBuilder.Append("</voice>");
         stringBuilder.Append("</speak>");
@@ -66,7 +66,7 @@ internal class SapiVoiceEngine : VoicePlayer
             WaveFormat waveFormat = new WaveFormat(44100, 16, 2);
             s.AudioFormat = waveFormat;
             BufferedWaveProvider bufferedWaveProvider = new BufferedWaveProvider(waveFormat);
-            byte[] array = memoryStream.GetBuffer();
+            byte[] array = memoryStream.ToArray();
             bufferedWaveProvider.BufferLength = array.Length;
             bufferedWaveProvider.ReadFully = false;
             s.AudioData = array;

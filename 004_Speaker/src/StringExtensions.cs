@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Security;
 
 public static class StringExtensions
 {
@@ -18,6 +19,6 @@ public static class StringExtensions
                 continue;
             }
         }
-        return String.Join(" ", currentStrings);
+        return SecurityElement.Escape(String.Join(" ", currentStrings));
     }
 }

@@ -39,7 +39,7 @@ internal class UberDuckClient : VoicePlayer
         item.Priority = item.Text.Length;
 
         var stream = await _client.SynthesizeSpeechAsync(voice, item.Text);
-        var audio = stream.GetBuffer();
+        var audio = stream.ToArray();
         var format = new WaveFormat(22050, 16, 1);
         var provider = new BufferedWaveProvider(format) { BufferLength = audio.Length, ReadFully = false };
         provider.AddSamples(audio, 0, (int)stream.Length);

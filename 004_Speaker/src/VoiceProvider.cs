@@ -53,7 +53,7 @@ internal class VoiceProvider : VoicePlayer
 
         var stream = await _client.DownloadAudioAsync(by, b.Text);
 
-        var @is = stream.GetBuffer();
+        var @is = stream.ToArray();
 
         var id = new WaveFormat(32000, 16, 1);
         var @in = new BufferedWaveProvider(id)

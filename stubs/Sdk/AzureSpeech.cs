@@ -64,11 +64,15 @@ namespace Microsoft.CognitiveServices.Speech
         public IReadOnlyCollection<VoiceInfo> Voices { get; set; }
     }
 
-    public class SpeechSynthesisResult
+    public class SpeechSynthesisResult : IDisposable
     {
         public ResultReason Reason { get; set; }
         public byte[] AudioData { get; set; }
         internal string ErrorDetails { get; set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class SpeechSynthesisCancellationDetails
@@ -98,9 +102,13 @@ namespace Microsoft.CognitiveServices.Speech
         public void Dispose() => data.Dispose();
     }
 
-    public class SpeechSynthesizer
+    public class SpeechSynthesizer : IDisposable
     {
         public SpeechSynthesizer(SpeechConfig speechConfig, AudioConfig audioConfig = null)
+        {
+        }
+
+        public void Dispose()
         {
         }
 

@@ -13,11 +13,12 @@ public class CloudEngineTests
     private const string Login = ServicesCollection.Login, Password = ServicesCollection.Password;
 
     /// <summary>
-    /// Connects, finds the voice in the catalogue and speaks with it; the WAV's rate and length. An engine whose SSML
-    /// tags are hidden strings speaks them too, digits that take half a minute: that item is stopped after a while.
+    /// Connects, finds the voice in the catalogue and speaks with it at rate 2 and pitch 4; the WAV's rate and length,
+    /// the item's audio as long as the WAV, the SSML's prosody. An engine whose SSML tags are hidden strings speaks
+    /// them too, digits that take half a minute: that item is stopped after a while.
     /// </summary>
     private static async Task SpeaksThrough(Func<VoiceManager, Task<bool>> connect, VoiceType engine, string voice,
-        int sampleRate, bool hiddenTags = false)
+        int sampleRate, bool hiddenTags = false, string ssml = null)
     {
         await using var speaking = new Speaking();
         Assert.True(await connect(speaking.Manager));
@@ -25,7 +26,7 @@ public class CloudEngineTests
         Assert.Contains(voice, speaking.Manager.GetVoiceProfileNames());
         Assert.All(speaking.Manager.GetVoiceProfiles(), p => Assert.Equal(engine, p.Provider));
 
-        speaking.Manager.Speak("the quick brown fox", voice);
+        speaking.Manager.Speak("the quick brown fox & hound", voice, 2, 1f, 4);
         await speaking.Next("completed");
         var item = await speaking.Next("started", 30);
         Assert.Equal(voice, item.VoiceName);
@@ -41,11 +42,38 @@ public class CloudEngineTests
         Assert.True(played.Seconds > 0.8 && played.Peak > 0.1, $"{played.Seconds} s, peak {played.Peak}");
         using var reader = new WaveFileReader(Path.Combine(speaking.Folder, played.Name));
         Assert.Equal(sampleRate, reader.WaveFormat.SampleRate);
+        if (!hiddenTags)
+        {
+            Assert.Equal(reader.Length, item.AudioData.Length);
+        }
+        if (ssml != null)
+        {
+            Assert.Contains(ssml, item.Ssml);
+        }
+    }
+
+    /// <summary>The same text at rate 10 takes less audio than at rate 1; the items, for a look at their SSML.</summary>
+    public static async Task<SpeechItem[]> SpeaksFasterAtAHigherRate(Func<VoiceManager, Task<bool>> connect, string voice)
+    {
+        await using var speaking = new Speaking();
+        Assert.True(await connect(speaking.Manager));
+        var items = new SpeechItem[2];
+        for (int i = 0; i < 2; i++)
+        {
+            speaking.Manager.Speak("salt & pepper, bread & butter", voice, i == 0 ? 1 : 10);
+            await speaking.Next("completed");
+            items[i] = await speaking.Next("started", 30);
+            await speaking.Next("stopped");
+        }
+        Assert.True(items[1].AudioData.Length < items[0].AudioData.Length * 0.7,
+            $"{items[1].AudioData.Length} bytes at rate 10, {items[0].AudioData.Length} at rate 1");
+        return items;
     }
 
     [Fact]
     public Task AmazonPolly() => SpeaksThrough(m => m.ConnectAmazonPollyAsync("AKIDEXAMPLE", "secret"),
-        VoiceType.AmazonPolly, "English (America) | (en-US) | standard", 16000);
+        VoiceType.AmazonPolly, "English (America) | (en-US) | standard", 16000,
+        ssml: "<prosody rate=\"5%\" pitch=\"20%\">the quick brown fox &amp; hound</prosody>");
 
     /// <summary>
     /// The path goes into an environment variable whose name is a hidden string, so it has no effect: the stand-in
@@ -57,11 +85,16 @@ public class CloudEngineTests
 
     [Fact]
     public Task MicrosoftAzure() => SpeaksThrough(m => m.ConnectAzureAsync("key", "westeurope"),
-        VoiceType.MicrosoftAzure, "English (America)", 48000);
+        VoiceType.MicrosoftAzure, "English (America)", 48000, ssml: "xmlns='http://www.w3.org/2001/10/synthesis' " +
+        "xml:lang='en-us'><voice name='gmw/en-US'><prosody rate='5%' pitch='20Hz'>the quick brown fox &amp; hound");
 
     [Fact]
     public Task Acapela() => SpeaksThrough(m => m.ConnectAcapelaAsync(Login, Password),
         VoiceType.AcapelaCloud, "English (America) | 0", 22050);
+
+    [Fact]
+    public Task AcapelaSpeedFollowsTheRate() =>
+        SpeaksFasterAtAHigherRate(m => m.ConnectAcapelaAsync(Login, Password), "English (America) | 0");
 
     [Fact]
     public Task CereVoice() => SpeaksThrough(m => m.ConnectCereVoiceAsync(Login, Password),

@@ -135,6 +135,13 @@ public class VoiceManagerTests
     }
 
     [Fact]
+    public async Task SapiSpeedFollowsTheRateAndTheChosenVoiceSpeaks()
+    {
+        var items = await CloudEngineTests.SpeaksFasterAtAHigherRate(m => m.StartVoiceAsync(VoiceType.SAPI5), English);
+        Assert.All(items, item => Assert.Contains("<voice name=\"English (America)\">salt &amp; pepper", item.Ssml));
+    }
+
+    [Fact]
     public async Task SpeaksOnTheChosenDeviceOfTheMonitor()
     {
         var headset = MMDeviceEnumerator.AddDevice("USB Headset", DataFlow.Render);
