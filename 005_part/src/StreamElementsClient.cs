@@ -369,7 +369,14 @@ public partial class StreamElementsClient
 			while (messageChannel.Reader.TryRead(out string message))
 			{
 				Log.Verbose("Received: " + message);
-				await HandlePacketAsync(message);
+				try
+				{
+					await HandlePacketAsync(message);
+				}
+				catch (Exception ex)
+				{
+					Log.Error(ex, "Error handling packet: " + message);
+				}
 			}
 		}
 	}

@@ -332,7 +332,14 @@ public class SocketClient
             while ( SocketEventChannel.Reader.TryRead(out data) )
             {
                 Log.Verbose("Received: " + data);
-                await ProcessMessageAsync(data).ConfigureAwait(false);
+                try
+                {
+                    await ProcessMessageAsync(data).ConfigureAwait(false);
+                }
+                catch ( Exception ex )
+                {
+                    Log.Error(ex, "Error handling packet: " + data);
+                }
             }
     }
 

@@ -208,6 +208,7 @@ public class StreamElementsClientTests
         await Emit("{\"provider\":\"facebook\",\"type\":\"test\",\"data\":{\"username\":\"fb\"}}");
         await Emit("{\"provider\":\"twitch\",\"type\":\"follow\",\"data\":{\"username\":\"f\"}}");
         await Emit("{\"provider\":\"twitch\",\"type\":\"\",\"data\":{\"username\":\"none\"}}");
+        await Emit("{\"provider\":\"twitch\",\"type\":\"tip\",\"data\":{\"username\":\"blank\",\"amount\":\"\"}}");
         await Emit("{\"provider\":\"twitch\",\"type\":\"tip\",\"data\":{\"username\":\"last\",\"amount\":1}}");
         Assert.Equal("event tip last 1 ", await raised.Next());
         await Disconnect(client);
@@ -278,6 +279,7 @@ public class StreamlabsSocketClientTests
         await Emit("{\"type\":\"follow\",\"for\":\"youtube_account\",\"message\":[{\"id\":\"43\",\"name\":\"yt\"}]}");
         await Emit("{\"type\":\"donation\",\"for\":\"twitch_account\",\"message\":[{\"name\":\"tw\"}]}");
         await Emit("{\"type\":\"follow\",\"for\":\"streamlabs\",\"message\":[{\"id\":\"44\",\"name\":\"sl\"}]}");
+        await Emit("{\"type\":\"donation\",\"message\":[{\"name\":\"blank\",\"amount\":\"\",\"currency\":\"USD\"}]}");
         await Emit("{\"type\":\"donation\",\"message\":[{\"name\":\"last\",\"amount\":1,\"currency\":\"USD\"}]}");
         Assert.Equal("donation last 1 USD", await raised.Next());
         client.Disconnect();
