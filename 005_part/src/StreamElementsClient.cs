@@ -93,7 +93,7 @@ public partial class StreamElementsClient
 
 	private async void OnPingTimerElapsed(object sender, ElapsedEventArgs e)
 	{
-		await SendAsync("hb");
+		await SendAsync("2");
 	}
 
 	public async Task AuthenticateAsync()
@@ -391,7 +391,7 @@ public partial class StreamElementsClient
 				JObject data = JObject.Parse(message.Substring(1));
 				pingTimer = new Timer();
 				pingTimer.Elapsed += OnPingTimerElapsed;
-				pingTimer.Interval = data?.SelectToken("$.Data.sessionId")?.Value<int>() ?? 25000;
+				pingTimer.Interval = data?.SelectToken("pingInterval")?.Value<int>() ?? 25000;
 				pingTimer.Start();
 				break;
 			}

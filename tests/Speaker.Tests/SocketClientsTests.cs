@@ -213,6 +213,17 @@ public class StreamElementsClientTests
         Assert.Equal("event tip last 1 ", await raised.Next());
         await Disconnect(client);
     }
+
+    [Fact]
+    public async Task PingTimerSendsTheEngineIoPing()
+    {
+        var client = NewClient();
+        await Connect(client);
+        client.MessageSent += (s, text) => raised.Add("sent " + text);
+        await client.HandlePacketAsync("0{\"sid\":\"s\",\"upgrades\":[],\"pingInterval\":100,\"pingTimeout\":5000}");
+        Assert.Equal("sent 2", await raised.Next());
+        client.Disconnect();
+    }
 }
 
 [Collection("services")]
