@@ -301,7 +301,8 @@ public class SocketClient
     /// <param name="message">Message data.</param>
     public async Task SendAsync(string message)
     {
-        if (!IsAlive)
+        var socket = _socket;
+        if (socket?.IsAlive != true)
         {
             Log.Error("Cannot send message, socket is not connected: " + message, message);
             return;
@@ -312,15 +313,15 @@ public class SocketClient
         await _sendMessageSemaphore.WaitAsync();
         try
         {
-            _socket.Send(message);
+            socket.Send(message);
+            MessageSent?.Invoke(this, message);
         }
-        catch ( WebSocketSharp.WebSocketException ex )
+        catch ( Exception ex ) when ( ex is WebSocketSharp.WebSocketException || ex is InvalidOperationException )
         {
             Log.Debug("Error sending message to StreamLabs: " + ex.Message);
         }
         finally
         {
-            MessageSent?.Invoke(this, message);
             _sendMessageSemaphore.Release();
         }
     }

@@ -295,4 +295,25 @@ public class StreamlabsSocketClientTests
         Assert.Equal("donation last 1 USD", await raised.Next());
         client.Disconnect();
     }
+
+    [Fact]
+    public async Task PingWaitingForTheLockWhileTheSocketClosesDoesNotThrow()
+    {
+        var client = NewClient("?token=socket-token&EIO=3&transport=websocket");
+        await client.ConnectAsync();
+        Assert.Equal("connected 1000", await raised.Next());
+        Task ping = null;
+        client.MessageSent += (s, text) =>
+        {
+            if (ping == null)
+            {
+                ping = client.SendAsync("2");
+                client.Disconnect();
+            }
+        };
+        await client.SendAsync("2");
+        Assert.Equal("disconnected " + WebSocketCloseStatus.NormalClosure, await raised.Next());
+        await ping;
+        Assert.False(client.IsAlive);
+    }
 }
