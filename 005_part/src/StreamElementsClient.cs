@@ -127,17 +127,18 @@ public partial class StreamElementsClient
 		try
 		{
 			socket.Send(text);
+			MessageSent?.Invoke(this, text);
 		}
 		catch (NullReferenceException)
 		{
+			Log.Debug("Unable to send - not connected");
 		}
-		catch (WebSocketException ex)
+		catch (Exception ex) when (ex is WebSocketException || ex is InvalidOperationException)
 		{
 			Log.Debug("Error sending message: " + ex.Message);
 		}
 		finally
 		{
-			MessageSent?.Invoke(this, text);
 			sendLock.Release();
 		}
 	}
