@@ -93,7 +93,7 @@ public partial class StreamElementsClient
 
 	private async void OnPingTimerElapsed(object sender, ElapsedEventArgs e)
 	{
-		await SendAsync("hb");
+		await SendAsync("2");
 	}
 
 	public async Task AuthenticateAsync()
@@ -127,17 +127,18 @@ public partial class StreamElementsClient
 		try
 		{
 			socket.Send(text);
+			MessageSent?.Invoke(this, text);
 		}
 		catch (NullReferenceException)
 		{
+			Log.Debug("Unable to send - not connected");
 		}
-		catch (WebSocketException ex)
+		catch (Exception ex) when (ex is WebSocketException || ex is InvalidOperationException)
 		{
 			Log.Debug("Error sending message: " + ex.Message);
 		}
 		finally
 		{
-			MessageSent?.Invoke(this, text);
 			sendLock.Release();
 		}
 	}
@@ -369,7 +370,14 @@ public partial class StreamElementsClient
 			while (messageChannel.Reader.TryRead(out string message))
 			{
 				Log.Verbose("Received: " + message);
-				await HandlePacketAsync(message);
+				try
+				{
+					await HandlePacketAsync(message);
+				}
+				catch (Exception ex)
+				{
+					Log.Error(ex, "Error handling packet: " + message);
+				}
 			}
 		}
 	}
@@ -384,7 +392,7 @@ public partial class StreamElementsClient
 				JObject data = JObject.Parse(message.Substring(1));
 				pingTimer = new Timer();
 				pingTimer.Elapsed += OnPingTimerElapsed;
-				pingTimer.Interval = data?.SelectToken("$.Data.sessionId")?.Value<int>() ?? 25000;
+				pingTimer.Interval = data?.SelectToken("pingInterval")?.Value<int>() ?? 25000;
 				pingTimer.Start();
 				break;
 			}

@@ -208,9 +208,21 @@ public class StreamElementsClientTests
         await Emit("{\"provider\":\"facebook\",\"type\":\"test\",\"data\":{\"username\":\"fb\"}}");
         await Emit("{\"provider\":\"twitch\",\"type\":\"follow\",\"data\":{\"username\":\"f\"}}");
         await Emit("{\"provider\":\"twitch\",\"type\":\"\",\"data\":{\"username\":\"none\"}}");
+        await Emit("{\"provider\":\"twitch\",\"type\":\"tip\",\"data\":{\"username\":\"blank\",\"amount\":\"\"}}");
         await Emit("{\"provider\":\"twitch\",\"type\":\"tip\",\"data\":{\"username\":\"last\",\"amount\":1}}");
         Assert.Equal("event tip last 1 ", await raised.Next());
         await Disconnect(client);
+    }
+
+    [Fact]
+    public async Task PingTimerSendsTheEngineIoPing()
+    {
+        var client = NewClient();
+        await Connect(client);
+        client.MessageSent += (s, text) => raised.Add("sent " + text);
+        await client.HandlePacketAsync("0{\"sid\":\"s\",\"upgrades\":[],\"pingInterval\":100,\"pingTimeout\":5000}");
+        Assert.Equal("sent 2", await raised.Next());
+        client.Disconnect();
     }
 }
 
@@ -278,8 +290,30 @@ public class StreamlabsSocketClientTests
         await Emit("{\"type\":\"follow\",\"for\":\"youtube_account\",\"message\":[{\"id\":\"43\",\"name\":\"yt\"}]}");
         await Emit("{\"type\":\"donation\",\"for\":\"twitch_account\",\"message\":[{\"name\":\"tw\"}]}");
         await Emit("{\"type\":\"follow\",\"for\":\"streamlabs\",\"message\":[{\"id\":\"44\",\"name\":\"sl\"}]}");
+        await Emit("{\"type\":\"donation\",\"message\":[{\"name\":\"blank\",\"amount\":\"\",\"currency\":\"USD\"}]}");
         await Emit("{\"type\":\"donation\",\"message\":[{\"name\":\"last\",\"amount\":1,\"currency\":\"USD\"}]}");
         Assert.Equal("donation last 1 USD", await raised.Next());
         client.Disconnect();
+    }
+
+    [Fact]
+    public async Task PingWaitingForTheLockWhileTheSocketClosesDoesNotThrow()
+    {
+        var client = NewClient("?token=socket-token&EIO=3&transport=websocket");
+        await client.ConnectAsync();
+        Assert.Equal("connected 1000", await raised.Next());
+        Task ping = null;
+        client.MessageSent += (s, text) =>
+        {
+            if (ping == null)
+            {
+                ping = client.SendAsync("2");
+                client.Disconnect();
+            }
+        };
+        await client.SendAsync("2");
+        Assert.Equal("disconnected " + WebSocketCloseStatus.NormalClosure, await raised.Next());
+        await ping;
+        Assert.False(client.IsAlive);
     }
 }
