@@ -28,11 +28,11 @@ public class LevelProgress : ResponseBase
         Total = total;
         if (level >= 5)
         {
-            Percent = (decimal)Total / (decimal)LevelGoal;
+            Percent = TotalGoal == 0 ? 0 : (decimal)Total / (decimal)TotalGoal;
         }
         else
         {
-            Percent = (decimal)LevelTotal / (decimal)LevelGoal;
+            Percent = LevelGoal == 0 ? 0 : (decimal)LevelTotal / (decimal)LevelGoal;
         }
     }
 }

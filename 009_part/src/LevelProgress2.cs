@@ -70,6 +70,6 @@ public class LevelProgress2 : ResponseBase
         LevelTotal = levelTotal;
         TotalGoal = totalGoal;
         Total = total;
-        _percent = Level < 5 ? LevelTotal / (decimal)LevelGoal : Total / (decimal)LevelGoal;
+        _percent = Level < 5 ? (LevelGoal == 0 ? 0 : LevelTotal / (decimal)LevelGoal) : (TotalGoal == 0 ? 0 : Total / (decimal)TotalGoal);
     }
 }

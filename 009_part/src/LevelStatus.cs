@@ -78,7 +78,7 @@ public class LevelStatus : ResponseBase
         LevelTotal = levelTotal;
         TotalGoal = totalGoal;
         Total = total;
-        Percent = Level < 5 ? LevelTotal / (decimal)LevelGoal : Total / (decimal)LevelGoal;
+        Percent = Level < 5 ? (LevelGoal == 0 ? 0 : LevelTotal / (decimal)LevelGoal) : (TotalGoal == 0 ? 0 : Total / (decimal)TotalGoal);
     }
 
     public class ContributorRef

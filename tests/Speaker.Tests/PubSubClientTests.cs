@@ -385,6 +385,22 @@ public class PubSubClientTests
     }
 
     [Fact]
+    public async Task FromLevelFiveThePercentIsOfTheTotalGoalAndNoGoalIsZeroPercent()
+    {
+        await using var session = await PubSubSession.Open(services);
+        session.Client.Saved3 += session.Record<ResponseBase>("level");
+        var level = new { value = 30, goal = 60, remaining = 120, progress = new { value = 5, total = 500 } };
+        string State(string type, object data) => PubSubSession.Message(Module.o<string>(1222840268), new { type, data });
+        // A status before any level state has every goal at zero.
+        var status = State(Module.p<string>(-2070377610), new { });
+        await session.Emit(status, State(Module.q<string>(-1448131200), new { level }), State(Module.s<string>(-1464132998), new { user_id = "1", level }),
+            State(Module.r<string>(2059213068), new { level }), status);
+        await session.Drain();
+
+        Assert.Equal(new[] { 0m, 0.24m, 0.24m, 0.24m, 0.24m }, session.Events.Select(e => (decimal)((dynamic)e.Args).Percent));
+    }
+
+    [Fact]
     public async Task ChannelStatusIsRaisedOnlyWhenTheGameOrTheStatusChanges()
     {
         await using var session = await PubSubSession.Open(services);
