@@ -27,8 +27,6 @@ public class PredictionEndedEvent : PredictionEventArgs
 	public PredictionEndedEvent(DeleteMessageData response) : base(response)
 	{
 		EndedAt = response.Prediction.EndedAt ?? DateTime.Now;
-		WinningChoice = response.Prediction.Outcomes
-			.OrderByDescending(outcome => outcome.TotalPoints)
-			.First();
+		WinningChoice = response.Prediction.WinningOutcome;
 	}
 }

@@ -286,12 +286,14 @@ public class PubSubClientTests
         var pink = Guid.NewGuid();
         var prediction = new
         {
-            id = Guid.NewGuid(), title = "Win?", ended_at = "2024-05-01T10:05:00Z",
+            id = Guid.NewGuid(), title = "Win?", ended_at = "2024-05-01T10:05:00Z", winning_outcome_id = blue,
             outcomes = new[] { new { id = blue, title = "yes", total_points = 300 }, new { id = pink, title = "no", total_points = 700 } }
         };
         string Action(string action) => PubSubSession.Message(Module.o<string>(-724890950), new { type = action, data = prediction });
         string State(string type, string status) => PubSubSession.Message(Module.p<string>(1986372176),
             new { type, data = new { @event = new { id = Guid.NewGuid(), title = "Win?", status } } });
+        // An ended prediction with no outcomes comes first: it has no winner.
+        await session.Emit(PubSubSession.Message(Module.o<string>(-724890950), new { type = "complete", data = new { id = Guid.NewGuid() } }));
         await session.Emit(Action("create"), Action("update"), Action("terminate"), Action("complete"), Action("archive"), Action("other"));
         await session.Emit(State("event-created", "ACTIVE"), State("event-created", "LOCKED"), State("event-updated", "ACTIVE"),
             State("event-updated", "LOCKED"), State("event-updated", "RESOLVE_PENDING"), State("event-updated", "RESOLVED"),
@@ -299,10 +301,11 @@ public class PubSubClientTests
             State("event-other", "ACTIVE"));
         await session.Drain();
 
-        Assert.Equal(new[] { "create", "update", "terminate", "end", "lock", "created", "active", "locked", "resolve pending", "resolved", "cancel pending", "canceled" },
+        Assert.Equal(new[] { "end", "create", "update", "terminate", "end", "lock", "created", "active", "locked", "resolve pending", "resolved", "cancel pending", "canceled" },
             session.Names());
         var ended = session.Args<PredictionEndedEvent>("end");
-        Assert.Equal(pink, ended.WinningChoice.Id);
+        Assert.Null(((PredictionEndedEvent)session.Events[0].Args).WinningChoice);
+        Assert.Equal(blue, ended.WinningChoice.Id);
         Assert.Equal(new DateTime(2024, 5, 1, 10, 5, 0, DateTimeKind.Utc), ended.EndedAt.ToUniversalTime());
         Assert.Equal("RESOLVED", session.Args<ChannelStateChangedArgs>("resolved").Prediction.Status);
     }
