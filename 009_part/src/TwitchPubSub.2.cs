@@ -148,7 +148,7 @@ public partial class PubSubClient
                 }
                 else if (donationKind == DonationKind.Donation)
                 {
-                    if (donation.DonationTotal != donation.GoalTarget)
+                    if (donation.DonationTotal < donation.GoalTarget)
                     {
                         channelPointsHandler?.Invoke(this, new DonationProgressEventArgs(donation));
                     }

@@ -434,10 +434,10 @@ public class PubSubClientTests
         await session.Emit(
             PubSubSession.Message(Module.s<string>(1309366449), new { length = 90, scheduled = true }),
             PubSubSession.Message(Module.s<string>(1309366449), new { name = "x" }),
-            Donation("donation-progress", 40), Donation("donation-progress", 100), Donation("other", 40));
+            Donation("donation-progress", 40), Donation("donation-progress", 100), Donation("donation-progress", 120), Donation("other", 40));
         await session.Drain();
 
-        Assert.Equal(new[] { "countdown", "contact", "progress", "goal reached" }, session.Names());
+        Assert.Equal(new[] { "countdown", "contact", "progress", "goal reached", "goal reached" }, session.Names());
         Assert.Equal((90, true), (session.Args<CountdownEventArgs>("countdown").Length, session.Args<CountdownEventArgs>("countdown").Scheduled));
         Assert.Equal(40, session.Args<DonationProgressEventArgs>("progress").Donation.DonationTotal);
     }
