@@ -252,7 +252,8 @@ public partial class PubSubClient
 	private void OnTimerElapsed(object b, ElapsedEventArgs e)
 	{
 		JObject jObject = new JObject();
-		// The keep-alive message is a single-property object, serialized as {"nonce":"text"}.
+		// The keep-alive message is a PING, serialized as {"type":"PING","nonce":"text"}.
+		jObject.Add("type", "PING");
 		jObject.Add("nonce", "text");
 		JObject jsonObj = jObject;
 		SendJson(jsonObj);

@@ -22,6 +22,7 @@ public partial class PubSubClient
     protected async Task SendMessage()
     {
         var json = new JObject();
+        json["type"] = "PING";
         json["nonce"] = "PLACEHOLDER";
         SendJson(json);
     }

@@ -487,7 +487,7 @@ public class PubSubClientTests
         });
 
         var ping = (JObject)await Ping();
-        Assert.Equal("PLACEHOLDER", (string)ping["nonce"]);
+        Assert.Equal(("PING", "PLACEHOLDER"), ((string)ping["type"], (string)ping["nonce"]));
         // The pong comes 3 s into the 5 s that the ping waits; the client stays open past them.
         await Task.Delay(3000);
         await session.Next<object>(h => client.MessageReceived2 += h, () => session.Emit(PubSubSession.Frame(Module.q<string>(1973426000))));
@@ -495,6 +495,7 @@ public class PubSubClientTests
         Assert.False(closed.Task.IsCompleted);
         Assert.True(client.IsSocketOpen);
 
+        // The stand-in answers a PING with a plain PONG, which carries no pong token: the client closes as unanswered.
         await Ping();
         Assert.Equal(WebSocketCloseStatus.NormalClosure, await closed.Task.WaitAsync(PubSubSession.Timeout));
         Assert.False(client.IsSocketOpen);
