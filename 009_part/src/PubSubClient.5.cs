@@ -111,15 +111,12 @@ public partial class PubSubClient
 			(
 				data: message.ToString(Formatting.None)
 			);
+			this.OnMessageSent(message);
 		} // try
 		catch (WebSocketException webSocketException)
 		{
 			Log.Debug(@"The connection has closed abnormally: " + webSocketException.Message);
 		} // catch
-		finally
-		{
-			this.OnMessageSent(message);
-		} // finally
 	} // SendJson
 
 	/// <summary>
