@@ -286,12 +286,14 @@ public class PubSubClientTests
         var pink = Guid.NewGuid();
         var prediction = new
         {
-            id = Guid.NewGuid(), title = "Win?", ended_at = "2024-05-01T10:05:00Z",
+            id = Guid.NewGuid(), title = "Win?", ended_at = "2024-05-01T10:05:00Z", winning_outcome_id = blue,
             outcomes = new[] { new { id = blue, title = "yes", total_points = 300 }, new { id = pink, title = "no", total_points = 700 } }
         };
         string Action(string action) => PubSubSession.Message(Module.o<string>(-724890950), new { type = action, data = prediction });
         string State(string type, string status) => PubSubSession.Message(Module.p<string>(1986372176),
             new { type, data = new { @event = new { id = Guid.NewGuid(), title = "Win?", status } } });
+        // An ended prediction with no outcomes comes first: it has no winner.
+        await session.Emit(PubSubSession.Message(Module.o<string>(-724890950), new { type = "complete", data = new { id = Guid.NewGuid() } }));
         await session.Emit(Action("create"), Action("update"), Action("terminate"), Action("complete"), Action("archive"), Action("other"));
         await session.Emit(State("event-created", "ACTIVE"), State("event-created", "LOCKED"), State("event-updated", "ACTIVE"),
             State("event-updated", "LOCKED"), State("event-updated", "RESOLVE_PENDING"), State("event-updated", "RESOLVED"),
@@ -299,10 +301,11 @@ public class PubSubClientTests
             State("event-other", "ACTIVE"));
         await session.Drain();
 
-        Assert.Equal(new[] { "create", "update", "terminate", "end", "lock", "created", "active", "locked", "resolve pending", "resolved", "cancel pending", "canceled" },
+        Assert.Equal(new[] { "end", "create", "update", "terminate", "end", "lock", "created", "active", "locked", "resolve pending", "resolved", "cancel pending", "canceled" },
             session.Names());
         var ended = session.Args<PredictionEndedEvent>("end");
-        Assert.Equal(pink, ended.WinningChoice.Id);
+        Assert.Null(((PredictionEndedEvent)session.Events[0].Args).WinningChoice);
+        Assert.Equal(blue, ended.WinningChoice.Id);
         Assert.Equal(new DateTime(2024, 5, 1, 10, 5, 0, DateTimeKind.Utc), ended.EndedAt.ToUniversalTime());
         Assert.Equal("RESOLVED", session.Args<ChannelStateChangedArgs>("resolved").Prediction.Status);
     }
@@ -385,6 +388,22 @@ public class PubSubClientTests
     }
 
     [Fact]
+    public async Task FromLevelFiveThePercentIsOfTheTotalGoalAndNoGoalIsZeroPercent()
+    {
+        await using var session = await PubSubSession.Open(services);
+        session.Client.Saved3 += session.Record<ResponseBase>("level");
+        var level = new { value = 30, goal = 60, remaining = 120, progress = new { value = 5, total = 500 } };
+        string State(string type, object data) => PubSubSession.Message(Module.o<string>(1222840268), new { type, data });
+        // A status before any level state has every goal at zero.
+        var status = State(Module.p<string>(-2070377610), new { });
+        await session.Emit(status, State(Module.q<string>(-1448131200), new { level }), State(Module.s<string>(-1464132998), new { user_id = "1", level }),
+            State(Module.r<string>(2059213068), new { level }), status);
+        await session.Drain();
+
+        Assert.Equal(new[] { 0m, 0.24m, 0.24m, 0.24m, 0.24m }, session.Events.Select(e => (decimal)((dynamic)e.Args).Percent));
+    }
+
+    [Fact]
     public async Task ChannelStatusIsRaisedOnlyWhenTheGameOrTheStatusChanges()
     {
         await using var session = await PubSubSession.Open(services);
@@ -415,10 +434,10 @@ public class PubSubClientTests
         await session.Emit(
             PubSubSession.Message(Module.s<string>(1309366449), new { length = 90, scheduled = true }),
             PubSubSession.Message(Module.s<string>(1309366449), new { name = "x" }),
-            Donation("donation-progress", 40), Donation("donation-progress", 100), Donation("other", 40));
+            Donation("donation-progress", 40), Donation("donation-progress", 100), Donation("donation-progress", 120), Donation("other", 40));
         await session.Drain();
 
-        Assert.Equal(new[] { "countdown", "contact", "progress", "goal reached" }, session.Names());
+        Assert.Equal(new[] { "countdown", "contact", "progress", "goal reached", "goal reached" }, session.Names());
         Assert.Equal((90, true), (session.Args<CountdownEventArgs>("countdown").Length, session.Args<CountdownEventArgs>("countdown").Scheduled));
         Assert.Equal(40, session.Args<DonationProgressEventArgs>("progress").Donation.DonationTotal);
     }
@@ -468,7 +487,7 @@ public class PubSubClientTests
         });
 
         var ping = (JObject)await Ping();
-        Assert.Equal("PLACEHOLDER", (string)ping["nonce"]);
+        Assert.Equal(("PING", "PLACEHOLDER"), ((string)ping["type"], (string)ping["nonce"]));
         // The pong comes 3 s into the 5 s that the ping waits; the client stays open past them.
         await Task.Delay(3000);
         await session.Next<object>(h => client.MessageReceived2 += h, () => session.Emit(PubSubSession.Frame(Module.q<string>(1973426000))));
@@ -476,6 +495,7 @@ public class PubSubClientTests
         Assert.False(closed.Task.IsCompleted);
         Assert.True(client.IsSocketOpen);
 
+        // The stand-in answers a PING with a plain PONG, which carries no pong token: the client closes as unanswered.
         await Ping();
         Assert.Equal(WebSocketCloseStatus.NormalClosure, await closed.Task.WaitAsync(PubSubSession.Timeout));
         Assert.False(client.IsSocketOpen);
