@@ -213,6 +213,7 @@ public class SpeechApiClient : IDisposable
                 }
             }
 
+            audioStream.Position = 0;
             return audioStream;
         }
         catch (Exception ex)

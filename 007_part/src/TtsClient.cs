@@ -87,6 +87,7 @@ public class TtsClient
         while ((count = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
           audio.Write(buffer, 0, count);
       }
+      audio.Position = 0;
       return audio;
     }
     catch (Exception ex)

@@ -91,6 +91,7 @@ public class UberduckClient : IDisposable
 					}
 				}
 
+				m.Position = 0;
 				return m;
 			}
 

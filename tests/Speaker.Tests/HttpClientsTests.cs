@@ -26,6 +26,7 @@ public class AcapelaClientTests
         var longAudio = await client.SynthesizeAsync(scottish, "hello there, this sentence is a good deal longer", 100, 100);
         Assert.True(shortAudio.Length > 2000 && longAudio.Length > 3 * shortAudio.Length);
         Assert.Contains(longAudio.ToArray(), b => b != 0);
+        Assert.Equal(shortAudio.Length, shortAudio.Read(new byte[shortAudio.Length]));
     }
 
     [Fact]
@@ -69,8 +70,9 @@ public class SpeechApiClientTests
         Assert.Equal("en_US", voice.Locale);
         Assert.Equal(0, voice.Gender);
 
-        var wav = (await client.SynthesiseTextAsync(voice, "good morning")).ToArray();
-        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
+        var audio = await client.SynthesiseTextAsync(voice, "good morning");
+        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(new System.IO.BinaryReader(audio).ReadBytes(4)));
+        var wav = audio.ToArray();
         Assert.Equal(22050, BitConverter.ToInt32(wav, 24));
         Assert.True(wav.Length > 10000);
 
@@ -109,6 +111,7 @@ public class UberduckClientTests
 
         var audio = await client.SynthesizeSpeechAsync(german, "guten Tag");
         Assert.True(audio.Length > 10000);
+        Assert.Equal(audio.Length, audio.Read(new byte[audio.Length]));
     }
 
     [Fact]

@@ -300,6 +300,7 @@ namespace Acapela
                         }
                     }
 
+                    result.Position = 0;
                     return result;
                 }
             }
