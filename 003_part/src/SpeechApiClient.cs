@@ -39,6 +39,7 @@ public class SpeechApiClient : IDisposable
     public void Dispose()
     {
         _httpClient?.Dispose();
+        _refreshTimer.Elapsed -= FireAccessTokenRefreshCheck;
     }
 
     public async Task<bool> SignInAsync(string userName, string password)
@@ -53,6 +54,7 @@ public class SpeechApiClient : IDisposable
         }
 
         _refreshTimer.Interval = SixtyMinutesInMilliseconds;
+        _refreshTimer.Elapsed -= FireAccessTokenRefreshCheck;
         _refreshTimer.Elapsed += FireAccessTokenRefreshCheck;
         _refreshTimer.Start();
 
@@ -236,8 +238,21 @@ public class SpeechApiClient : IDisposable
 
             var response = await HttpPostHelper.SendAsync(_httpClient, request, null, "GET");
 
-            if (response == null || response.IsSuccessStatusCode)
+            if (response == null)
             {
+                return;
+            }
+
+            if (response.IsSuccessStatusCode)
+            {
+                var tokenJson = await HttpResponseJsonExtensions.ReadJsonAsync(response);
+                _accessToken = tokenJson.Value<string>("access_token").Trim();
+                _httpClient.DefaultRequestHeaders.Authorization =
+                    new System.Net.Http.Headers.AuthenticationHeaderValue("CereAuth", _accessToken);
+
+                _refreshTimer.Interval = SixtyMinutesInMilliseconds;
+                _refreshTimer.Elapsed += FireAccessTokenRefreshCheck;
+                _refreshTimer.Start();
                 return;
             }
 
@@ -276,10 +291,14 @@ public class SpeechApiClient : IDisposable
         catch (HttpStatusException ex)
         {
             Log.Error(ex, "Something went wrong while trying to refresh the token");
+            _refreshTimer.Interval = TimeSpan.FromMinutes(1).TotalMilliseconds;
+            _refreshTimer.Start();
         }
         catch (DataProcessingException ex)
         {
             Log.Error(ex, "Something went wrong while processing the token refresh response");
+            _refreshTimer.Interval = TimeSpan.FromMinutes(1).TotalMilliseconds;
+            _refreshTimer.Start();
         }
     }
 

@@ -79,11 +79,27 @@ public class SpeechApiClientTests
         // The timer's refresh signs in again: the next calls carry the new token that the stand-in issued.
         var httpClient = typeof(SpeechApiClient).GetField("_httpClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         var headers = ((HttpClient)httpClient.GetValue(client)).DefaultRequestHeaders;
+        var timer = (System.Timers.Timer)typeof(SpeechApiClient).GetField("_refreshTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
         var token = headers.Authorization.Parameter;
         Assert.True(await client.AuthenticateAsync());
         Assert.Equal("CereAuth", headers.Authorization.Scheme);
         Assert.NotEqual(token, headers.Authorization.Parameter);
         Assert.NotEmpty(await client.GetVoicesAsync());
+
+        // RefreshSessionAsync puts the new token on the next calls and the timer goes on refreshing.
+        token = headers.Authorization.Parameter;
+        await client.RefreshSessionAsync();
+        Assert.NotEqual(token, headers.Authorization.Parameter);
+        Assert.True(timer.Enabled);
+
+        // A timed refresh that fails (the password is refused now) is tried again a minute later.
+        await Assert.ThrowsAsync<DataProcessingException>(() => client.SignInAsync(ServicesCollection.Login, "wrong"));
+        timer.Interval = 50;
+        for (var i = 0; i < 50 && timer.Interval == 50; i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.True(timer.Enabled && timer.Interval == 60000, $"{timer.Enabled} {timer.Interval}");
     }
 
     [Fact]
