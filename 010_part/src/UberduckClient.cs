@@ -226,6 +226,8 @@ public class UberduckClient : IDisposable
 						c.VoiceName = recording.Value<string>("voice");
 						c.LastUpdated = recording.Value<long>("last_updated");
 						c.Created = recording.Value<long>("created");
+						c.Score = recording.Value<double>("score");
+						c.Tags = recording["tags"]?.ToObject<List<string>>();
 						var key = c.Category + "-" + c.VoiceName;
 						if (!dLoaded.ContainsKey(key))
 						{

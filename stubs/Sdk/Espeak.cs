@@ -17,6 +17,7 @@ namespace StandIn
         public string Gender { get; set; }
         public string Name { get; set; }
         public string File { get; set; }
+        public int Priority { get; set; }
     }
 
     public static class Espeak
@@ -38,7 +39,8 @@ namespace StandIn
                     Language = cells[1],
                     Gender = cells[2].EndsWith("F") ? "female" : "male",
                     Name = cells[3],
-                    File = cells[4]
+                    File = cells[4],
+                    Priority = int.Parse(cells[0])
                 }).ToList();
             return voices;
         }

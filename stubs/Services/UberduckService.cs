@@ -1,5 +1,6 @@
-// Stand-in for the Uberduck API: voices and their dates from espeak-ng's voice files, and the posted speech spoken
-// by espeak-ng as raw 16-bit mono PCM at 22050 Hz for the configured accounts (HTTP Basic, key:secret).
+// Stand-in for the Uberduck API: voices with the dates of espeak-ng's voice files, espeak-ng's priority as their score
+// and their language and gender as tags, and the posted speech spoken by espeak-ng as raw 16-bit mono PCM at 22050 Hz
+// for the configured accounts (HTTP Basic, key:secret).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -38,7 +39,9 @@ namespace StandIn
                     category = Category(voice),
                     voice = Name(voice),
                     created = new DateTimeOffset(file.CreationTimeUtc).ToUnixTimeSeconds(),
-                    last_updated = new DateTimeOffset(file.LastWriteTimeUtc).ToUnixTimeSeconds()
+                    last_updated = new DateTimeOffset(file.LastWriteTimeUtc).ToUnixTimeSeconds(),
+                    score = voice.Priority,
+                    tags = new[] { voice.Language, voice.Gender }
                 };
             })));
 

@@ -123,7 +123,11 @@ public class UberduckClientTests
         var german = voices.Single(v => v.Category == "gmw" && v.Name == "de");
         Assert.Equal("de", german.LanguageCode);
         Assert.True(german.Created > 0 && german.LastUpdated >= german.Created);
-        Assert.Empty(await client.GetVoices(1));
+        Assert.Equal(5, german.Score);
+        Assert.Equal(new[] { "de", "male" }, german.Tags);
+        var scored = await client.GetVoices(3);
+        Assert.Equal(voices.Count - 3, scored.Count);
+        Assert.DoesNotContain(scored, v => v.Name == "en-US");
 
         var audio = await client.SynthesizeSpeechAsync(german, "guten Tag");
         Assert.True(audio.Length > 10000);
