@@ -7,6 +7,6 @@ public static class QueryStringBuilder
 {
     public static string ToQueryString(this IDictionary<string, string> b)
     {
-        return string.Join("", b.Select(a => a.Key + "=" + WebUtility.UrlEncode(a.Value)));
+        return string.Join("&", b.Select(a => a.Key + "=" + WebUtility.UrlEncode(a.Value)));
     }
 }

@@ -132,7 +132,7 @@ public class TtsClient
     catch (Exception ex)
     {
       Log.Error(ex, Module.r<string>(1707747132));
-      throw new TtsException(ex.Message);
+      throw ex as TtsException ?? new TtsException(ex.Message);
     }
     return new List<NamedItem>();
   }

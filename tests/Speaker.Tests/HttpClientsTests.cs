@@ -157,6 +157,13 @@ public class TtsClientTests
         Assert.Equal(refused.Message, (await Assert.ThrowsAsync<TtsException>(
             () => client.DownloadAudioAsync(new NamedItem { Name = "voice" }, "hello"))).Message);
     }
+
+    [Fact]
+    public void QueryStringSeparatesThePairs()
+    {
+        var query = new System.Collections.Generic.Dictionary<string, string> { { "voice", "Anna B" }, { "rate", "22050" } };
+        Assert.Equal("voice=Anna+B&rate=22050", QueryStringBuilder.ToQueryString(query));
+    }
 }
 
 public class SubscriptionTierTests
