@@ -24,11 +24,11 @@ public static class TierNameExtensions
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string GetTierLabel(this SubscriptionTier value)
     {
-        string result = "1000";
+        string result = "Twitch Prime";
         switch (value)
         {
             case SubscriptionTier.Tier1:
-                result = "Twitch Prime";
+                result = "Tier 1";
                 break;
             case SubscriptionTier.Tier2:
                 result = "Tier 2";

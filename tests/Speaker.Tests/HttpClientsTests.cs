@@ -175,6 +175,8 @@ public class SubscriptionTierTests
         {
             Assert.Equal(tier, tier.GetTierCode().ParseTier());
         }
+        Assert.Equal("Twitch Prime", SubscriptionTier.Prime.GetTierLabel());
+        Assert.Equal("Tier 1", SubscriptionTier.Tier1.GetTierLabel());
         Assert.Equal("Tier 2", SubscriptionTier.Tier2.GetTierLabel());
         Assert.Equal("Tier 3", SubscriptionTier.Tier3.GetTierLabel());
     }
