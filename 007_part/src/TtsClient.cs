@@ -87,6 +87,7 @@ public class TtsClient
         while ((count = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
           audio.Write(buffer, 0, count);
       }
+      audio.Position = 0;
       return audio;
     }
     catch (Exception ex)
@@ -131,7 +132,7 @@ public class TtsClient
     catch (Exception ex)
     {
       Log.Error(ex, Module.r<string>(1707747132));
-      throw new TtsException(ex.Message);
+      throw ex as TtsException ?? new TtsException(ex.Message);
     }
     return new List<NamedItem>();
   }

@@ -26,6 +26,7 @@ public class AcapelaClientTests
         var longAudio = await client.SynthesizeAsync(scottish, "hello there, this sentence is a good deal longer", 100, 100);
         Assert.True(shortAudio.Length > 2000 && longAudio.Length > 3 * shortAudio.Length);
         Assert.Contains(longAudio.ToArray(), b => b != 0);
+        Assert.Equal(shortAudio.Length, shortAudio.Read(new byte[shortAudio.Length]));
     }
 
     [Fact]
@@ -69,19 +70,36 @@ public class SpeechApiClientTests
         Assert.Equal("en_US", voice.Locale);
         Assert.Equal(0, voice.Gender);
 
-        var wav = (await client.SynthesiseTextAsync(voice, "good morning")).ToArray();
-        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
+        var audio = await client.SynthesiseTextAsync(voice, "good morning");
+        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(new System.IO.BinaryReader(audio).ReadBytes(4)));
+        var wav = audio.ToArray();
         Assert.Equal(22050, BitConverter.ToInt32(wav, 24));
         Assert.True(wav.Length > 10000);
 
         // The timer's refresh signs in again: the next calls carry the new token that the stand-in issued.
         var httpClient = typeof(SpeechApiClient).GetField("_httpClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         var headers = ((HttpClient)httpClient.GetValue(client)).DefaultRequestHeaders;
+        var timer = (System.Timers.Timer)typeof(SpeechApiClient).GetField("_refreshTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
         var token = headers.Authorization.Parameter;
         Assert.True(await client.AuthenticateAsync());
         Assert.Equal("CereAuth", headers.Authorization.Scheme);
         Assert.NotEqual(token, headers.Authorization.Parameter);
         Assert.NotEmpty(await client.GetVoicesAsync());
+
+        // RefreshSessionAsync puts the new token on the next calls and the timer goes on refreshing.
+        token = headers.Authorization.Parameter;
+        await client.RefreshSessionAsync();
+        Assert.NotEqual(token, headers.Authorization.Parameter);
+        Assert.True(timer.Enabled);
+
+        // A timed refresh that fails (the password is refused now) is tried again a minute later.
+        await Assert.ThrowsAsync<DataProcessingException>(() => client.SignInAsync(ServicesCollection.Login, "wrong"));
+        timer.Interval = 50;
+        for (var i = 0; i < 50 && timer.Interval == 50; i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.True(timer.Enabled && timer.Interval == 60000, $"{timer.Enabled} {timer.Interval}");
     }
 
     [Fact]
@@ -105,10 +123,15 @@ public class UberduckClientTests
         var german = voices.Single(v => v.Category == "gmw" && v.Name == "de");
         Assert.Equal("de", german.LanguageCode);
         Assert.True(german.Created > 0 && german.LastUpdated >= german.Created);
-        Assert.Empty(await client.GetVoices(1));
+        Assert.Equal(5, german.Score);
+        Assert.Equal(new[] { "de", "male" }, german.Tags);
+        var scored = await client.GetVoices(3);
+        Assert.Equal(voices.Count - 3, scored.Count);
+        Assert.DoesNotContain(scored, v => v.Name == "en-US");
 
         var audio = await client.SynthesizeSpeechAsync(german, "guten Tag");
         Assert.True(audio.Length > 10000);
+        Assert.Equal(audio.Length, audio.Read(new byte[audio.Length]));
     }
 
     [Fact]
@@ -134,6 +157,13 @@ public class TtsClientTests
         Assert.Equal(refused.Message, (await Assert.ThrowsAsync<TtsException>(
             () => client.DownloadAudioAsync(new NamedItem { Name = "voice" }, "hello"))).Message);
     }
+
+    [Fact]
+    public void QueryStringSeparatesThePairs()
+    {
+        var query = new System.Collections.Generic.Dictionary<string, string> { { "voice", "Anna B" }, { "rate", "22050" } };
+        Assert.Equal("voice=Anna+B&rate=22050", QueryStringBuilder.ToQueryString(query));
+    }
 }
 
 public class SubscriptionTierTests
@@ -145,6 +175,8 @@ public class SubscriptionTierTests
         {
             Assert.Equal(tier, tier.GetTierCode().ParseTier());
         }
+        Assert.Equal("Twitch Prime", SubscriptionTier.Prime.GetTierLabel());
+        Assert.Equal("Tier 1", SubscriptionTier.Tier1.GetTierLabel());
         Assert.Equal("Tier 2", SubscriptionTier.Tier2.GetTierLabel());
         Assert.Equal("Tier 3", SubscriptionTier.Tier3.GetTierLabel());
     }
