@@ -9,7 +9,7 @@ public partial class VoiceManager
     {
         // The state is stored before the event fires, so handlers that read it see the new value.
         state = newState;
-        StateChanged2?.Invoke(this, state);
+        stateChangedHandler?.Invoke(this, state);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -20,7 +20,7 @@ public partial class VoiceManager
         // afterwards.
         SpeakingStarted?.Invoke(this, currentRequest);
         SetState(State.Speaking);
-        SetEvent(pausedSignal);
+        SetEvent(speakingSignal);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -30,7 +30,7 @@ public partial class VoiceManager
         SpeakingStopped?.Invoke(this, currentRequest);
         // Speaking ends in Paused or Waiting depending on IsIdle, never back in Speaking.
         SetState(IsIdle ? State.Paused : State.Waiting);
-        ResetEvent(pausedSignal);
+        ResetEvent(speakingSignal);
     }
 
     ~VoiceManager()
@@ -41,7 +41,7 @@ public partial class VoiceManager
     {
         get
         {
-            return voiceInfos.Values.Any(PredicateCache.Instance.IsEnabled);
+            return engines.Values.Any(PredicateCache.Instance.IsEnabled);
         }
     }
 

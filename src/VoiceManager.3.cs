@@ -92,7 +92,7 @@ public partial class VoiceManager
     /// </summary>
     public void Pause()
     {
-        resumeSignal.Set();
+        pausedSignal.Set();
         if (!IsPaused)
         {
             SetState(State.Paused);
@@ -105,11 +105,11 @@ public partial class VoiceManager
     /// </summary>
     public void Resume()
     {
-        if (!resumeSignal.IsSet)
+        if (!pausedSignal.IsSet)
         {
           return;
         }
-        resumeSignal.Reset();
+        pausedSignal.Reset();
         SetState(State.Waiting);
         resumedHandler?.Invoke(this, currentRequest);
     }
@@ -119,7 +119,7 @@ public partial class VoiceManager
     /// </summary>
     public void RefreshVoices()
     {
-        foreach (var pair in voiceInfos)
+        foreach (var pair in engines)
         {
             if (!pair.Value.IsIdle())
             {
@@ -130,7 +130,7 @@ public partial class VoiceManager
     
     private async void RunQueueAsync()
     {
-        await SubmitQueue(cancellation);
+        await ConsumeQueueAsync(cancellation);
     }
     
     /// <summary>
@@ -158,7 +158,7 @@ public partial class VoiceManager
     {
         var resultSpeaker = new PlaybackState();
 
-        var wasPaused = resumeSignal.IsSet;
+        var wasPaused = pausedSignal.IsSet;
         if (!wasPaused)
         {
             Pause();

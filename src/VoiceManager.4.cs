@@ -12,8 +12,8 @@ public partial class VoiceManager
 		AcapelaVoiceLoaderStateMachine stateMachine = default(AcapelaVoiceLoaderStateMachine);
 		stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
 		stateMachine.owner = this;
-		stateMachine.apiKey = login;
-		stateMachine.region = password;
+		stateMachine.login = login;
+		stateMachine.password = password;
 		stateMachine.state = -1;
 		stateMachine.builder.Start(ref stateMachine);
 		return stateMachine.builder.Task;
@@ -24,8 +24,8 @@ public partial class VoiceManager
 		AmazonVoiceLoaderStateMachine stateMachine = default(AmazonVoiceLoaderStateMachine);
 		stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
 		stateMachine.owner = this;
-		stateMachine.apiKey = accessKey;
-		stateMachine.region = secretKey;
+		stateMachine.accessKey = accessKey;
+		stateMachine.secretKey = secretKey;
 		stateMachine.state = -1;
 		stateMachine.builder.Start(ref stateMachine);
 		return stateMachine.builder.Task;
@@ -109,7 +109,7 @@ public partial class VoiceManager
 		}
 
 		/// <summary>
-		/// The key is the engine's, as voiceInfos is keyed: every voice of that engine matches.
+		/// The key is the engine's, as the engines are keyed: every voice of that engine matches.
 		/// </summary>
 		internal bool MatchesKey(VoiceProfile2 profile)
 		{
@@ -165,11 +165,11 @@ public partial class VoiceManager
 					TaskAwaiter<bool> availableAwaiter;
 					if (currentState != 0)
 					{
-						if (manager.voiceInfos.ContainsKey(Speaker.Enums.VoiceType.AcapelaCloud))
+						if (manager.engines.ContainsKey(Speaker.Enums.VoiceType.AcapelaCloud))
 						{
 							throw new UnknownVoiceException(Speaker.Enums.VoiceType.AcapelaCloud);
 						}
-						this.acapelaClient = new CloudSpeaker(this.apiKey, this.region);
+						this.acapelaClient = new CloudSpeaker(this.login, this.password);
 						availableAwaiter = this.acapelaClient.IsAvailableAsync().GetAwaiter();
 						if (!availableAwaiter.IsCompleted)
 						{
@@ -188,7 +188,7 @@ public partial class VoiceManager
 					availableAwaiter.GetResult();
 					this.acapelaClient.VoiceChanged += manager.OnSpeakingStarted;
 					this.acapelaClient.VoiceStopped += manager.OnSpeakingStopped;
-					manager.voiceInfos.Add(Speaker.Enums.VoiceType.AcapelaCloud, this.acapelaClient);
+					manager.engines.Add(Speaker.Enums.VoiceType.AcapelaCloud, this.acapelaClient);
 				}
 				try
 				{
@@ -216,7 +216,7 @@ public partial class VoiceManager
 				catch (Exception ex)
 				{
 					AcapelaVoiceLoaderStateMachine.LogError(ex, Module.o<string>(-642334665));
-					manager.voiceInfos.Remove(Speaker.Enums.VoiceType.AcapelaCloud);
+					manager.engines.Remove(Speaker.Enums.VoiceType.AcapelaCloud);
 					this.acapelaClient.VoiceChanged -= manager.OnSpeakingStarted;
 					this.acapelaClient.VoiceStopped -= manager.OnSpeakingStopped;
 					result = false;
@@ -256,9 +256,9 @@ public partial class VoiceManager
 
 		public VoiceManager owner;
 
-		public string apiKey;
+		public string login;
 
-		public string region;
+		public string password;
 
 		private CloudSpeaker acapelaClient;
 
@@ -280,14 +280,14 @@ public partial class VoiceManager
 			{
 				if (currentState != 0)
 				{
-					if (manager.voiceInfos.ContainsKey(Speaker.Enums.VoiceType.AmazonPolly))
+					if (manager.engines.ContainsKey(Speaker.Enums.VoiceType.AmazonPolly))
 					{
 						throw new UnknownVoiceException(Speaker.Enums.VoiceType.AmazonPolly);
 					}
-					this.pollyClient = new PollyVoiceProvider(this.apiKey, this.region);
+					this.pollyClient = new PollyVoiceProvider(this.accessKey, this.secretKey);
 					this.pollyClient.VoiceChanged += manager.OnSpeakingStarted;
 					this.pollyClient.VoiceStopped += manager.OnSpeakingStopped;
-					manager.voiceInfos.Add(Speaker.Enums.VoiceType.AmazonPolly, this.pollyClient);
+					manager.engines.Add(Speaker.Enums.VoiceType.AmazonPolly, this.pollyClient);
 				}
 				try
 				{
@@ -315,7 +315,7 @@ public partial class VoiceManager
 				catch (AmazonPollyException ex)
 				{
 					AmazonVoiceLoaderStateMachine.LogError(ex, Module.o<string>(1426063077));
-					manager.voiceInfos.Remove(Speaker.Enums.VoiceType.AmazonPolly);
+					manager.engines.Remove(Speaker.Enums.VoiceType.AmazonPolly);
 					this.pollyClient.VoiceChanged -= manager.OnSpeakingStarted;
 					this.pollyClient.VoiceStopped -= manager.OnSpeakingStopped;
 					result = false;
@@ -355,9 +355,9 @@ public partial class VoiceManager
 
 		public VoiceManager owner;
 
-		public string apiKey;
+		public string accessKey;
 
-		public string region;
+		public string secretKey;
 
 		private PollyVoiceProvider pollyClient;
 

@@ -8,7 +8,7 @@ public partial class VoiceManager
 {
 	public async Task<bool> ConnectCereVoiceAsync(string endpoint, string credential)
 	{
-		if (voiceInfos.ContainsKey(VoiceType.CereVoiceCloud))
+		if (engines.ContainsKey(VoiceType.CereVoiceCloud))
 		{
 			throw new UnknownVoiceException(VoiceType.CereVoiceCloud);
 		}
@@ -17,7 +17,7 @@ public partial class VoiceManager
 		await cloudClient.ValidateVoiceAsync();
 		cloudClient.VoiceChanged += OnSpeakingStarted;
 		cloudClient.VoiceStopped += OnSpeakingStopped;
-		voiceInfos.Add(VoiceType.CereVoiceCloud, cloudClient);
+		engines.Add(VoiceType.CereVoiceCloud, cloudClient);
 		try
 		{
 			await LoadVoiceProfilesAsync();
@@ -26,7 +26,7 @@ public partial class VoiceManager
 		catch (Exception ex)
 		{
 			Log.Error(ex, "CereVoiceCloudHeadless\n");
-			voiceInfos.Remove(VoiceType.CereVoiceCloud);
+			engines.Remove(VoiceType.CereVoiceCloud);
 			cloudClient.VoiceChanged -= OnSpeakingStarted;
 			cloudClient.VoiceStopped -= OnSpeakingStopped;
 		}
@@ -35,14 +35,14 @@ public partial class VoiceManager
 
 	public async Task<bool> ConnectGoogleAsync(string credential)
 	{
-		if (voiceInfos.ContainsKey(VoiceType.Google))
+		if (engines.ContainsKey(VoiceType.Google))
 		{
 			throw new UnknownVoiceException(VoiceType.Google);
 		}
 		GoogleSpeechEngine googleClient = new GoogleSpeechEngine(credential);
 		googleClient.VoiceChanged += OnSpeakingStarted;
 		googleClient.VoiceStopped += OnSpeakingStopped;
-		voiceInfos.Add(VoiceType.Google, googleClient);
+		engines.Add(VoiceType.Google, googleClient);
 		try
 		{
 			await LoadVoiceProfilesAsync();
@@ -53,7 +53,7 @@ public partial class VoiceManager
 			Log.Error("GoogleVoice Engine Init failed.\n");
 			Status status = ex.Status;
 			Log.Error(status.ToString());
-			voiceInfos.Remove(VoiceType.Google);
+			engines.Remove(VoiceType.Google);
 			googleClient.VoiceChanged -= OnSpeakingStarted;
 			googleClient.VoiceStopped -= OnSpeakingStopped;
 		}
@@ -62,7 +62,7 @@ public partial class VoiceManager
 
 	public async Task<bool> StartVoiceAsync(VoiceType voice)
 	{
-		if (voiceInfos.ContainsKey(voice))
+		if (engines.ContainsKey(voice))
 		{
 			throw new UnknownVoiceException(voice);
 		}
@@ -73,7 +73,7 @@ public partial class VoiceManager
 		SapiVoiceEngine sapiEngine = new SapiVoiceEngine();
 		sapiEngine.VoiceChanged += OnSpeakingStarted;
 		sapiEngine.VoiceStopped += OnSpeakingStopped;
-		voiceInfos.Add(voice, sapiEngine);
+		engines.Add(voice, sapiEngine);
 		await LoadVoiceProfilesAsync();
 		return true;
 	}

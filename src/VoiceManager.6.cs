@@ -7,7 +7,7 @@ public partial class VoiceManager
 {
     public async Task<bool> ConnectAzureAsync(string apiKey, string region)
     {
-        if (voiceInfos.ContainsKey(VoiceType.MicrosoftAzure))
+        if (engines.ContainsKey(VoiceType.MicrosoftAzure))
         {
             throw new UnknownVoiceException(VoiceType.MicrosoftAzure);
         }
@@ -15,7 +15,7 @@ public partial class VoiceManager
         AzureSpeaker azureSpeechClient = new AzureSpeaker(apiKey, region);
         azureSpeechClient.VoiceChanged += OnSpeakingStarted;
         azureSpeechClient.VoiceStopped += OnSpeakingStopped;
-        voiceInfos.Add(VoiceType.MicrosoftAzure, azureSpeechClient);
+        engines.Add(VoiceType.MicrosoftAzure, azureSpeechClient);
 
         try
         {
@@ -24,7 +24,7 @@ public partial class VoiceManager
         catch (Exception exception)
         {
             Log.Error(exception, Module.s<string>(-863330079));
-            voiceInfos.Remove(VoiceType.MicrosoftAzure);
+            engines.Remove(VoiceType.MicrosoftAzure);
             azureSpeechClient.VoiceChanged -= OnSpeakingStarted;
             azureSpeechClient.VoiceStopped -= OnSpeakingStopped;
             return false;
@@ -35,7 +35,7 @@ public partial class VoiceManager
 
     public async Task<bool> ConnectTtsMonsterAsync(string apiKey, string apiSecret)
     {
-        if (voiceInfos.ContainsKey(VoiceType.TtsMonster))
+        if (engines.ContainsKey(VoiceType.TtsMonster))
         {
             throw new UnknownVoiceException(VoiceType.TtsMonster);
         }
@@ -43,7 +43,7 @@ public partial class VoiceManager
         VoiceProvider ttsMonsterClient = new VoiceProvider(apiKey, apiSecret);
         ttsMonsterClient.VoiceChanged += OnSpeakingStarted;
         ttsMonsterClient.VoiceStopped += OnSpeakingStopped;
-        voiceInfos.Add(VoiceType.TtsMonster, ttsMonsterClient);
+        engines.Add(VoiceType.TtsMonster, ttsMonsterClient);
 
         try
         {
@@ -52,7 +52,7 @@ public partial class VoiceManager
         catch (Exception exception)
         {
             Log.Error(exception, Module.p<string>(-813577725));
-            voiceInfos.Remove(VoiceType.TtsMonster);
+            engines.Remove(VoiceType.TtsMonster);
             ttsMonsterClient.VoiceChanged -= OnSpeakingStarted;
             ttsMonsterClient.VoiceStopped -= OnSpeakingStopped;
             return false;
@@ -63,7 +63,7 @@ public partial class VoiceManager
 
     public async Task<bool> ConnectUberDuckAsync(string apiKey, string apiSecret, int timeout)
     {
-        if (voiceInfos.ContainsKey(VoiceType.UberDuck))
+        if (engines.ContainsKey(VoiceType.UberDuck))
         {
             throw new UnknownVoiceException(VoiceType.UberDuck);
         }
@@ -71,7 +71,7 @@ public partial class VoiceManager
         UberDuckClient uberDuckClient = new UberDuckClient(apiKey, apiSecret, timeout);
         uberDuckClient.VoiceChanged += OnSpeakingStarted;
         uberDuckClient.VoiceStopped += OnSpeakingStopped;
-        voiceInfos.Add(VoiceType.UberDuck, uberDuckClient);
+        engines.Add(VoiceType.UberDuck, uberDuckClient);
 
         try
         {
@@ -80,7 +80,7 @@ public partial class VoiceManager
         catch (Exception exception)
         {
             Log.Error(exception, Module.p<string>(-922603175));
-            voiceInfos.Remove(VoiceType.UberDuck);
+            engines.Remove(VoiceType.UberDuck);
             uberDuckClient.VoiceChanged -= OnSpeakingStarted;
             uberDuckClient.VoiceStopped -= OnSpeakingStopped;
             return false;

@@ -7,13 +7,13 @@ public partial class VoiceManager
 {
     public async Task<bool> AddWatsonVoiceAsync(string text)
     {
-        if (voiceInfos.ContainsKey(VoiceType.Watson)) throw new UnknownVoiceException(VoiceType.Watson);
+        if (engines.ContainsKey(VoiceType.Watson)) throw new UnknownVoiceException(VoiceType.Watson);
 
         WatsonSpeechEngine engine = new WatsonSpeechEngine(text);
         engine.VoiceChanged += OnSpeakingStarted;
         engine.VoiceStopped += OnSpeakingStopped;
 
-        voiceInfos.Add(VoiceType.Watson, engine);
+        engines.Add(VoiceType.Watson, engine);
 
         try
         {
@@ -23,7 +23,7 @@ public partial class VoiceManager
         {
             Log.Error(ex, nameof(AddWatsonVoiceAsync));
 
-            voiceInfos.Remove(VoiceType.Watson);
+            engines.Remove(VoiceType.Watson);
 
             engine.VoiceChanged -= OnSpeakingStarted;
             engine.VoiceStopped -= OnSpeakingStopped;
@@ -38,20 +38,20 @@ public partial class VoiceManager
     {
         voiceProfiles.Clear();
 
-        foreach (var items in voiceInfos)
+        foreach (var pair in engines)
         {
-            voiceProfiles.AddRange(await items.Value.GetVoicesAsync().ConfigureAwait(false));
+            voiceProfiles.AddRange(await pair.Value.GetVoicesAsync().ConfigureAwait(false));
         }
     }
 
     public async Task RemoveVoiceAsync(VoiceType voice)
     {
-        if (!voiceInfos.ContainsKey(voice))
+        if (!engines.ContainsKey(voice))
         {
             throw new ArgumentException(string.Format("No Speaker with type [{0}]", voice));
         }
 
-        voiceInfos.Remove(voice);
+        engines.Remove(voice);
         chosenVoices.Remove(voice);
 
         await LoadVoiceProfilesAsync();
@@ -67,11 +67,11 @@ public partial class VoiceManager
 
         currentRequest = args;
 
-        if (!voiceInfos.ContainsKey(args.Provider)) throw new ArgumentException(string.Format("[{0}] State is not valid", args.Provider));
+        if (!engines.ContainsKey(args.Provider)) throw new ArgumentException(string.Format("[{0}] State is not valid", args.Provider));
 
         try
         {
-            voiceInfos[args.Provider].Speak(args);
+            engines[args.Provider].Speak(args);
         }
         catch (Exception ex)
         {

@@ -7,15 +7,15 @@ public partial class VoiceManager
 {
     public async Task EnumerateVoicesAsync()
     {
-        foreach (var voiceInfo in voiceInfos)
+        foreach (var pair in engines)
         {
-            CloudSpeaker cloudSpeaker = voiceInfo.Value as CloudSpeaker;
+            CloudSpeaker cloudSpeaker = pair.Value as CloudSpeaker;
             if (cloudSpeaker != null)
             {
                 await cloudSpeaker.ConnectAsync();
                 continue;
             }
-            CloudVoiceSpeaker cloudVoiceSpeaker = voiceInfo.Value as CloudVoiceSpeaker;
+            CloudVoiceSpeaker cloudVoiceSpeaker = pair.Value as CloudVoiceSpeaker;
             if (cloudVoiceSpeaker != null)
                 await cloudVoiceSpeaker.InitializeAsync();
         }
@@ -24,11 +24,11 @@ public partial class VoiceManager
     }
 
     //Consumes the speech queue
-    private async Task SubmitQueue(CancellationTokenSource cancellation)
+    private async Task ConsumeQueueAsync(CancellationTokenSource cancellation)
     {
         while (true)
         {
-            if (!_dAmGwNZAA6woG3up1lL3YPQgKLF && !resumeSignal.IsSet && !_queue.IsEmpty)
+            if (!isBusy && !pausedSignal.IsSet && !_queue.IsEmpty)
             {
                 if (_queue.TryDequeue(out SpeechItem result))
                     await ProcessRequestAsync(result);

@@ -21,18 +21,18 @@ public partial class VoiceManager
 	private readonly CancellationTokenSource cancellation;
 	private SpeechItem? currentRequest;
 	private State state;
+	private readonly ManualResetEventSlim speakingSignal;
 	private readonly ManualResetEventSlim pausedSignal;
-	private readonly ManualResetEventSlim resumeSignal;
-	private readonly Dictionary<VoiceType, ISpeechEngine> voiceInfos = new();
+	private readonly Dictionary<VoiceType, ISpeechEngine> engines = new();
 	private readonly Dictionary<VoiceType, VoiceProfile2> chosenVoices = new();
-	private bool _dAmGwNZAA6woG3up1lL3YPQgKLF;
+	private bool isBusy;
 
 	private EventHandler<SpeechItem> SpeakingStarted;
 	private EventHandler<SpeechItem> SpeakingStopped;
 	private EventHandler<SpeechItem> pausedHandler;
 	private EventHandler<SpeechItem> resumedHandler;
 	private EventHandler<SpeechItem> submittedHandler;
-	private EventHandler<State> StateChanged2;
+	private EventHandler<State> stateChangedHandler;
 	private EventHandler<SpeechItem> InfoMessageEventHandler;
 	private EventHandler<SpeechItem> ErrorMessageEventHandler;
 
@@ -40,24 +40,24 @@ public partial class VoiceManager
 	/// <summary>
 	/// Both signals start unset, so a new manager reports neither paused nor idle.
 	/// </summary>
-	public bool IsPaused => pausedSignal.IsSet; 
-	public bool IsIdle => resumeSignal.IsSet; 
+	public bool IsPaused => speakingSignal.IsSet; 
+	public bool IsIdle => pausedSignal.IsSet; 
 
 	/// <summary>
-	/// ToList returns a snapshot, so changes to it never reach voiceInfos.
+	/// ToList returns a snapshot, so changes to it never reach the engines.
 	/// </summary>
-	public List<VoiceType> Voices => voiceInfos.Keys.ToList();
+	public List<VoiceType> Voices => engines.Keys.ToList();
 	
 	public VoiceManager()
 	{
 		random = new Random(DateTime.Now.Millisecond);
 		voiceProfiles = new List<VoiceProfile2>();
 		_queue = new System.Collections.Concurrent.ConcurrentQueue<SpeechItem>();
+		speakingSignal = new ManualResetEventSlim(false);
 		pausedSignal = new ManualResetEventSlim(false);
-		resumeSignal = new ManualResetEventSlim(false);
 		cancellation = new CancellationTokenSource();
 		// The worker starts here, before any voice is selected, so it runs from construction with
-		// an empty voiceInfos.
+		// no engines.
 		worker = new Thread(RunQueueAsync);
 		worker.Start();
 	}
@@ -94,14 +94,14 @@ public partial class VoiceManager
 
 	public event EventHandler<State> StateChanged
 	{
-		add => StateChanged2 += value;
-		remove => StateChanged2 -= value;
+		add => stateChangedHandler += value;
+		remove => stateChangedHandler -= value;
 	}
 
 	public async Task<bool> SelectVoiceAsync(VoiceType voiceType)
 	{
 		// An existing entry is kept. A duplicate returns false, the same result as an engine that can't be made.
-		if (voiceInfos.ContainsKey(voiceType))
+		if (engines.ContainsKey(voiceType))
 		{
 			Log.Information("Already have this voice: "+ voiceType.ToString());
 			return false;
