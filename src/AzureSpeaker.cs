@@ -64,18 +64,18 @@ internal class AzureSpeaker : VoicePlayer
     /// <returns></returns>
     internal async Task SpeakAsync(SpeechItem req)
     {
-        var s = req.VoiceSource as VoiceInfo;
+        var voice = req.VoiceSource as VoiceInfo;
 
         var speechConfig = SpeechConfig.FromSubscription(SubscriptionKey, Region);
 
         // https://docs.microsoft.com/en-us/dotnet/api/microsoft.cognitiveservices.speech.speechsynthesisoutputformat
         speechConfig.SetSpeechSynthesisOutputFormat(SpeechSynthesisOutputFormat.Riff48Khz16BitMonoPcm); // 48Khz 16bit mono
-        speechConfig.SpeechSynthesisVoiceName = s.Name;
+        speechConfig.SpeechSynthesisVoiceName = voice.Name;
 
         using var synthesizer = new SpeechSynthesizer(speechConfig, null);
 
         var text = StringExtensions.NormalizeCommand(req.Text);
-        var xmlRate = new List<string>();
+        var prosody = new List<string>();
         var prosodyRateCalculation = (1 - req.Rate) * 5 * -1;
         if (prosodyRateCalculation != 0)
         {
@@ -83,7 +83,7 @@ internal class AzureSpeaker : VoicePlayer
                 prosodyRateCalculation = -50;
             if (prosodyRateCalculation > 100)
                 prosodyRateCalculation = 100;
-            xmlRate.Add($"rate='{prosodyRateCalculation.ToString()}%'");
+            prosody.Add($"rate='{prosodyRateCalculation.ToString()}%'");
         }
 
         var pitch = req.Pitch * 5;
@@ -93,15 +93,15 @@ internal class AzureSpeaker : VoicePlayer
                 pitch = -50;
             if (pitch > 50)
                 pitch = 50;
-            xmlRate.Add($"pitch='{pitch.ToString()}Hz'");
+            prosody.Add($"pitch='{pitch.ToString()}Hz'");
         }
 
         var xml = new StringBuilder();
-        xml.Append($"<speak version='1.0' xmlns='http://www.w3.org/2001/10/synthesis' xml:lang='{s.Locale}'>");
-        xml.Append($"<voice name='{s.ShortName}'>");
-        if (xmlRate.Count > 0)
+        xml.Append($"<speak version='1.0' xmlns='http://www.w3.org/2001/10/synthesis' xml:lang='{voice.Locale}'>");
+        xml.Append($"<voice name='{voice.ShortName}'>");
+        if (prosody.Count > 0)
         {
-            var r = string.Join(" ", xmlRate);
+            var r = string.Join(" ", prosody);
             xml.Append($"<prosody {r}>");
             xml.Append(text);
             xml.Append($"</prosody>");
@@ -150,7 +150,7 @@ internal class AzureSpeaker : VoicePlayer
         else if (result.Reason == ResultReason.Canceled)
         {
             SpeechSynthesisCancellationDetails cancellation = SpeechSynthesisCancellationDetails.FromResult(result);
-            Log.Debug("CANCELED: " + req.VoiceName + "." + s.ShortName);
+            Log.Debug("CANCELED: " + req.VoiceName + "." + voice.ShortName);
             Log.Debug("CANCELED: Reason=" + cancellation.ErrorDetails);
             Log.Debug(string.Format("CANCELED: ErrorCode={0}", cancellation.ErrorCode));
             throw new SpeakerException(string.Format("Could not get voice {0} @ {1}, Reason: {2}", req.VoiceName, VoiceType.MicrosoftAzure, cancellation.ErrorDetails));

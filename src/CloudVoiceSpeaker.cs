@@ -23,8 +23,7 @@ internal class CloudVoiceSpeaker : VoicePlayer
   return Run();
   async System.Threading.Tasks.Task<bool> Run()
   {
-   bool authTokenCreated = await _client.SignInAsync(_clientId, _secretKey);
-   return authTokenCreated;
+   return await _client.SignInAsync(_clientId, _secretKey);
   }
  }
  public Task InitializeAsync()
@@ -37,10 +36,10 @@ internal class CloudVoiceSpeaker : VoicePlayer
  }
  public async override System.Threading.Tasks.Task<List<VoiceProfile2>> GetVoicesAsync()
  {
-  var _ScrapedResult = await _client.GetVoicesAsync().ConfigureAwait(false);
-  var _ConvertedResult = new List<VoiceProfile2>();
-  _ConvertedResult.AddRange(_ScrapedResult.Select(_ScrapedVoice => new VoiceProfile2(_ScrapedVoice)).OrderBy(_ScrapedVoice => _ScrapedVoice.VoiceName));
-  return _ConvertedResult;
+  var voices = await _client.GetVoicesAsync().ConfigureAwait(false);
+  var profiles = new List<VoiceProfile2>();
+  profiles.AddRange(voices.Select(voice => new VoiceProfile2(voice)).OrderBy(profile => profile.VoiceName));
+  return profiles;
  }
  public override void Speak(SpeechItem parameters)
  {

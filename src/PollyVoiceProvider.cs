@@ -120,14 +120,14 @@ internal class PollyVoiceProvider : VoicePlayer
             response.AudioStream.Dispose();
 
             var sound = memStream.ToArray();
-            var waveInBuffer = new WaveFormat(16000, 16, 1);
-            var waveProvider = new BufferedWaveProvider(waveInBuffer);
+            var waveFormat = new WaveFormat(16000, 16, 1);
+            var waveProvider = new BufferedWaveProvider(waveFormat);
             waveProvider.BufferLength = sound.Length;
             waveProvider.ReadFully = false;
 
             waveProvider.AddSamples(sound, 0, (int)memStream.Length);
 
-            value.AudioFormat = waveInBuffer;
+            value.AudioFormat = waveFormat;
             value.AudioData = sound;
 
             StartPlayback(waveProvider, Speaker.Enums.VoiceType.AmazonPolly, value.ParentId, value.Volume);

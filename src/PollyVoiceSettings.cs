@@ -3,14 +3,14 @@ public class PollyVoiceSettings
     public Amazon.Polly.Model.Voice SelectedVoice;
     public Amazon.Polly.Engine VoiceEngine;
 
-    public PollyVoiceSettings(Amazon.Polly.Model.Voice v, string s)
+    public PollyVoiceSettings(Amazon.Polly.Model.Voice voice, string engine)
     {
-        SelectedVoice = v;
-        VoiceEngine = ParseEngine(s);
+        SelectedVoice = voice;
+        VoiceEngine = ParseEngine(engine);
     }
 
-    internal static Amazon.Polly.Engine ParseEngine(string s)
+    internal static Amazon.Polly.Engine ParseEngine(string engine)
     {
-        return Amazon.Polly.Engine.FindValue(s);
+        return Amazon.Polly.Engine.FindValue(engine);
     }
 }

@@ -28,50 +28,50 @@ internal class SapiVoiceEngine : VoicePlayer
     public async override Task<List<VoiceProfile2>> GetVoicesAsync()
     {
         List<VoiceProfile2> list = new List<VoiceProfile2>();
-        IOrderedEnumerable<VoiceProfile2> collection = from _ in _installedVoices.Where((InstalledVoice _) => _.Enabled).Where((InstalledVoice _) => _.VoiceInfo.Culture != null).Where((InstalledVoice _) => !_.VoiceInfo.Name.StartsWith("MSTTS_")).Select((InstalledVoice _) => new VoiceProfile2(_.VoiceInfo))
-                                                       orderby _.VoiceName
-                                                       select _;
+        IOrderedEnumerable<VoiceProfile2> collection = from profile in _installedVoices.Where((InstalledVoice voice) => voice.Enabled).Where((InstalledVoice voice) => voice.VoiceInfo.Culture != null).Where((InstalledVoice voice) => !voice.VoiceInfo.Name.StartsWith("MSTTS_")).Select((InstalledVoice voice) => new VoiceProfile2(voice.VoiceInfo))
+                                                       orderby profile.VoiceName
+                                                       select profile;
         list.AddRange(collection);
         return list;
     }
 
-    public override void Speak(SpeechItem s)
+    public override void Speak(SpeechItem item)
     {
-        InstalledVoice installedVoice = _installedVoices.First((InstalledVoice x) => string.Equals(x.VoiceInfo.Name, s.VoiceName, StringComparison.OrdinalIgnoreCase));
+        InstalledVoice installedVoice = _installedVoices.First((InstalledVoice x) => string.Equals(x.VoiceInfo.Name, item.VoiceName, StringComparison.OrdinalIgnoreCase));
         try
         {
             _synthesizer.SelectVoice(installedVoice.VoiceInfo.Name);
         }
         catch (Exception)
         {
-            throw new ArgumentOutOfRangeException("Voice loaded from set is not installed, loadFromSetWithIds(): " + s.VoiceName);
+            throw new ArgumentOutOfRangeException("Voice loaded from set is not installed, loadFromSetWithIds(): " + item.VoiceName);
         }
-        _synthesizer.Rate = (int)s.Rate;
+        _synthesizer.Rate = (int)item.Rate;
         _synthesizer.Volume = 100;
-        string text = StringExtensions.NormalizeCommand(s.Text);
+        string text = StringExtensions.NormalizeCommand(item.Text);
         StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.Append($"<speak version=\"1.0\" xml:lang=\"{installedVoice.VoiceInfo.Culture}\">");
         stringBuilder.Append("<voice name=\"" + installedVoice.VoiceInfo.Name + "\">");
         stringBuilder.Append(text);
         stringBuilder.Append("</voice>");
         stringBuilder.Append("</speak>");
-        s.Priority = s.Text.Length;
-        s.Ssml = stringBuilder.ToString();
-        s.Retries = stringBuilder.Length;
+        item.Priority = item.Text.Length;
+        item.Ssml = stringBuilder.ToString();
+        item.Retries = stringBuilder.Length;
         using (MemoryStream memoryStream = new MemoryStream())
         {
             _synthesizer.SetOutputToAudioStream(memoryStream, new SpeechAudioFormatInfo(44100, AudioBitsPerSample.Sixteen, AudioChannel.Stereo));
             _synthesizer.SpeakSsml(stringBuilder.ToString());
             memoryStream.Seek(0L, SeekOrigin.Begin);
             WaveFormat waveFormat = new WaveFormat(44100, 16, 2);
-            s.AudioFormat = waveFormat;
+            item.AudioFormat = waveFormat;
             BufferedWaveProvider bufferedWaveProvider = new BufferedWaveProvider(waveFormat);
             byte[] array = memoryStream.ToArray();
             bufferedWaveProvider.BufferLength = array.Length;
             bufferedWaveProvider.ReadFully = false;
-            s.AudioData = array;
+            item.AudioData = array;
             bufferedWaveProvider.AddSamples(array, 0, array.Length);
-            StartPlayback(bufferedWaveProvider, VoiceType.SAPI5, s.ParentId, s.Volume);
+            StartPlayback(bufferedWaveProvider, VoiceType.SAPI5, item.ParentId, item.Volume);
         }
     }
 }

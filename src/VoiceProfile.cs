@@ -48,9 +48,9 @@ public class VoiceProfile
         }
     }
 
-    public VoiceProfile(VoiceProfile2 b, double volume = 1.0, double rate = 1.0, double pitch = 1.0)
+    public VoiceProfile(VoiceProfile2 voice, double volume = 1.0, double rate = 1.0, double pitch = 1.0)
     {
-        voice = b;
+        this.voice = voice;
         Volume = volume;
         Rate = rate;
         Pitch = pitch;

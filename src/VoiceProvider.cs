@@ -29,47 +29,47 @@ internal class VoiceProvider : VoicePlayer
     public override async Task<List<VoiceProfile2>> GetVoicesAsync()
     {
         _voices = await _client.GetVoicesAsync().ConfigureAwait(false);
-        var id = new List<VoiceProfile2>();
+        var profiles = new List<VoiceProfile2>();
 
-        id.AddRange(_voices.Select(b => new VoiceProfile2(b))
-            .OrderBy(b => b.VoiceName));
+        profiles.AddRange(_voices.Select(voice => new VoiceProfile2(voice))
+            .OrderBy(profile => profile.VoiceName));
 
-        return id;
+        return profiles;
     }
 
     /// <summary>
     /// Synthesize and play the item
     /// </summary>
-    public override void Speak(SpeechItem b)
+    public override void Speak(SpeechItem item)
     {
-        SynthesizeAsync(b).Wait();
+        SynthesizeAsync(item).Wait();
     }
 
-    internal async Task SynthesizeAsync(SpeechItem b)
+    internal async Task SynthesizeAsync(SpeechItem item)
     {
-        var by = b.VoiceSource as TtsMonsterVoice;
+        var voice = item.VoiceSource as TtsMonsterVoice;
 
-        b.Priority = b.Text.Length;
+        item.Priority = item.Text.Length;
 
-        var stream = await _client.DownloadAudioAsync(by, b.Text);
+        var stream = await _client.DownloadAudioAsync(voice, item.Text);
 
-        var @is = stream.ToArray();
+        var audio = stream.ToArray();
 
-        var id = new WaveFormat(32000, 16, 1);
-        var @in = new BufferedWaveProvider(id)
+        var format = new WaveFormat(32000, 16, 1);
+        var provider = new BufferedWaveProvider(format)
         {
-            BufferLength = @is.Length,
+            BufferLength = audio.Length,
             ReadFully = false
         };
 
-        @in.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
+        provider.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
 
-        b.AudioFormat = id;
+        item.AudioFormat = format;
 
         stream.Dispose();
 
-        b.AudioData = @is;
+        item.AudioData = audio;
 
-        StartPlayback(@in, VoiceType.TtsMonster, b.ParentId, b.Volume);
+        StartPlayback(provider, VoiceType.TtsMonster, item.ParentId, item.Volume);
     }
 }
