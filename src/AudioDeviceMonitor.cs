@@ -8,8 +8,8 @@ using System.Runtime.CompilerServices;
 public class AudioDeviceMonitor : IMMNotificationClient
 {
   private readonly MMDeviceEnumerator _enumerator;
-  private readonly ICollection<TaggedIdentifier> _captureDevices = (ICollection<TaggedIdentifier>) new List<TaggedIdentifier>();
-  private readonly ICollection<TaggedIdentifier> _renderDevices = (ICollection<TaggedIdentifier>) new List<TaggedIdentifier>();
+  private readonly ICollection<TaggedIdentifier> _captureDevices = new List<TaggedIdentifier>();
+  private readonly ICollection<TaggedIdentifier> _renderDevices = new List<TaggedIdentifier>();
 
   public ICollection<TaggedIdentifier> CaptureDevices => this._captureDevices;
 
@@ -35,7 +35,7 @@ public class AudioDeviceMonitor : IMMNotificationClient
   {
     this._enumerator = new MMDeviceEnumerator();
     this.RefreshDevices();
-    this._enumerator.RegisterEndpointNotificationCallback((IMMNotificationClient) this);
+    this._enumerator.RegisterEndpointNotificationCallback(this);
   }
 
   public void RefreshDevices()
@@ -51,7 +51,7 @@ public class AudioDeviceMonitor : IMMNotificationClient
     this._captureDevices.Add(new TaggedIdentifier()
     {
       Label = Module.s<string>(-105978339),
-      Identifier = new Guid?(Guid.Empty),
+      Identifier = Guid.Empty,
       IsSuffixSuppressed = true
     });
     foreach (MMDevice endpoint in this._enumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.All))
@@ -62,7 +62,7 @@ public class AudioDeviceMonitor : IMMNotificationClient
         TaggedIdentifier coreAudioDevice = new TaggedIdentifier()
         {
           Label = endpoint.FriendlyName,
-          Identifier = new Guid?(result),
+          Identifier = result,
           IsSuffixSuppressed = endpoint.State == DeviceState.Active
         };
         this._captureDevices.Add(coreAudioDevice);
@@ -80,7 +80,7 @@ public class AudioDeviceMonitor : IMMNotificationClient
     this._renderDevices.Add(new TaggedIdentifier()
     {
       Label = Module.r<string>(-991010844),
-      Identifier = new Guid?(Guid.Empty),
+      Identifier = Guid.Empty,
       IsSuffixSuppressed = true
     });
     foreach (MMDevice endpoint in this._enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.All))
@@ -91,7 +91,7 @@ public class AudioDeviceMonitor : IMMNotificationClient
         TaggedIdentifier coreAudioDevice = new TaggedIdentifier()
         {
           Label = endpoint.FriendlyName,
-          Identifier = new Guid?(result),
+          Identifier = result,
           IsSuffixSuppressed = endpoint.State == DeviceState.Active
         };
         this._renderDevices.Add(coreAudioDevice);
@@ -109,32 +109,22 @@ public class AudioDeviceMonitor : IMMNotificationClient
     TaggedIdentifier coreAudioDevice = new TaggedIdentifier()
     {
       Label = device.FriendlyName,
-      Identifier = new Guid?(result),
+      Identifier = result,
       IsSuffixSuppressed = device.State == DeviceState.Active
     };
     if (device.DataFlow == DataFlow.Render)
     {
       this._renderDevices.Add(coreAudioDevice);
-      EventHandler<TaggedIdentifier> renderDeviceAdded = this.RenderDeviceAdded;
-      if (renderDeviceAdded != null)
-        renderDeviceAdded((object) this, coreAudioDevice);
-      EventHandler devicesChanged = this.DevicesChanged;
-      if (devicesChanged == null)
-        return;
-      devicesChanged((object) this, EventArgs.Empty);
+      this.RenderDeviceAdded?.Invoke(this, coreAudioDevice);
+      this.DevicesChanged?.Invoke(this, EventArgs.Empty);
     }
     else
     {
       if (device.DataFlow != DataFlow.Capture)
         return;
       this._captureDevices.Add(coreAudioDevice);
-      EventHandler<TaggedIdentifier> captureDeviceAdded = this.CaptureDeviceAdded;
-      if (captureDeviceAdded != null)
-        captureDeviceAdded((object) this, coreAudioDevice);
-      EventHandler enumerationChanged = this.EnumerationChanged;
-      if (enumerationChanged == null)
-        return;
-      enumerationChanged((object) this, EventArgs.Empty);
+      this.CaptureDeviceAdded?.Invoke(this, coreAudioDevice);
+      this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
     }
   }
 
@@ -144,33 +134,23 @@ public class AudioDeviceMonitor : IMMNotificationClient
     Guid deviceGuid = Guid.Parse(device.ID.Split('.')[4]);
     if (device.DataFlow == DataFlow.Render)
     {
-      TaggedIdentifier coreAudioDevice = this._renderDevices.FirstOrDefault<TaggedIdentifier>((Func<TaggedIdentifier, bool>) (e => e.Identifier == deviceGuid));
+      TaggedIdentifier coreAudioDevice = this._renderDevices.FirstOrDefault<TaggedIdentifier>(e => e.Identifier == deviceGuid);
       if (coreAudioDevice == null)
         return;
       this._renderDevices.Remove(coreAudioDevice);
-      EventHandler<TaggedIdentifier> renderDeviceRemoved = this.RenderDeviceRemoved;
-      if (renderDeviceRemoved != null)
-        renderDeviceRemoved((object) this, coreAudioDevice);
-      EventHandler devicesChanged = this.DevicesChanged;
-      if (devicesChanged == null)
-        return;
-      devicesChanged((object) this, EventArgs.Empty);
+      this.RenderDeviceRemoved?.Invoke(this, coreAudioDevice);
+      this.DevicesChanged?.Invoke(this, EventArgs.Empty);
     }
     else
     {
       if (device.DataFlow != DataFlow.Capture)
         return;
-      TaggedIdentifier coreAudioDevice = this._captureDevices.FirstOrDefault<TaggedIdentifier>((Func<TaggedIdentifier, bool>) (e => e.Identifier == deviceGuid));
+      TaggedIdentifier coreAudioDevice = this._captureDevices.FirstOrDefault<TaggedIdentifier>(e => e.Identifier == deviceGuid);
       if (coreAudioDevice == null)
         return;
       this._captureDevices.Remove(coreAudioDevice);
-      EventHandler<TaggedIdentifier> captureDeviceRemoved = this.CaptureDeviceRemoved;
-      if (captureDeviceRemoved != null)
-        captureDeviceRemoved((object) this, coreAudioDevice);
-      EventHandler enumerationChanged = this.EnumerationChanged;
-      if (enumerationChanged == null)
-        return;
-      enumerationChanged((object) this, EventArgs.Empty);
+      this.CaptureDeviceRemoved?.Invoke(this, coreAudioDevice);
+      this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
     }
   }
 
@@ -180,61 +160,47 @@ public class AudioDeviceMonitor : IMMNotificationClient
     Guid deviceGuid = Guid.Parse(device.ID.Split('.')[4]);
     if (device.DataFlow == DataFlow.Render)
     {
-      TaggedIdentifier coreAudioDevice1 = this._renderDevices.FirstOrDefault<TaggedIdentifier>((Func<TaggedIdentifier, bool>) (e => e.Identifier == deviceGuid));
-      if (coreAudioDevice1 == null)
+      TaggedIdentifier coreAudioDevice = this._renderDevices.FirstOrDefault<TaggedIdentifier>(e => e.Identifier == deviceGuid);
+      if (coreAudioDevice == null)
       {
-        TaggedIdentifier coreAudioDevice2 = new TaggedIdentifier()
+        TaggedIdentifier newDevice = new TaggedIdentifier()
         {
           Label = device.FriendlyName,
-          Identifier = new Guid?(deviceGuid),
+          Identifier = deviceGuid,
           IsSuffixSuppressed = device.State == DeviceState.Active
         };
-        this._renderDevices.Add(coreAudioDevice2);
-        EventHandler<TaggedIdentifier> renderDeviceAdded = this.RenderDeviceAdded;
-        if (renderDeviceAdded != null)
-          renderDeviceAdded((object) this, coreAudioDevice2);
+        this._renderDevices.Add(newDevice);
+        this.RenderDeviceAdded?.Invoke(this, newDevice);
       }
       else
       {
-        coreAudioDevice1.IsSuffixSuppressed = newState == DeviceState.Active;
-        EventHandler<TaggedIdentifier> deviceStateChanged = this.RenderDeviceStateChanged;
-        if (deviceStateChanged != null)
-          deviceStateChanged((object) this, coreAudioDevice1);
+        coreAudioDevice.IsSuffixSuppressed = newState == DeviceState.Active;
+        this.RenderDeviceStateChanged?.Invoke(this, coreAudioDevice);
       }
-      EventHandler devicesChanged = this.DevicesChanged;
-      if (devicesChanged == null)
-        return;
-      devicesChanged((object) this, EventArgs.Empty);
+      this.DevicesChanged?.Invoke(this, EventArgs.Empty);
     }
     else
     {
       if (device.DataFlow != DataFlow.Capture)
         return;
-      TaggedIdentifier coreAudioDevice3 = this._captureDevices.FirstOrDefault<TaggedIdentifier>((Func<TaggedIdentifier, bool>) (e => e.Identifier == deviceGuid));
-      if (coreAudioDevice3 == null)
+      TaggedIdentifier coreAudioDevice = this._captureDevices.FirstOrDefault<TaggedIdentifier>(e => e.Identifier == deviceGuid);
+      if (coreAudioDevice == null)
       {
-        TaggedIdentifier coreAudioDevice4 = new TaggedIdentifier()
+        TaggedIdentifier newDevice = new TaggedIdentifier()
         {
           Label = device.FriendlyName,
-          Identifier = new Guid?(deviceGuid),
+          Identifier = deviceGuid,
           IsSuffixSuppressed = device.State == DeviceState.Active
         };
-        this._captureDevices.Add(coreAudioDevice4);
-        EventHandler<TaggedIdentifier> captureDeviceAdded = this.CaptureDeviceAdded;
-        if (captureDeviceAdded != null)
-          captureDeviceAdded((object) this, coreAudioDevice4);
+        this._captureDevices.Add(newDevice);
+        this.CaptureDeviceAdded?.Invoke(this, newDevice);
       }
       else
       {
-        coreAudioDevice3.IsSuffixSuppressed = newState == DeviceState.Active;
-        EventHandler<TaggedIdentifier> captureDeviceStateChanged = this.CaptureDeviceStateChanged;
-        if (captureDeviceStateChanged != null)
-          captureDeviceStateChanged((object) this, coreAudioDevice3);
+        coreAudioDevice.IsSuffixSuppressed = newState == DeviceState.Active;
+        this.CaptureDeviceStateChanged?.Invoke(this, coreAudioDevice);
       }
-      EventHandler enumerationChanged = this.EnumerationChanged;
-      if (enumerationChanged == null)
-        return;
-      enumerationChanged((object) this, EventArgs.Empty);
+      this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
     }
   }
 

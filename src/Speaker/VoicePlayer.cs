@@ -15,7 +15,6 @@ namespace Speaker
 
         public abstract void Speak(SpeechItem item);
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsIdle()
         {
             return idleSignal.IsSet;
