@@ -11,9 +11,6 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using WebSocketSharp;
-using EventType = SocketPacketType;
-using PacketType = EnginePacketType;
-using ProtocolHelper = JsonHelper;
 
 
 /// <summary>
@@ -42,9 +39,9 @@ public class SocketClient
 
     #region Client Properties
     /// <summary>
-    /// StreamLabs API Token.
+    /// The path and query appended to ServerUrl.
     /// </summary>
-    private string _streamLabsToken;
+    private string _endpointPath;
 
     /// <summary>
     /// Gets the endpoint with socket token.
@@ -52,7 +49,7 @@ public class SocketClient
     private string Endpoint
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ServerUrl + _streamLabsToken;
+        get => ServerUrl + _endpointPath;
     }
 
     /// <summary>
@@ -121,18 +118,18 @@ public class SocketClient
     public event EventHandler<ItemReceivedArgs> ItemReceived;
 
     /// <summary>
-    /// Event fires when an acknowledgement is received.
+    /// Event fires when a follow is received.
     /// </summary>
     public event EventHandler<AckReceivedArgs> AckReceived;
     #endregion
 
     #region Client methods
     /// <summary>
-    /// Sets the socket token.
+    /// Sets the path and query appended to ServerUrl.
     /// </summary>
-    /// <param name="streamLabsToken">Token string.</param>
-    public void SetEndpointPath(string streamLabsToken) =>
-    _streamLabsToken = streamLabsToken;
+    /// <param name="endpointPath">Path and query, with the token.</param>
+    public void SetEndpointPath(string endpointPath) =>
+    _endpointPath = endpointPath;
 
     private async void OnPingTimerElapsed(object stateInfo, System.Timers.ElapsedEventArgs e)
     {
@@ -164,7 +161,7 @@ public class SocketClient
                 _socket = new WebSocketSharp.WebSocket( Endpoint );
                 _socket.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
                 _socket.OnOpen += Socket_OnOpen;
-                _socket.OnClose += EventBase_SocketClose;
+                _socket.OnClose += Socket_OnClose;
                 _socket.OnError += Socket_OnError;
                 _socket.OnMessage += Socket_OnMessage;
                 _socket.Connect();
@@ -183,7 +180,7 @@ public class SocketClient
 
                 if (_pingTimer != null)
                 {
-                    _pingTimer.Elapsed -= new System.Timers.ElapsedEventHandler(OnPingTimerElapsed);
+                    _pingTimer.Elapsed -= OnPingTimerElapsed;
                     _pingTimer.Stop();
                     _pingTimer = null;
                 }
@@ -229,7 +226,7 @@ public class SocketClient
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void EventBase_SocketClose(object sender, CloseEventArgs e)
+    private void Socket_OnClose(object sender, CloseEventArgs e)
     {
         if(_pingTimer != null)
         {
@@ -241,7 +238,7 @@ public class SocketClient
         SocketEventChannel.Writer.Complete();
 
         _socket.OnOpen -= Socket_OnOpen;
-        _socket.OnClose -= EventBase_SocketClose;
+        _socket.OnClose -= Socket_OnClose;
         _socket.OnError -= Socket_OnError;
         _socket.OnMessage -= Socket_OnMessage;
         _socket = null;
@@ -265,13 +262,13 @@ public class SocketClient
 
     private void Socket_OnMessage(object sender, MessageEventArgs e)
     {
-        string d = string.Empty;
+        string text = string.Empty;
         if ( e.IsText )
-            d = e.Data;
+            text = e.Data;
         else if ( e.IsBinary )
-            d = Encoding.UTF8.GetString(e.RawData);
+            text = Encoding.UTF8.GetString(e.RawData);
 
-        string[] packets = d.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        string[] packets = text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         for ( int i = 0; i < packets.Length; i++ )
         {
             var packet = packets[ i ];
@@ -288,7 +285,7 @@ public class SocketClient
     #endregion
 
     /// <summary>
-    /// Queues a text message.
+    /// Queues a packet to be handled as if it had been received.
     /// </summary>
     /// <param name="data">Message data.</param>
     public void EnqueueMessage(string data) => 
@@ -350,39 +347,37 @@ public class SocketClient
     /// <param name="message">Packet data.</param>
     public async Task ProcessMessageAsync(string message)
     {
-        PacketType packetType = (PacketType)Convert.ToInt32(message.Substring(0, 1));
+        EnginePacketType packetType = (EnginePacketType)Convert.ToInt32(message.Substring(0, 1));
         switch ( packetType )
         {
-            // CONNECT
-            case PacketType.Open:
-                string handshake = message.Substring(1);
-                JObject json = JObject.Parse(handshake);
+            // OPEN
+            case EnginePacketType.Open:
+                JObject json = JObject.Parse(message.Substring(1));
                 _pingTimer = new System.Timers.Timer();
-                _pingTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnPingTimerElapsed);
-                int? interval = json?.SelectToken("pingInterval")?.Value<int>();
-                _pingTimer.Interval = interval ?? 25000;
+                _pingTimer.Elapsed += OnPingTimerElapsed;
+                _pingTimer.Interval = json?.SelectToken("pingInterval")?.Value<int>() ?? 25000;
                 _pingTimer.Start();
                 break;
             // MESSAGE
-            case PacketType.Message:
-                EventType eventType = (EventType)Convert.ToInt32( message.Substring( 1, 1 ) );
+            case EnginePacketType.Message:
+                SocketPacketType eventType = (SocketPacketType)Convert.ToInt32( message.Substring( 1, 1 ) );
                 switch ( eventType )
                 {
-                    case EventType.Connected:
+                    case SocketPacketType.Connected:
                         Connected?.Invoke(this, "1000");
                         break;
-                    case EventType.Disconnected:
+                    case SocketPacketType.Disconnected:
                         Disconnect();
                         break;
                     // EVENTS ONLY
-                    case EventType.Event:
+                    case SocketPacketType.Event:
                         string messageData = message.Substring(2);
                         RawEventReceived?.Invoke(this, messageData);
 
                         JArray packet = JArray.Parse(messageData);
                         JToken nameToken = packet[0];
                         JToken bodyToken = packet[1];
-                        if (ProtocolHelper.IsNullOrEmpty(nameToken))
+                        if (JsonHelper.IsNullOrEmpty(nameToken))
                             break;
 
                         string eventName = nameToken.Value<string>().ToLowerInvariant();
@@ -392,12 +387,12 @@ public class SocketClient
                             break;
                         }
 
-                        if (ProtocolHelper.IsNullOrEmpty(bodyToken))
+                        if (JsonHelper.IsNullOrEmpty(bodyToken))
                             break;
 
                         JToken typeToken = bodyToken["type"];
                         JToken dataToken = bodyToken["message"];
-                        if (ProtocolHelper.IsNullOrEmpty(typeToken))
+                        if (JsonHelper.IsNullOrEmpty(typeToken))
                             break;
 
                         JToken forToken = bodyToken["for"];

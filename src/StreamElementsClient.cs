@@ -104,21 +104,21 @@ public partial class StreamElementsClient
 		await EmitAsync("authenticate", payload, false);
 	}
 
-	private async Task EmitAsync(string eventName, JObject payload, bool useAck = true)
+	private async Task EmitAsync(string eventName, JObject payload, bool logText = true)
 	{
-		await SendAsync(string.Concat("42[\"", eventName, "\",", payload.ToString(Formatting.None), "]"), useAck);
+		await SendAsync(string.Concat("42[\"", eventName, "\",", payload.ToString(Formatting.None), "]"), logText);
 	}
 
-	public async Task SendAsync(string text, bool waitForLock = true)
+	public async Task SendAsync(string text, bool logText = true)
 	{
 		if (!IsConnected)
 		{
-			string logged = waitForLock ? text : "[redacted]";
-			Log.Error<string>("Unable to send - not connected: " + logged, logged);
+			string logged = logText ? text : "[redacted]";
+			Log.Error("Unable to send - not connected: " + logged, logged);
 			return;
 		}
 
-		if (waitForLock)
+		if (logText)
 		{
 			Log.Verbose("Sending: " + text);
 		}
@@ -160,9 +160,9 @@ public partial class StreamElementsClient
 		{
 			ErrorNotified?.Invoke(this, new ErrorNotice("Connection error: ", ex.Message, true));
 		}
-		catch (TimeoutException ex2)
+		catch (TimeoutException ex)
 		{
-			ErrorNotified?.Invoke(this, new ErrorNotice("Connection error: ", ex2.Message, true));
+			ErrorNotified?.Invoke(this, new ErrorNotice("Connection error: ", ex.Message, true));
 		}
 
 		return false;
@@ -191,9 +191,9 @@ public partial class StreamElementsClient
 		return true;
 	}
 
-	internal async Task<OAuthToken> GetTokenAsync(bool forceRefresh = true)
+	internal async Task<OAuthToken> GetTokenAsync(bool refreshIfExpired = true)
 	{
-		if (forceRefresh && token.ExpiresAt < DateTimeOffset.Now)
+		if (refreshIfExpired && token.ExpiresAt < DateTimeOffset.Now)
 		{
 			await RenewTokenAsync();
 		}
@@ -248,7 +248,7 @@ public partial class StreamElementsClient
 			{
 				SingleReader = true
 			});
-			socket = new WebSocket(RealtimeSocketUrl, Array.Empty<string>());
+			socket = new WebSocket(RealtimeSocketUrl);
 			socket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
 			socket.OnOpen += OnSocketOpen;
 			socket.OnClose += OnSocketClose;
@@ -324,7 +324,7 @@ public partial class StreamElementsClient
 		socket = null;
 		Log.Debug("Close");
 		OnClosedWithStatus(e.WasClean
-			? new WebSocketCloseStatus?(WebSocketCloseStatus.NormalClosure)
+			? WebSocketCloseStatus.NormalClosure
 			: WebSocketCloseStatus.InternalServerError);
 	}
 
@@ -533,7 +533,7 @@ public partial class StreamElementsClient
 
 	private void HandleAck(JToken data)
 	{
-		AckData ack = data.ToObject<AckData>();
+		data.ToObject<AckData>();
 	}
 
 	public void NotifyStatus(string status)

@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json.Linq;
 
 // What StreamElementsClient hands to its handlers, and the engine.io framing it shares with the Streamlabs
-// SocketClient (which reads these under the names PacketType, EventType and ProtocolHelper).
+// SocketClient.
 public class ErrorNotice
 {
 	public ErrorNotice(string title, string message, bool isError)
