@@ -5,8 +5,8 @@ using System.Net;
 
 public static class QueryStringBuilder
 {
-    public static string ToQueryString(this IDictionary<string, string> b)
+    public static string ToQueryString(this IDictionary<string, string> parameters)
     {
-        return string.Join("&", b.Select(a => a.Key + "=" + WebUtility.UrlEncode(a.Value)));
+        return string.Join("&", parameters.Select(pair => pair.Key + "=" + WebUtility.UrlEncode(pair.Value)));
     }
 }

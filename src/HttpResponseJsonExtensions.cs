@@ -7,9 +7,9 @@ using Newtonsoft.Json.Linq;
 
 public static class HttpResponseJsonExtensions
 {
-    public static async Task<JObject> ReadJsonAsync(this HttpResponseMessage b)
+    public static async Task<JObject> ReadJsonAsync(this HttpResponseMessage response)
     {
-        using (var stream = await b.Content
+        using (var stream = await response.Content
               .ReadAsStreamAsync().ConfigureAwait(false))
         using (var reader = new StreamReader(stream))
         using (var jsonReader = new JsonTextReader(reader))
@@ -17,9 +17,9 @@ public static class HttpResponseJsonExtensions
             return (JObject)await JToken.ReadFromAsync(jsonReader).ConfigureAwait(false);
         }
     }
-    public static async Task<JToken> ReadAsJsonAsync(this HttpResponseMessage b)
+    public static async Task<JToken> ReadAsJsonAsync(this HttpResponseMessage response)
     {
-        return JToken.Parse(await b.Content.ReadAsStringAsync().ConfigureAwait(false));
+        return JToken.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
     }
     private static readonly JsonSerializer Serializer = CreateSerializer();
 

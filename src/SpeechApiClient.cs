@@ -67,12 +67,12 @@ public class SpeechApiClient : IDisposable
 
         try
         {
-            var parameters = new Dictionary<string, string>
+            var headers = new Dictionary<string, string>
                           {
                               {"Authorization", "Basic " + _credString}
                           };
 
-            var response = await HttpPostHelper.SendAsync(_httpClient, request, parameters, "POST");
+            var response = await HttpPostHelper.SendAsync(_httpClient, request, headers, "POST");
 
             if (response == null)
             {

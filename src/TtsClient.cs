@@ -38,12 +38,12 @@ public class TtsClient
     try
     {
       JObject data = new JObject();
-      data[Module.s<string>(-105978339)] = (JToken) this._apiKey;
-      data[Module.q<string>(-1088217837)] = (JToken) this._token;
-      data[Module.p<string>(-1853165493)] = (JToken) true;
-      data[Module.o<string>(-2071963066)] = (JToken) (voice.Name + Module.q<string>(-184676265) + textInput);
+      data[Module.s<string>(-105978339)] = this._apiKey;
+      data[Module.q<string>(-1088217837)] = this._token;
+      data[Module.p<string>(-1853165493)] = true;
+      data[Module.o<string>(-2071963066)] = voice.Name + Module.q<string>(-184676265) + textInput;
       JObject options = new JObject();
-      options[Module.p<string>(-2071216393)] = (JToken) Module.o<string>(951547641);
+      options[Module.p<string>(-2071216393)] = Module.o<string>(951547641);
       data[Module.q<string>(1396521486)] = options;
       JObject request = new JObject();
       request[Module.q<string>(-1769018845)] = data;
@@ -51,33 +51,33 @@ public class TtsClient
       Stopwatch stopwatch = Stopwatch.StartNew();
       HttpResponseMessage response = await HttpRequestSender.SendAsync(this._httpClient, Module.q<string>(-1317248059), request, null, Module.r<string>(-1474362011));
       stopwatch.Stop();
-      Log.Debug(string.Format(Module.s<string>(2046143029), (object) stopwatch.Elapsed.TotalMilliseconds));
-      Console.WriteLine(string.Format(Module.r<string>(720425804), (object) stopwatch.Elapsed.TotalMilliseconds));
+      Log.Debug(string.Format(Module.s<string>(2046143029), stopwatch.Elapsed.TotalMilliseconds));
+      Console.WriteLine(string.Format(Module.r<string>(720425804), stopwatch.Elapsed.TotalMilliseconds));
 
       if (response == null)
       {
         Log.Error(Module.p<string>(835599412));
-        return (MemoryStream) null;
+        return null;
       }
       if (!response.IsSuccessStatusCode)
-        return (MemoryStream) null;
+        return null;
 
       JObject json = (JObject) await JsonResponseReader.GetJObject(response);
-      int status = json.Value<int>((object) Module.s<string>(937780022));
+      int status = json.Value<int>(Module.s<string>(937780022));
       if (status != 200)
       {
-        Log.Error(string.Format(Module.q<string>(-2004338725), (object) status));
-        return (MemoryStream) null;
+        Log.Error(string.Format(Module.q<string>(-2004338725), status));
+        return null;
       }
 
       JToken result;
       if (!json.TryGetValue(Module.s<string>(-1408317001), out result))
-        return (MemoryStream) null;
+        return null;
 
-      string mp3Url = ((JObject) result).Value<string>((object) Module.p<string>(806420053));
+      string mp3Url = ((JObject) result).Value<string>(Module.p<string>(806420053));
       HttpResponseMessage audioResponse = await HttpRequestSender.SendAsync(this._httpClient, mp3Url, null, Module.s<string>(1011660108));
       if (!audioResponse.IsSuccessStatusCode)
-        return (MemoryStream) null;
+        return null;
 
       MemoryStream audio = new MemoryStream();
       using (Stream stream = await audioResponse.Content.ReadAsStreamAsync())
@@ -100,8 +100,8 @@ public class TtsClient
   public async Task<List<NamedItem>> GetVoicesAsync()
   {
     JObject request = new JObject();
-    request[Module.r<string>(-991010844)] = (JToken) this._apiKey;
-    request[Module.o<string>(1267891265)] = (JToken) this._token;
+    request[Module.r<string>(-991010844)] = this._apiKey;
+    request[Module.o<string>(1267891265)] = this._token;
     try
     {
       HttpResponseMessage response = await HttpRequestSender.SendAsync(this._httpClient, Module.p<string>(1627956921), request, null, Module.p<string>(50933889)).ConfigureAwait(false);

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using Voice = UberDuckVoice;
 
 public class UberduckClient : IDisposable
 {
@@ -47,7 +46,7 @@ public class UberduckClient : IDisposable
 	/// </summary>
 	/// <param name="voice">The voice to speak with</param>
 	/// <param name="text">The text to speak</param>
-	public async Task<MemoryStream> SynthesizeSpeechAsync(Voice voice, string text)
+	public async Task<MemoryStream> SynthesizeSpeechAsync(UberDuckVoice voice, string text)
 	{
 		const string endpoint = "speak";
 		try
@@ -67,9 +66,9 @@ public class UberduckClient : IDisposable
 			var response = await _client.PostResource(endpoint, dataAsJObj, headers, "application/json");
 			sw.Stop();
 
-			var sw2 = $"This request took {sw.Elapsed.TotalMilliseconds} ms";
-			Log.Debug(sw2);
-			Console.WriteLine(sw2);
+			var timingMessage = $"This request took {sw.Elapsed.TotalMilliseconds} ms";
+			Log.Debug(timingMessage);
+			Console.WriteLine(timingMessage);
 
 			if (response == null)
 			{
@@ -80,19 +79,19 @@ public class UberduckClient : IDisposable
 			if (response.IsSuccessStatusCode)
 			{
 				// Return response value.
-				MemoryStream m = new MemoryStream();
-				using (Stream s = await response.Content.ReadAsStreamAsync())
+				MemoryStream audio = new MemoryStream();
+				using (Stream stream = await response.Content.ReadAsStreamAsync())
 				{
 					var buffer = new byte[16 * 1024];
 					int read;
-					while ((read = await s.ReadAsync(buffer, 0, buffer.Length)) > 0)
+					while ((read = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
 					{
-						m.Write(buffer, 0, read);
+						audio.Write(buffer, 0, read);
 					}
 				}
 
-				m.Position = 0;
-				return m;
+				audio.Position = 0;
+				return audio;
 			}
 
 			return null;
@@ -108,7 +107,7 @@ public class UberduckClient : IDisposable
 	/// Gets voices.
 	/// </summary>
 	/// <param name="threshold">Minimum score a voice needs; 0 keeps all active voices</param>
-	public async Task<List<Voice>> GetVoices(int threshold = 0)
+	public async Task<List<UberDuckVoice>> GetVoices(int threshold = 0)
 	{
 		var voices = await FetchVoiceListAsync().ConfigureAwait(false);
 		var recordings = await FetchRecordingsAsync().ConfigureAwait(false);
@@ -124,16 +123,16 @@ public class UberduckClient : IDisposable
 			}
 		}
 
-		IEnumerable<Voice> lLoaded = voices.Where(p => p.IsActive);
+		IEnumerable<UberDuckVoice> activeVoices = voices.Where(p => p.IsActive);
 		if (threshold > 0)
 		{
-			lLoaded = lLoaded.Where(p => p.Score >= threshold);
+			activeVoices = activeVoices.Where(p => p.Score >= threshold);
 		}
 
-		return lLoaded.ToList();
+		return activeVoices.ToList();
 	}
 
-	private async Task<List<Voice>> FetchVoiceListAsync()
+	private async Task<List<UberDuckVoice>> FetchVoiceListAsync()
 	{
 		const string endpoint = "voices?language=";
 		try
@@ -146,10 +145,10 @@ public class UberduckClient : IDisposable
 					var content = await response.ReadAsJsonAsync();
 					var voices = content.Value<JArray>();
 
-					List<Voice> lLoaded = new List<Voice>();
+					List<UberDuckVoice> loadedVoices = new List<UberDuckVoice>();
 					foreach (var voice in voices)
 					{
-						var v = new Voice();
+						var v = new UberDuckVoice();
 						v.DisplayName = voice.Value<string>("display_name");
 						v.Architecture = voice.Value<string>("architecture");
 						v.Category = voice.Value<string>("category");
@@ -185,10 +184,10 @@ public class UberduckClient : IDisposable
 								break;
 						}
 
-						lLoaded.Add(v);
+						loadedVoices.Add(v);
 					}
 
-					return lLoaded;
+					return loadedVoices;
 				}
 
 				var error = await response.Content.ReadAsStringAsync();
@@ -201,7 +200,7 @@ public class UberduckClient : IDisposable
 			throw new ApiException(ex.Message);
 		}
 
-		return new List<Voice>();
+		return new List<UberDuckVoice>();
 	}
 
 	private async Task<Dictionary<string, Recording>> FetchRecordingsAsync()
@@ -217,25 +216,25 @@ public class UberduckClient : IDisposable
 					var content = await response.ReadAsJsonAsync();
 					var recordings = content.Value<JArray>();
 
-					Dictionary<string, Recording> dLoaded = new Dictionary<string, Recording>();
+					Dictionary<string, Recording> recordingsByKey = new Dictionary<string, Recording>();
 
 					foreach (var recording in recordings)
 					{
-						var c = new Recording();
-						c.Category = recording.Value<string>("category");
-						c.VoiceName = recording.Value<string>("voice");
-						c.LastUpdated = recording.Value<long>("last_updated");
-						c.Created = recording.Value<long>("created");
-						c.Score = recording.Value<double>("score");
-						c.Tags = recording["tags"]?.ToObject<List<string>>();
-						var key = c.Category + "-" + c.VoiceName;
-						if (!dLoaded.ContainsKey(key))
+						var entry = new Recording();
+						entry.Category = recording.Value<string>("category");
+						entry.VoiceName = recording.Value<string>("voice");
+						entry.LastUpdated = recording.Value<long>("last_updated");
+						entry.Created = recording.Value<long>("created");
+						entry.Score = recording.Value<double>("score");
+						entry.Tags = recording["tags"]?.ToObject<List<string>>();
+						var key = entry.Category + "-" + entry.VoiceName;
+						if (!recordingsByKey.ContainsKey(key))
 						{
-							dLoaded.Add(key, c);
+							recordingsByKey.Add(key, entry);
 						}
 					}
 
-					return dLoaded;
+					return recordingsByKey;
 				}
 
 				var error = await response.Content.ReadAsStringAsync();

@@ -4,7 +4,7 @@ namespace Acapela.Core
 {
     /// <summary>
     /// Defines the <see cref="UserProfile" />
-    /// TTS engine description
+    /// A voice of the Acapela cloud
     /// </summary>
     public class UserProfile
     {
