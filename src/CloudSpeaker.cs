@@ -4,20 +4,20 @@ using System.Linq;
 using System.Threading.Tasks;
 using NAudio.Wave;
 using Speaker.Enums;
-using CloudClient = Acapela.AcapelaClient;
-using AcapelaVoice = Acapela.Core.UserProfile;
+using Acapela;
+using Acapela.Core;
 
 internal class CloudSpeaker : VoicePlayer
 {
     private readonly string login;
     private readonly string password;
-    private readonly CloudClient client;
+    private readonly AcapelaClient client;
 
     public CloudSpeaker(string login, string password) {
         this.login = login;
         this.password = password;
         currentVoiceType = VoiceType.AcapelaCloud;
-        client = new CloudClient();
+        client = new AcapelaClient();
     }
 
     public async Task<bool> IsAvailableAsync() {
@@ -29,7 +29,7 @@ internal class CloudSpeaker : VoicePlayer
     }
 
     public override async Task<List<VoiceProfile2>> GetVoicesAsync() {
-        List<AcapelaVoice> voices =
+        List<UserProfile> voices =
             await client.GetVoicesAsync().ConfigureAwait(false);
         List<VoiceProfile2> profiles = new List<VoiceProfile2>();
         profiles.AddRange(voices.Select(v =>
@@ -42,7 +42,7 @@ internal class CloudSpeaker : VoicePlayer
     }
 
     internal async Task SpeakAsync(SpeechItem item) {
-        AcapelaVoice voice = item.VoiceSource as AcapelaVoice;
+        UserProfile voice = item.VoiceSource as UserProfile;
 
         double rate = (item.Rate - 1d) * 10d + 100d;
         if (rate != 0) {

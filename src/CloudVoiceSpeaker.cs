@@ -5,18 +5,17 @@ using System.Threading.Tasks;
 using NAudio.Wave;
 using Speaker.Enums;
 using Module = Speaker.Helpers.Module;
-using VoiceCloudClient = SpeechApiClient;
 internal class CloudVoiceSpeaker : VoicePlayer
 {
  private readonly string _clientId;
  private readonly string _secretKey;
- private readonly VoiceCloudClient _client;
+ private readonly SpeechApiClient _client;
  public CloudVoiceSpeaker(string clientId, string secretKey)
  {
   _clientId = clientId;
   _secretKey = secretKey;
   currentVoiceType = VoiceType.CereVoiceCloud;
-  _client = new VoiceCloudClient();
+  _client = new SpeechApiClient();
  }
  public Task<bool> ValidateVoiceAsync()
  {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -15,22 +16,22 @@ public partial class VoiceManager
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnSpeakingStarted(object sender, VoiceType voiceType)
     {
-        WriteConsoleLine(ConcatText(voiceType.ToString(), Module.q<string>(34919470)));
+        Console.WriteLine(voiceType.ToString() + Module.q<string>(34919470));
         // Subscribers to SpeakingStarted still see the previous state; Speaking is set only
         // afterwards.
         SpeakingStarted?.Invoke(this, currentRequest);
         SetState(State.Speaking);
-        SetEvent(speakingSignal);
+        speakingSignal.Set();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnSpeakingStopped(object sender, VoiceType voiceType)
     {
-        WriteConsoleLine(ConcatText(voiceType.ToString(), Module.r<string>(-371813355)));
+        Console.WriteLine(voiceType.ToString() + Module.r<string>(-371813355));
         SpeakingStopped?.Invoke(this, currentRequest);
         // Speaking ends in Paused or Waiting depending on IsIdle, never back in Speaking.
         SetState(IsIdle ? State.Paused : State.Waiting);
-        ResetEvent(speakingSignal);
+        speakingSignal.Reset();
     }
 
     ~VoiceManager()
@@ -87,7 +88,7 @@ public partial class VoiceManager
     {
         KeyFilter filter = new KeyFilter();
         filter.expectedKey = key;
-        if (IsNullOrEmptyText(filter.expectedKey))
+        if (string.IsNullOrEmpty(filter.expectedKey))
         {
             return false;
         }

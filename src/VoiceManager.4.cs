@@ -31,31 +31,6 @@ public partial class VoiceManager
 		return stateMachine.builder.Task;
 	}
 
-	internal static void WriteConsoleLine(string text)
-	{
-		Console.WriteLine(text);
-	}
-
-	internal static string ConcatText(string left, string right)
-	{
-		return left + right;
-	}
-
-	internal static void SetEvent(System.Threading.ManualResetEventSlim signal)
-	{
-		signal.Set();
-	}
-
-	internal static void ResetEvent(System.Threading.ManualResetEventSlim signal)
-	{
-		signal.Reset();
-	}
-
-	internal static bool IsNullOrEmptyText(string text)
-	{
-		return string.IsNullOrEmpty(text);
-	}
-
 	private sealed class PredicateCache
 	{
 		public static readonly PredicateCache Instance = new PredicateCache();

@@ -3,23 +3,21 @@ using System.Linq;
 using System.Threading.Tasks;
 using NAudio.Wave;
 using Speaker.Enums;
-using SpeechClient = TtsClient;
-using TtsMonsterVoice = NamedItem;
 
 internal class VoiceProvider : VoicePlayer
 {
     private string _apiKey;
     private string _apiSecret;
-    private readonly SpeechClient _client;
+    private readonly TtsClient _client;
     // Voice list
-    private List<TtsMonsterVoice> _voices;
+    private List<NamedItem> _voices;
 
     public VoiceProvider(string apiKey, string apiSecret)
     {
         _apiKey = apiKey;
         _apiSecret = apiSecret;
         _client =
-            new SpeechClient(_apiKey, _apiSecret);
+            new TtsClient(_apiKey, _apiSecret);
         currentVoiceType = VoiceType.TtsMonster;
     }
 
@@ -47,7 +45,7 @@ internal class VoiceProvider : VoicePlayer
 
     internal async Task SynthesizeAsync(SpeechItem item)
     {
-        var voice = item.VoiceSource as TtsMonsterVoice;
+        var voice = item.VoiceSource as NamedItem;
 
         item.Priority = item.Text.Length;
 
