@@ -46,21 +46,21 @@ public class ChannelStatusEventArgs : EventArgs
     {
     }
 
-    public ChannelStatusEventArgs(ChannelUpdate eventArgs)
+    public ChannelStatusEventArgs(ChannelUpdate update)
     {
-        ChannelId = eventArgs.ChannelId;
-        Channel = eventArgs.Channel;
-        StreamStatus = eventArgs.Status;
-        PreviousStatus = eventArgs.OldStatus;
+        ChannelId = update.ChannelId;
+        Channel = update.Channel;
+        StreamStatus = update.Status;
+        PreviousStatus = update.OldStatus;
         PreviousGame = new GameInfo
         {
-            GameId = eventArgs.OldGameId,
-            GameName = eventArgs.OldGame
+            GameId = update.OldGameId,
+            GameName = update.OldGame
         };
         CurrentGame = new GameInfo
         {
-            GameId = eventArgs.GameId,
-            GameName = eventArgs.Game
+            GameId = update.GameId,
+            GameName = update.Game
         };
     }
 }

@@ -24,18 +24,6 @@ public class Common
         [JsonProperty("display_name")]
         public string DisplayName { get; set; }
 
-        [JsonIgnore]
-        public string Name => Login;
-
-        [JsonIgnore]
-        public string Display => DisplayName;
-
-        public string GetId() => Id;
-
-        public string GetLogin() => Login;
-
-        public string GetDisplayName() => DisplayName;
-
         public override bool Equals(object obj) => obj is User other && other.Id == Id;
 
         public override int GetHashCode() => Id?.GetHashCode() ?? 0;

@@ -19,9 +19,9 @@ public class CountdownEventArgs : EventArgs
     {
     }
 
-    public CountdownEventArgs(LocationMessageData extensionEventArgs)
+    public CountdownEventArgs(LocationMessageData countdown)
     {
-        Length = extensionEventArgs.EventLength;
-        Scheduled = extensionEventArgs.Scheduled;
+        Length = countdown.EventLength;
+        Scheduled = countdown.Scheduled;
     }
 }

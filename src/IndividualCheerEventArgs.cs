@@ -73,16 +73,16 @@ public class IndividualCheerEventArgs : EventArgs
     public IndividualCheerEventArgs(
         BitsEnvelope envelope)
     {
-        var eventArgs = envelope.Data;
-        Timestamp = eventArgs.Time;
-        UserId = eventArgs.UserId;
-        Username = eventArgs.UserName;
-        Anonymous = eventArgs.IsAnonymous;
-        ChannelId = eventArgs.ChannelID;
-        ChannelName = eventArgs.ChannelName;
-        Context = eventArgs.Context;
-        BitCount = eventArgs.BitsUsed;
-        TotalBitCount = eventArgs.TotalBitsUsed;
-        Message = eventArgs.ChatMessage;
+        var cheer = envelope.Data;
+        Timestamp = cheer.Time;
+        UserId = cheer.UserId;
+        Username = cheer.UserName;
+        Anonymous = cheer.IsAnonymous;
+        ChannelId = cheer.ChannelID;
+        ChannelName = cheer.ChannelName;
+        Context = cheer.Context;
+        BitCount = cheer.BitsUsed;
+        TotalBitCount = cheer.TotalBitsUsed;
+        Message = cheer.ChatMessage;
     }
 }

@@ -28,11 +28,11 @@ public class LevelProgress : ResponseBase
         Total = total;
         if (level >= 5)
         {
-            Percent = TotalGoal == 0 ? 0 : (decimal)Total / (decimal)TotalGoal;
+            Percent = TotalGoal == 0 ? 0 : Total / (decimal)TotalGoal;
         }
         else
         {
-            Percent = LevelGoal == 0 ? 0 : (decimal)LevelTotal / (decimal)LevelGoal;
+            Percent = LevelGoal == 0 ? 0 : LevelTotal / (decimal)LevelGoal;
         }
     }
 }

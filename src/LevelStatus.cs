@@ -114,8 +114,8 @@ public class LevelStatus : ResponseBase
             if (user == null)
                 return;
             _id = user.Id;
-            _name = user.Name;
-            _display = user.Display;
+            _name = user.Login;
+            _display = user.DisplayName;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using PredictionPredictor = ChannelPointsUserInfo;
 
 /// <summary>
 /// Id is what Prediction.WinningOutcome matches against. Color and Title are raw text and are not
@@ -43,5 +42,5 @@ public class PredictionOutcome
     /// A list of top predictors for this outcome.
     /// </summary>
     [JsonProperty("top_predictors")]
-    public List<PredictionPredictor> TopPredictors { get; set; }
+    public List<ChannelPointsUserInfo> TopPredictors { get; set; }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -8,16 +9,16 @@ public partial class PubSubClient
 		CancellationToken token = cancellation.Token;
 		while (socket != null && socket.IsAlive && !token.IsCancellationRequested)
 		{
-			if (Clock.Now() > lastOpenedAt.AddMinutes(3d))
+			if (DateTime.UtcNow > lastOpenedAt.AddMinutes(3d))
 			{
 				if (!await TimedReceive())
 				{
 					CloseSocket();
 					return;
 				}
-				lastOpenedAt = Clock.Now();
+				lastOpenedAt = DateTime.UtcNow;
 			}
-			else if (Clock.Now() > lastMessageAt.AddSeconds(30d))
+			else if (DateTime.UtcNow > lastMessageAt.AddSeconds(30d))
 			{
 				if (!await TimedReceive())
 				{

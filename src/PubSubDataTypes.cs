@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using StringSource = Common.User;
 
 public class RewardRedemptionEventArgs : EventArgs
 {
@@ -147,19 +146,19 @@ public class RewardRedemptionEventArgs : EventArgs
 	[JsonProperty("globalCooldown")]
 	public int GlobalCooldown { set; get; }
 
-	internal static string GetUserId(StringSource user)
+	internal static string GetUserId(Common.User user)
 	{
-		return user.GetId();
+		return user.Id;
 	}
 
-	internal static string GetUserName(StringSource user)
+	internal static string GetUserName(Common.User user)
 	{
-		return user.GetLogin();
+		return user.Login;
 	}
 
-	internal static string GetDisplayName(StringSource user)
+	internal static string GetDisplayName(Common.User user)
 	{
-		return user.GetDisplayName();
+		return user.DisplayName;
 	}
 }
 

@@ -135,7 +135,7 @@ public partial class PubSubClient
 
         public ChannelMessage(JObject payload)
         {
-            Timestamp = Clock.UtcNow();
+            Timestamp = DateTime.UtcNow;
             Payload = payload;
         }
     }
