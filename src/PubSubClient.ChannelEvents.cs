@@ -1,15 +1,5 @@
 using System;
 using System.Threading;
-using PongMessage = CountdownEventArgs;
-using ClosedEventArgs = TypedMessageEventArgs;
-using TopicUpdate = ReplyEventArgs;
-using ChannelPointsEvent = DonationProgressEventArgs;
-using WhisperEvent = DonationGoalEventArgs;
-using SubscriptionEvent = RewardRedemptionEventArgs;
-using BitsEvent = IndividualCheerEventArgs;
-using ModerationEvent = RewardUpdateEventArgs;
-using StreamStateEvent = FileEventArgs;
-using ReconnectInfo = ResponseBase;
 
 public partial class PubSubClient
 {
@@ -19,20 +9,20 @@ public partial class PubSubClient
     /// field with CompareExchange instead of taking a lock. A plain read-combine-write could let
     /// two concurrent adds overwrite each other and silently drop one handler.
     /// </summary>
-    public event EventHandler<PongMessage> Opened4
+    public event EventHandler<CountdownEventArgs> Opened4
     {
         add
         {
             // A stale snapshot does no harm. CompareExchange sees that the field has moved on, and
             // the loop tries again.
-            EventHandler<PongMessage> current = openedHandler;
-            EventHandler<PongMessage> original;
+            EventHandler<CountdownEventArgs> current = openedHandler;
+            EventHandler<CountdownEventArgs> original;
             do
             {
                 original = current;
                 // The new delegate is built from the snapshot alone. openedHandler is written only
                 // by the CompareExchange below, so a failed attempt leaves the field untouched.
-                var combined = (EventHandler<PongMessage>)CombineDelegates(original, value);
+                var combined = (EventHandler<CountdownEventArgs>)CombineDelegates(original, value);
                 // This stores combined only if openedHandler still holds the snapshot. Either way
                 // it returns what the field held, and that value seeds the next pass, so no
                 // separate re-read is needed.
@@ -44,14 +34,14 @@ public partial class PubSubClient
         // the list that already includes the add, and neither change is lost.
         remove
         {
-            EventHandler<PongMessage> current = openedHandler;
-            EventHandler<PongMessage> original;
+            EventHandler<CountdownEventArgs> current = openedHandler;
+            EventHandler<CountdownEventArgs> original;
             do
             {
                 original = current;
                 // This is rebuilt on every pass from the latest snapshot, so handlers added by
                 // other threads in the meantime stay attached.
-                var remaining = (EventHandler<PongMessage>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<CountdownEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref openedHandler, remaining, original);
             }
             while (current != original);
@@ -61,28 +51,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to closedHandler.
     /// </summary>
-    public event EventHandler<ClosedEventArgs> Closed6
+    public event EventHandler<TypedMessageEventArgs> Closed6
     {
         add
         {
-            EventHandler<ClosedEventArgs> current = closedHandler;
-            EventHandler<ClosedEventArgs> original;
+            EventHandler<TypedMessageEventArgs> current = closedHandler;
+            EventHandler<TypedMessageEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<ClosedEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<TypedMessageEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref closedHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<ClosedEventArgs> current = closedHandler;
-            EventHandler<ClosedEventArgs> original;
+            EventHandler<TypedMessageEventArgs> current = closedHandler;
+            EventHandler<TypedMessageEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<ClosedEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<TypedMessageEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref closedHandler, remaining, original);
             }
             while (current != original);
@@ -92,28 +82,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to topicUpdateHandler.
     /// </summary>
-    public event EventHandler<TopicUpdate> Updated
+    public event EventHandler<ReplyEventArgs> Updated
     {
         add
         {
-            EventHandler<TopicUpdate> current = topicUpdateHandler;
-            EventHandler<TopicUpdate> original;
+            EventHandler<ReplyEventArgs> current = topicUpdateHandler;
+            EventHandler<ReplyEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<TopicUpdate>)CombineDelegates(original, value);
+                var combined = (EventHandler<ReplyEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref topicUpdateHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<TopicUpdate> current = topicUpdateHandler;
-            EventHandler<TopicUpdate> original;
+            EventHandler<ReplyEventArgs> current = topicUpdateHandler;
+            EventHandler<ReplyEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<TopicUpdate>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<ReplyEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref topicUpdateHandler, remaining, original);
             }
             while (current != original);
@@ -123,28 +113,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to channelPointsHandler.
     /// </summary>
-    public event EventHandler<ChannelPointsEvent> Refreshed2
+    public event EventHandler<DonationProgressEventArgs> Refreshed2
     {
         add
         {
-            EventHandler<ChannelPointsEvent> current = channelPointsHandler;
-            EventHandler<ChannelPointsEvent> original;
+            EventHandler<DonationProgressEventArgs> current = channelPointsHandler;
+            EventHandler<DonationProgressEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<ChannelPointsEvent>)CombineDelegates(original, value);
+                var combined = (EventHandler<DonationProgressEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref channelPointsHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<ChannelPointsEvent> current = channelPointsHandler;
-            EventHandler<ChannelPointsEvent> original;
+            EventHandler<DonationProgressEventArgs> current = channelPointsHandler;
+            EventHandler<DonationProgressEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<ChannelPointsEvent>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<DonationProgressEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref channelPointsHandler, remaining, original);
             }
             while (current != original);
@@ -154,28 +144,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to expiredHandler.
     /// </summary>
-    public event EventHandler<WhisperEvent> Expired2
+    public event EventHandler<DonationGoalEventArgs> Expired2
     {
         add
         {
-            EventHandler<WhisperEvent> current = expiredHandler;
-            EventHandler<WhisperEvent> original;
+            EventHandler<DonationGoalEventArgs> current = expiredHandler;
+            EventHandler<DonationGoalEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<WhisperEvent>)CombineDelegates(original, value);
+                var combined = (EventHandler<DonationGoalEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref expiredHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<WhisperEvent> current = expiredHandler;
-            EventHandler<WhisperEvent> original;
+            EventHandler<DonationGoalEventArgs> current = expiredHandler;
+            EventHandler<DonationGoalEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<WhisperEvent>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<DonationGoalEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref expiredHandler, remaining, original);
             }
             while (current != original);
@@ -185,28 +175,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to subscriptionHandler.
     /// </summary>
-    public event EventHandler<SubscriptionEvent> Validated
+    public event EventHandler<RewardRedemptionEventArgs> Validated
     {
         add
         {
-            EventHandler<SubscriptionEvent> current = subscriptionHandler;
-            EventHandler<SubscriptionEvent> original;
+            EventHandler<RewardRedemptionEventArgs> current = subscriptionHandler;
+            EventHandler<RewardRedemptionEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<SubscriptionEvent>)CombineDelegates(original, value);
+                var combined = (EventHandler<RewardRedemptionEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref subscriptionHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<SubscriptionEvent> current = subscriptionHandler;
-            EventHandler<SubscriptionEvent> original;
+            EventHandler<RewardRedemptionEventArgs> current = subscriptionHandler;
+            EventHandler<RewardRedemptionEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<SubscriptionEvent>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<RewardRedemptionEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref subscriptionHandler, remaining, original);
             }
             while (current != original);
@@ -216,28 +206,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to bitsHandler.
     /// </summary>
-    public event EventHandler<BitsEvent> Flushed3
+    public event EventHandler<IndividualCheerEventArgs> Flushed3
     {
         add
         {
-            EventHandler<BitsEvent> current = bitsHandler;
-            EventHandler<BitsEvent> original;
+            EventHandler<IndividualCheerEventArgs> current = bitsHandler;
+            EventHandler<IndividualCheerEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<BitsEvent>)CombineDelegates(original, value);
+                var combined = (EventHandler<IndividualCheerEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref bitsHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<BitsEvent> current = bitsHandler;
-            EventHandler<BitsEvent> original;
+            EventHandler<IndividualCheerEventArgs> current = bitsHandler;
+            EventHandler<IndividualCheerEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<BitsEvent>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<IndividualCheerEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref bitsHandler, remaining, original);
             }
             while (current != original);
@@ -247,28 +237,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to evictedHandler.
     /// </summary>
-    public event EventHandler<ModerationEvent> Evicted
+    public event EventHandler<RewardUpdateEventArgs> Evicted
     {
         add
         {
-            EventHandler<ModerationEvent> current = evictedHandler;
-            EventHandler<ModerationEvent> original;
+            EventHandler<RewardUpdateEventArgs> current = evictedHandler;
+            EventHandler<RewardUpdateEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<ModerationEvent>)CombineDelegates(original, value);
+                var combined = (EventHandler<RewardUpdateEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref evictedHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<ModerationEvent> current = evictedHandler;
-            EventHandler<ModerationEvent> original;
+            EventHandler<RewardUpdateEventArgs> current = evictedHandler;
+            EventHandler<RewardUpdateEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<ModerationEvent>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<RewardUpdateEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref evictedHandler, remaining, original);
             }
             while (current != original);
@@ -278,28 +268,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to loadedHandler.
     /// </summary>
-    public event EventHandler<StreamStateEvent> Loaded3
+    public event EventHandler<FileEventArgs> Loaded3
     {
         add
         {
-            EventHandler<StreamStateEvent> current = loadedHandler;
-            EventHandler<StreamStateEvent> original;
+            EventHandler<FileEventArgs> current = loadedHandler;
+            EventHandler<FileEventArgs> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<StreamStateEvent>)CombineDelegates(original, value);
+                var combined = (EventHandler<FileEventArgs>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref loadedHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<StreamStateEvent> current = loadedHandler;
-            EventHandler<StreamStateEvent> original;
+            EventHandler<FileEventArgs> current = loadedHandler;
+            EventHandler<FileEventArgs> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<StreamStateEvent>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<FileEventArgs>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref loadedHandler, remaining, original);
             }
             while (current != original);
@@ -309,28 +299,28 @@ public partial class PubSubClient
     /// <summary>
     /// This uses the same compare-and-swap loop as Opened4, applied to reconnectInfoHandler.
     /// </summary>
-    public event EventHandler<ReconnectInfo> Saved3
+    public event EventHandler<ResponseBase> Saved3
     {
         add
         {
-            EventHandler<ReconnectInfo> current = reconnectInfoHandler;
-            EventHandler<ReconnectInfo> original;
+            EventHandler<ResponseBase> current = reconnectInfoHandler;
+            EventHandler<ResponseBase> original;
             do
             {
                 original = current;
-                var combined = (EventHandler<ReconnectInfo>)CombineDelegates(original, value);
+                var combined = (EventHandler<ResponseBase>)CombineDelegates(original, value);
                 current = Interlocked.CompareExchange(ref reconnectInfoHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<ReconnectInfo> current = reconnectInfoHandler;
-            EventHandler<ReconnectInfo> original;
+            EventHandler<ResponseBase> current = reconnectInfoHandler;
+            EventHandler<ResponseBase> original;
             do
             {
                 original = current;
-                var remaining = (EventHandler<ReconnectInfo>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<ResponseBase>)RemoveDelegate(original, value);
                 current = Interlocked.CompareExchange(ref reconnectInfoHandler, remaining, original);
             }
             while (current != original);

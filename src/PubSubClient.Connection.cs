@@ -6,7 +6,6 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
-using Connection = Common.User;
 
 public partial class PubSubClient
 {
@@ -57,7 +56,7 @@ public partial class PubSubClient
     /// </summary>
     private readonly SemaphoreSlim ConnectionLock = new SemaphoreSlim(1);
 
-    private HashSet<Connection> Listeners = new HashSet<Connection>();
+    private HashSet<Common.User> Listeners = new HashSet<Common.User>();
 
     /// <summary>
     ///     Connects to TwitchPubSub Servers

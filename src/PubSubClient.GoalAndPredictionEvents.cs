@@ -1,8 +1,5 @@
 using System;
 using System.Threading;
-using ChangedEventArgs = CampaignSnapshotArgs;
-using LoadedEventArgs = ActionUpdatedEvent;
-using FailedEventArgs = ActionTerminatedEvent;
 
 public partial class PubSubClient {
 
@@ -76,22 +73,22 @@ public partial class PubSubClient {
 	/// <summary>
 	/// Same compare-exchange retry, on changedHandler; add and remove share that field.
 	/// </summary>
-	public event EventHandler<ChangedEventArgs>? Changed {
+	public event EventHandler<CampaignSnapshotArgs>? Changed {
 		add {
-			EventHandler<ChangedEventArgs> current = changedHandler;
-			EventHandler<ChangedEventArgs> previous;
+			EventHandler<CampaignSnapshotArgs> current = changedHandler;
+			EventHandler<CampaignSnapshotArgs> previous;
 			do {
 				previous = current;
-				EventHandler<ChangedEventArgs> combined = (EventHandler<ChangedEventArgs>)CombineDelegates(previous, value);
+				EventHandler<CampaignSnapshotArgs> combined = (EventHandler<CampaignSnapshotArgs>)CombineDelegates(previous, value);
 				current = Interlocked.CompareExchange(ref changedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<ChangedEventArgs> current = changedHandler;
-			EventHandler<ChangedEventArgs> previous;
+			EventHandler<CampaignSnapshotArgs> current = changedHandler;
+			EventHandler<CampaignSnapshotArgs> previous;
 			do {
 				previous = current;
-				EventHandler<ChangedEventArgs> remaining = (EventHandler<ChangedEventArgs>)RemoveDelegate(previous, value);
+				EventHandler<CampaignSnapshotArgs> remaining = (EventHandler<CampaignSnapshotArgs>)RemoveDelegate(previous, value);
 				current = Interlocked.CompareExchange(ref changedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -181,43 +178,43 @@ public partial class PubSubClient {
 		}
 	}
 
-	public event EventHandler<LoadedEventArgs>? Loaded2 {
+	public event EventHandler<ActionUpdatedEvent>? Loaded2 {
 		add {
-			EventHandler<LoadedEventArgs> current = closeInfoHandler;
-			EventHandler<LoadedEventArgs> previous;
+			EventHandler<ActionUpdatedEvent> current = closeInfoHandler;
+			EventHandler<ActionUpdatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<LoadedEventArgs> combined = (EventHandler<LoadedEventArgs>)CombineDelegates(previous, value);
+				EventHandler<ActionUpdatedEvent> combined = (EventHandler<ActionUpdatedEvent>)CombineDelegates(previous, value);
 				current = Interlocked.CompareExchange(ref closeInfoHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<LoadedEventArgs> current = closeInfoHandler;
-			EventHandler<LoadedEventArgs> previous;
+			EventHandler<ActionUpdatedEvent> current = closeInfoHandler;
+			EventHandler<ActionUpdatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<LoadedEventArgs> remaining = (EventHandler<LoadedEventArgs>)RemoveDelegate(previous, value);
+				EventHandler<ActionUpdatedEvent> remaining = (EventHandler<ActionUpdatedEvent>)RemoveDelegate(previous, value);
 				current = Interlocked.CompareExchange(ref closeInfoHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
-	public event EventHandler<FailedEventArgs>? Failed2 {
+	public event EventHandler<ActionTerminatedEvent>? Failed2 {
 		add {
-			EventHandler<FailedEventArgs> current = failedHandler;
-			EventHandler<FailedEventArgs> previous;
+			EventHandler<ActionTerminatedEvent> current = failedHandler;
+			EventHandler<ActionTerminatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<FailedEventArgs> combined = (EventHandler<FailedEventArgs>)CombineDelegates(previous, value);
+				EventHandler<ActionTerminatedEvent> combined = (EventHandler<ActionTerminatedEvent>)CombineDelegates(previous, value);
 				current = Interlocked.CompareExchange(ref failedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<FailedEventArgs> current = failedHandler;
-			EventHandler<FailedEventArgs> previous;
+			EventHandler<ActionTerminatedEvent> current = failedHandler;
+			EventHandler<ActionTerminatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<FailedEventArgs> remaining = (EventHandler<FailedEventArgs>)RemoveDelegate(previous, value);
+				EventHandler<ActionTerminatedEvent> remaining = (EventHandler<ActionTerminatedEvent>)RemoveDelegate(previous, value);
 				current = Interlocked.CompareExchange(ref failedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}

@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.Timers;
 using Newtonsoft.Json.Linq;
-using LoadedArgs = ContactEventArgs;
-using AnnouncementEvent = ReactionEventArgs;
 
 public partial class PubSubClient
 {
@@ -11,20 +9,20 @@ public partial class PubSubClient
 	/// Every event in this class uses this same lock-free add and remove pattern, each on its own
 	/// backing field.
 	/// </summary>
-	public event EventHandler<LoadedArgs> Loaded4
+	public event EventHandler<ContactEventArgs> Loaded4
 	{
 		add
 		{
 			// The field is read once to get the snapshot that the exchange below compares against.
-			EventHandler<LoadedArgs> eventHandler = hypeTrainHandler;
-			EventHandler<LoadedArgs> eventHandler2;
+			EventHandler<ContactEventArgs> eventHandler = hypeTrainHandler;
+			EventHandler<ContactEventArgs> eventHandler2;
 			do
 			{
 				// Delegates are immutable, so Combine builds a new invocation list from this
 				// snapshot. It never alters a list another thread may be invoking at the same
 				// time.
 				eventHandler2 = eventHandler;
-				EventHandler<LoadedArgs> value2 = (EventHandler<LoadedArgs>)Delegate.Combine(eventHandler2, value);
+				EventHandler<ContactEventArgs> value2 = (EventHandler<ContactEventArgs>)Delegate.Combine(eventHandler2, value);
 				// CompareExchange stores the new list only if the field still holds the snapshot
 				// taken before Combine. If another thread added or removed a handler in the
 				// meantime, it returns that newer list instead, and the loop retries from it. This
@@ -35,14 +33,14 @@ public partial class PubSubClient
 		}
 		remove
 		{
-			EventHandler<LoadedArgs> eventHandler = hypeTrainHandler;
-			EventHandler<LoadedArgs> eventHandler2;
+			EventHandler<ContactEventArgs> eventHandler = hypeTrainHandler;
+			EventHandler<ContactEventArgs> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				// Removing a handler that was never added leaves the list unchanged. Removing the
 				// last handler yields null, so the backing field can be null after this.
-				EventHandler<LoadedArgs> value2 = (EventHandler<LoadedArgs>)Delegate.Remove(eventHandler2, value);
+				EventHandler<ContactEventArgs> value2 = (EventHandler<ContactEventArgs>)Delegate.Remove(eventHandler2, value);
 				eventHandler = Interlocked.CompareExchange(ref hypeTrainHandler, value2, eventHandler2);
 			}
 			while (eventHandler != eventHandler2);
@@ -217,28 +215,28 @@ public partial class PubSubClient
 		}
 	}
 
-	public event EventHandler<AnnouncementEvent> Closed4
+	public event EventHandler<ReactionEventArgs> Closed4
 	{
 		add
 		{
-			EventHandler<AnnouncementEvent> eventHandler = announcementHandler;
-			EventHandler<AnnouncementEvent> eventHandler2;
+			EventHandler<ReactionEventArgs> eventHandler = announcementHandler;
+			EventHandler<ReactionEventArgs> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
-				EventHandler<AnnouncementEvent> value2 = (EventHandler<AnnouncementEvent>)Delegate.Combine(eventHandler2, value);
+				EventHandler<ReactionEventArgs> value2 = (EventHandler<ReactionEventArgs>)Delegate.Combine(eventHandler2, value);
 				eventHandler = Interlocked.CompareExchange(ref announcementHandler, value2, eventHandler2);
 			}
 			while (eventHandler != eventHandler2);
 		}
 		remove
 		{
-			EventHandler<AnnouncementEvent> eventHandler = announcementHandler;
-			EventHandler<AnnouncementEvent> eventHandler2;
+			EventHandler<ReactionEventArgs> eventHandler = announcementHandler;
+			EventHandler<ReactionEventArgs> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
-				EventHandler<AnnouncementEvent> value2 = (EventHandler<AnnouncementEvent>)Delegate.Remove(eventHandler2, value);
+				EventHandler<ReactionEventArgs> value2 = (EventHandler<ReactionEventArgs>)Delegate.Remove(eventHandler2, value);
 				eventHandler = Interlocked.CompareExchange(ref announcementHandler, value2, eventHandler2);
 			}
 			while (eventHandler != eventHandler2);

@@ -1,10 +1,4 @@
 using System;
-using CloseEventArgs = ChannelStateCreatedArgs;
-using FaultEventArgs = ChannelStateActiveArgs;
-using EntryEventArgs = ChannelStateChangedArgs;
-using LoadEventArgs = ChannelStateCancelArgs;
-using ClearEventArgs = RewardNotificationEventArgs;
-using ExpiryEventArgs = RewardRemovedEventArgs;
 
 public partial class PubSubClient
 {
@@ -61,15 +55,15 @@ public partial class PubSubClient
     /// <summary>
     /// Same lock-free pattern as Opened3, applied to closedHandler2.
     /// </summary>
-    public event EventHandler<CloseEventArgs> Closed3
+    public event EventHandler<ChannelStateCreatedArgs> Closed3
     {
         add
         {
             var comparand = this.closedHandler2;
             while (true)
             {
-                EventHandler<CloseEventArgs> eventHandler = comparand;
-                EventHandler<CloseEventArgs> value2 = (EventHandler<CloseEventArgs>)CombineDelegates(eventHandler, value);
+                EventHandler<ChannelStateCreatedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateCreatedArgs> value2 = (EventHandler<ChannelStateCreatedArgs>)CombineDelegates(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.closedHandler2, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -80,8 +74,8 @@ public partial class PubSubClient
             var comparand = this.closedHandler2;
             while (true)
             {
-                EventHandler<CloseEventArgs> eventHandler = comparand;
-                EventHandler<CloseEventArgs> value2 = (EventHandler<CloseEventArgs>)RemoveDelegate(eventHandler, value);
+                EventHandler<ChannelStateCreatedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateCreatedArgs> value2 = (EventHandler<ChannelStateCreatedArgs>)RemoveDelegate(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.closedHandler2, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -93,15 +87,15 @@ public partial class PubSubClient
     /// Same pattern. Raising Faulted must read faultedHandler into a local before invoking it,
     /// since the field can be swapped at any time.
     /// </summary>
-    public event EventHandler<FaultEventArgs> Faulted
+    public event EventHandler<ChannelStateActiveArgs> Faulted
     {
         add
         {
             var comparand = this.faultedHandler;
             while (true)
             {
-                EventHandler<FaultEventArgs> eventHandler = comparand;
-                EventHandler<FaultEventArgs> value2 = (EventHandler<FaultEventArgs>)CombineDelegates(eventHandler, value);
+                EventHandler<ChannelStateActiveArgs> eventHandler = comparand;
+                EventHandler<ChannelStateActiveArgs> value2 = (EventHandler<ChannelStateActiveArgs>)CombineDelegates(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.faultedHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -112,8 +106,8 @@ public partial class PubSubClient
             var comparand = this.faultedHandler;
             while (true)
             {
-                EventHandler<FaultEventArgs> eventHandler = comparand;
-                EventHandler<FaultEventArgs> value2 = (EventHandler<FaultEventArgs>)RemoveDelegate(eventHandler, value);
+                EventHandler<ChannelStateActiveArgs> eventHandler = comparand;
+                EventHandler<ChannelStateActiveArgs> value2 = (EventHandler<ChannelStateActiveArgs>)RemoveDelegate(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.faultedHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -125,15 +119,15 @@ public partial class PubSubClient
     /// Each event must keep a field of its own. If two events shared one, each event's subscribers
     /// would be called for the other.
     /// </summary>
-    public event EventHandler<EntryEventArgs> Flushed
+    public event EventHandler<ChannelStateChangedArgs> Flushed
     {
         add
         {
             var comparand = this.chatHandler;
             while (true)
             {
-                EventHandler<EntryEventArgs> eventHandler = comparand;
-                EventHandler<EntryEventArgs> value2 = (EventHandler<EntryEventArgs>)CombineDelegates(eventHandler, value);
+                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.chatHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -144,8 +138,8 @@ public partial class PubSubClient
             var comparand = this.chatHandler;
             while (true)
             {
-                EventHandler<EntryEventArgs> eventHandler = comparand;
-                EventHandler<EntryEventArgs> value2 = (EventHandler<EntryEventArgs>)RemoveDelegate(eventHandler, value);
+                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.chatHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -155,17 +149,17 @@ public partial class PubSubClient
 
     /// <summary>
     /// Same pattern over chatRoomHandler, kept apart from the field behind Flushed even though both
-    /// carry EntryEventArgs.
+    /// carry ChannelStateChangedArgs.
     /// </summary>
-    public event EventHandler<EntryEventArgs> Evicted2
+    public event EventHandler<ChannelStateChangedArgs> Evicted2
     {
         add
         {
             var comparand = this.chatRoomHandler;
             while (true)
             {
-                EventHandler<EntryEventArgs> eventHandler = comparand;
-                EventHandler<EntryEventArgs> value2 = (EventHandler<EntryEventArgs>)CombineDelegates(eventHandler, value);
+                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.chatRoomHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -176,8 +170,8 @@ public partial class PubSubClient
             var comparand = this.chatRoomHandler;
             while (true)
             {
-                EventHandler<EntryEventArgs> eventHandler = comparand;
-                EventHandler<EntryEventArgs> value2 = (EventHandler<EntryEventArgs>)RemoveDelegate(eventHandler, value);
+                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.chatRoomHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -186,17 +180,17 @@ public partial class PubSubClient
     }
 
     /// <summary>
-    /// Same pattern over chatStateHandler, the third EntryEventArgs event with its own field.
+    /// Same pattern over chatStateHandler, the third ChannelStateChangedArgs event with its own field.
     /// </summary>
-    public event EventHandler<EntryEventArgs> Refreshed
+    public event EventHandler<ChannelStateChangedArgs> Refreshed
     {
         add
         {
             var comparand = this.chatStateHandler;
             while (true)
             {
-                EventHandler<EntryEventArgs> eventHandler = comparand;
-                EventHandler<EntryEventArgs> value2 = (EventHandler<EntryEventArgs>)CombineDelegates(eventHandler, value);
+                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.chatStateHandler, value2, eventHandler);
                 if (comparand == eventHandler)
                     break;
@@ -207,9 +201,9 @@ public partial class PubSubClient
             var comparand = this.chatStateHandler;
             while (true)
             {
-                EventHandler<EntryEventArgs> eventHandler = comparand;
-                EventHandler<EntryEventArgs> value2 =
-                    (EventHandler<EntryEventArgs>)
+                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
+                EventHandler<ChannelStateChangedArgs> value2 =
+                    (EventHandler<ChannelStateChangedArgs>)
                     RemoveDelegate(eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.chatStateHandler, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -224,16 +218,16 @@ public partial class PubSubClient
     /// Loaded and Saved4 share the argument type but not the field, so subscribing to one never
     /// subscribes to the other.
     /// </summary>
-    public event EventHandler<LoadEventArgs> Loaded
+    public event EventHandler<ChannelStateCancelArgs> Loaded
     {
         add
         {
             var comparand = this.loadedHandler2;
             while (true)
             {
-                EventHandler<LoadEventArgs> eventHandler = comparand;
-                EventHandler<LoadEventArgs> value2 =
-                    (EventHandler<LoadEventArgs>)CombineDelegates(
+                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
+                EventHandler<ChannelStateCancelArgs> value2 =
+                    (EventHandler<ChannelStateCancelArgs>)CombineDelegates(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.loadedHandler2, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -247,9 +241,9 @@ public partial class PubSubClient
             var comparand = this.loadedHandler2;
             while (true)
             {
-                EventHandler<LoadEventArgs> eventHandler = comparand;
-                EventHandler<LoadEventArgs> value2 =
-                    (EventHandler<LoadEventArgs>)RemoveDelegate(
+                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
+                EventHandler<ChannelStateCancelArgs> value2 =
+                    (EventHandler<ChannelStateCancelArgs>)RemoveDelegate(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.loadedHandler2, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -263,16 +257,16 @@ public partial class PubSubClient
     /// <summary>
     /// Same pattern over savedHandler.
     /// </summary>
-    public event EventHandler<LoadEventArgs> Saved4
+    public event EventHandler<ChannelStateCancelArgs> Saved4
     {
         add
         {
             var comparand = this.savedHandler;
             while (true)
             {
-                EventHandler<LoadEventArgs> eventHandler = comparand;
-                EventHandler<LoadEventArgs> value2 =
-                    (EventHandler<LoadEventArgs>)CombineDelegates(
+                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
+                EventHandler<ChannelStateCancelArgs> value2 =
+                    (EventHandler<ChannelStateCancelArgs>)CombineDelegates(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.savedHandler, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -286,9 +280,9 @@ public partial class PubSubClient
             var comparand = this.savedHandler;
             while (true)
             {
-                EventHandler<LoadEventArgs> eventHandler = comparand;
-                EventHandler<LoadEventArgs> value2 =
-                    (EventHandler<LoadEventArgs>)RemoveDelegate(
+                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
+                EventHandler<ChannelStateCancelArgs> value2 =
+                    (EventHandler<ChannelStateCancelArgs>)RemoveDelegate(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.savedHandler, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -302,16 +296,16 @@ public partial class PubSubClient
     /// <summary>
     /// Same pattern over clearedHandler.
     /// </summary>
-    public event EventHandler<ClearEventArgs> Cleared2
+    public event EventHandler<RewardNotificationEventArgs> Cleared2
     {
         add
         {
             var comparand = this.clearedHandler;
             while (true)
             {
-                EventHandler<ClearEventArgs> eventHandler = comparand;
-                EventHandler<ClearEventArgs> value2 =
-                    (EventHandler<ClearEventArgs>)CombineDelegates(
+                EventHandler<RewardNotificationEventArgs> eventHandler = comparand;
+                EventHandler<RewardNotificationEventArgs> value2 =
+                    (EventHandler<RewardNotificationEventArgs>)CombineDelegates(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.clearedHandler, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -325,9 +319,9 @@ public partial class PubSubClient
             var comparand = this.clearedHandler;
             while (true)
             {
-                EventHandler<ClearEventArgs> eventHandler = comparand;
-                EventHandler<ClearEventArgs> value2 =
-                    (EventHandler<ClearEventArgs>)RemoveDelegate(
+                EventHandler<RewardNotificationEventArgs> eventHandler = comparand;
+                EventHandler<RewardNotificationEventArgs> value2 =
+                    (EventHandler<RewardNotificationEventArgs>)RemoveDelegate(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.clearedHandler, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -343,16 +337,16 @@ public partial class PubSubClient
     /// snapshot-and-exchange order, because a plain assignment here could silently drop a handler
     /// added concurrently.
     /// </summary>
-    public event EventHandler<ExpiryEventArgs> Expired
+    public event EventHandler<RewardRemovedEventArgs> Expired
     {
         add
         {
             var comparand = this.expiredHandler2;
             while (true)
             {
-                EventHandler<ExpiryEventArgs> eventHandler = comparand;
-                EventHandler<ExpiryEventArgs> value2 =
-                    (EventHandler<ExpiryEventArgs>)CombineDelegates(
+                EventHandler<RewardRemovedEventArgs> eventHandler = comparand;
+                EventHandler<RewardRemovedEventArgs> value2 =
+                    (EventHandler<RewardRemovedEventArgs>)CombineDelegates(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.expiredHandler2, value2, eventHandler);
                 if (comparand == eventHandler)
@@ -366,9 +360,9 @@ public partial class PubSubClient
             var comparand = this.expiredHandler2;
             while (true)
             {
-                EventHandler<ExpiryEventArgs> eventHandler = comparand;
-                EventHandler<ExpiryEventArgs> value2 =
-                    (EventHandler<ExpiryEventArgs>)RemoveDelegate(
+                EventHandler<RewardRemovedEventArgs> eventHandler = comparand;
+                EventHandler<RewardRemovedEventArgs> value2 =
+                    (EventHandler<RewardRemovedEventArgs>)RemoveDelegate(
                         eventHandler, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.expiredHandler2, value2, eventHandler);
                 if (comparand == eventHandler)

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BitsEventArgs = IndividualCheerEventArgs;
-using ListenerInfo = Common.User;
 
 /// <summary>
 /// Allows access to Twitch's PubSub service
@@ -269,7 +267,7 @@ public partial class PubSubClient
                 }
                 else if (stateType == Module.s<string>(-1464132998))
                 {
-                    var listener = new ListenerInfo
+                    var listener = new Common.User
                     {
                         Id = context.UserId,
                         Login = context.UserLogin,
@@ -438,7 +436,7 @@ public partial class PubSubClient
             }
             else if (topic == Module.s<string>(1407108609))
             {
-                bitsHandler?.Invoke(this, new BitsEventArgs(data as BitsEnvelope));
+                bitsHandler?.Invoke(this, new IndividualCheerEventArgs(data as BitsEnvelope));
             }
         }
 

@@ -5,23 +5,6 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using Serilog;
-using ClosedEventArgs = TypedMessageEventArgs;
-using UpdatedArgs = ReplyEventArgs;
-using ChannelPointsEventArgs = DonationProgressEventArgs;
-using ExpiredArgs = DonationGoalEventArgs;
-using BitsEventArgs = IndividualCheerEventArgs;
-using LoadedArgs2 = FileEventArgs;
-using ChangedEventArgs = CampaignSnapshotArgs;
-using LoadedEventArgs = ActionUpdatedEvent;
-using FailedEventArgs = ActionTerminatedEvent;
-using CloseEventArgs = ChannelStateCreatedArgs;
-using FaultEventArgs = ChannelStateActiveArgs;
-using EntryEventArgs = ChannelStateChangedArgs;
-using LoadEventArgs = ChannelStateCancelArgs;
-using ClearedEventArgs = RewardNotificationEventArgs;
-using ExpiryEventArgs = RewardRemovedEventArgs;
-using LoadedArgs = ContactEventArgs;
-using AnnouncementEventArgs = ReactionEventArgs;
 
 /// <summary>   A pub subscribe. </summary>
 public partial class PubSubClient
@@ -56,21 +39,21 @@ public partial class PubSubClient
 
 	private EventHandler<CountdownEventArgs> openedHandler;
 
-	private EventHandler<ClosedEventArgs> closedHandler;
+	private EventHandler<TypedMessageEventArgs> closedHandler;
 
-	private EventHandler<UpdatedArgs> topicUpdateHandler;
+	private EventHandler<ReplyEventArgs> topicUpdateHandler;
 
-	private EventHandler<ChannelPointsEventArgs> channelPointsHandler;
+	private EventHandler<DonationProgressEventArgs> channelPointsHandler;
 
-	private EventHandler<ExpiredArgs> expiredHandler;
+	private EventHandler<DonationGoalEventArgs> expiredHandler;
 
 	private EventHandler<RewardRedemptionEventArgs> subscriptionHandler;
 
-	private EventHandler<BitsEventArgs> bitsHandler;
+	private EventHandler<IndividualCheerEventArgs> bitsHandler;
 
 	private EventHandler<RewardUpdateEventArgs> evictedHandler;
 
-	private EventHandler<LoadedArgs2> loadedHandler;
+	private EventHandler<FileEventArgs> loadedHandler;
 
 	private EventHandler<ResponseBase> reconnectInfoHandler;
 
@@ -78,7 +61,7 @@ public partial class PubSubClient
 
 	private EventHandler<PartialCampaignSnapshot> authHandler;
 
-	private EventHandler<ChangedEventArgs> changedHandler;
+	private EventHandler<CampaignSnapshotArgs> changedHandler;
 
 	private EventHandler<FullCampaignSnapshot> topicInfoHandler;
 
@@ -88,33 +71,33 @@ public partial class PubSubClient
 
 	private EventHandler<PredictionProgressEvent> pingHandler;
 
-	private EventHandler<LoadedEventArgs> closeInfoHandler;
+	private EventHandler<ActionUpdatedEvent> closeInfoHandler;
 
-	private EventHandler<FailedEventArgs> failedHandler;
+	private EventHandler<ActionTerminatedEvent> failedHandler;
 
 	private EventHandler<PredictionEndedEvent> resetHandler;
 
 	private EventHandler<PredictionLockedEvent> openedHandler2;
 
-	private EventHandler<CloseEventArgs> closedHandler2;
+	private EventHandler<ChannelStateCreatedArgs> closedHandler2;
 
-	private EventHandler<FaultEventArgs> faultedHandler;
+	private EventHandler<ChannelStateActiveArgs> faultedHandler;
 
-	private EventHandler<EntryEventArgs> chatHandler;
+	private EventHandler<ChannelStateChangedArgs> chatHandler;
 
-	private EventHandler<EntryEventArgs> chatRoomHandler;
+	private EventHandler<ChannelStateChangedArgs> chatRoomHandler;
 
-	private EventHandler<EntryEventArgs> chatStateHandler;
+	private EventHandler<ChannelStateChangedArgs> chatStateHandler;
 
-	private EventHandler<LoadEventArgs> loadedHandler2;
+	private EventHandler<ChannelStateCancelArgs> loadedHandler2;
 
-	private EventHandler<LoadEventArgs> savedHandler;
+	private EventHandler<ChannelStateCancelArgs> savedHandler;
 
-	private EventHandler<ClearedEventArgs> clearedHandler;
+	private EventHandler<RewardNotificationEventArgs> clearedHandler;
 
-	private EventHandler<ExpiryEventArgs> expiredHandler2;
+	private EventHandler<RewardRemovedEventArgs> expiredHandler2;
 
-	private EventHandler<LoadedArgs> hypeTrainHandler;
+	private EventHandler<ContactEventArgs> hypeTrainHandler;
 
 	private EventHandler<ModerationTimeoutEvent> banHandler;
 
@@ -128,7 +111,7 @@ public partial class PubSubClient
 
 	private EventHandler<ModerationWarningEvent> readHandler;
 
-	private EventHandler<AnnouncementEventArgs> announcementHandler;
+	private EventHandler<ReactionEventArgs> announcementHandler;
 
 	private TaskCompletionSource<bool> connectionTaskSource;
 
