@@ -15,18 +15,18 @@ public partial class PubSubClient
         {
             // A stale snapshot does no harm. CompareExchange sees that the field has moved on, and
             // the loop tries again.
-            EventHandler<CountdownEventArgs> current = openedHandler;
+            EventHandler<CountdownEventArgs> current = countdownHandler;
             EventHandler<CountdownEventArgs> original;
             do
             {
                 original = current;
-                // The new delegate is built from the snapshot alone. openedHandler is written only
+                // The new delegate is built from the snapshot alone. countdownHandler is written only
                 // by the CompareExchange below, so a failed attempt leaves the field untouched.
                 var combined = (EventHandler<CountdownEventArgs>)CombineDelegates(original, value);
-                // This stores combined only if openedHandler still holds the snapshot. Either way
+                // This stores combined only if countdownHandler still holds the snapshot. Either way
                 // it returns what the field held, and that value seeds the next pass, so no
                 // separate re-read is needed.
-                current = Interlocked.CompareExchange(ref openedHandler, combined, original);
+                current = Interlocked.CompareExchange(ref countdownHandler, combined, original);
             }
             while (current != original);
         }
@@ -34,7 +34,7 @@ public partial class PubSubClient
         // the list that already includes the add, and neither change is lost.
         remove
         {
-            EventHandler<CountdownEventArgs> current = openedHandler;
+            EventHandler<CountdownEventArgs> current = countdownHandler;
             EventHandler<CountdownEventArgs> original;
             do
             {
@@ -42,162 +42,162 @@ public partial class PubSubClient
                 // This is rebuilt on every pass from the latest snapshot, so handlers added by
                 // other threads in the meantime stay attached.
                 var remaining = (EventHandler<CountdownEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref openedHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref countdownHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to closedHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to typedMessageHandler.
     /// </summary>
     public event EventHandler<TypedMessageEventArgs> Closed6
     {
         add
         {
-            EventHandler<TypedMessageEventArgs> current = closedHandler;
+            EventHandler<TypedMessageEventArgs> current = typedMessageHandler;
             EventHandler<TypedMessageEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<TypedMessageEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref closedHandler, combined, original);
+                current = Interlocked.CompareExchange(ref typedMessageHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<TypedMessageEventArgs> current = closedHandler;
+            EventHandler<TypedMessageEventArgs> current = typedMessageHandler;
             EventHandler<TypedMessageEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<TypedMessageEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref closedHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref typedMessageHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to topicUpdateHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to replyHandler.
     /// </summary>
     public event EventHandler<ReplyEventArgs> Updated
     {
         add
         {
-            EventHandler<ReplyEventArgs> current = topicUpdateHandler;
+            EventHandler<ReplyEventArgs> current = replyHandler;
             EventHandler<ReplyEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<ReplyEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref topicUpdateHandler, combined, original);
+                current = Interlocked.CompareExchange(ref replyHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<ReplyEventArgs> current = topicUpdateHandler;
+            EventHandler<ReplyEventArgs> current = replyHandler;
             EventHandler<ReplyEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<ReplyEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref topicUpdateHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref replyHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to channelPointsHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to donationProgressHandler.
     /// </summary>
     public event EventHandler<DonationProgressEventArgs> Refreshed2
     {
         add
         {
-            EventHandler<DonationProgressEventArgs> current = channelPointsHandler;
+            EventHandler<DonationProgressEventArgs> current = donationProgressHandler;
             EventHandler<DonationProgressEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<DonationProgressEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref channelPointsHandler, combined, original);
+                current = Interlocked.CompareExchange(ref donationProgressHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<DonationProgressEventArgs> current = channelPointsHandler;
+            EventHandler<DonationProgressEventArgs> current = donationProgressHandler;
             EventHandler<DonationProgressEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<DonationProgressEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref channelPointsHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref donationProgressHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to expiredHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to donationGoalHandler.
     /// </summary>
     public event EventHandler<DonationGoalEventArgs> Expired2
     {
         add
         {
-            EventHandler<DonationGoalEventArgs> current = expiredHandler;
+            EventHandler<DonationGoalEventArgs> current = donationGoalHandler;
             EventHandler<DonationGoalEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<DonationGoalEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref expiredHandler, combined, original);
+                current = Interlocked.CompareExchange(ref donationGoalHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<DonationGoalEventArgs> current = expiredHandler;
+            EventHandler<DonationGoalEventArgs> current = donationGoalHandler;
             EventHandler<DonationGoalEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<DonationGoalEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref expiredHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref donationGoalHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to subscriptionHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to rewardRedemptionHandler.
     /// </summary>
     public event EventHandler<RewardRedemptionEventArgs> Validated
     {
         add
         {
-            EventHandler<RewardRedemptionEventArgs> current = subscriptionHandler;
+            EventHandler<RewardRedemptionEventArgs> current = rewardRedemptionHandler;
             EventHandler<RewardRedemptionEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<RewardRedemptionEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref subscriptionHandler, combined, original);
+                current = Interlocked.CompareExchange(ref rewardRedemptionHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<RewardRedemptionEventArgs> current = subscriptionHandler;
+            EventHandler<RewardRedemptionEventArgs> current = rewardRedemptionHandler;
             EventHandler<RewardRedemptionEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<RewardRedemptionEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref subscriptionHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref rewardRedemptionHandler, remaining, original);
             }
             while (current != original);
         }
@@ -235,93 +235,93 @@ public partial class PubSubClient
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to evictedHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to rewardUpdateHandler.
     /// </summary>
     public event EventHandler<RewardUpdateEventArgs> Evicted
     {
         add
         {
-            EventHandler<RewardUpdateEventArgs> current = evictedHandler;
+            EventHandler<RewardUpdateEventArgs> current = rewardUpdateHandler;
             EventHandler<RewardUpdateEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<RewardUpdateEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref evictedHandler, combined, original);
+                current = Interlocked.CompareExchange(ref rewardUpdateHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<RewardUpdateEventArgs> current = evictedHandler;
+            EventHandler<RewardUpdateEventArgs> current = rewardUpdateHandler;
             EventHandler<RewardUpdateEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<RewardUpdateEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref evictedHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref rewardUpdateHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to loadedHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to fileHandler.
     /// </summary>
     public event EventHandler<FileEventArgs> Loaded3
     {
         add
         {
-            EventHandler<FileEventArgs> current = loadedHandler;
+            EventHandler<FileEventArgs> current = fileHandler;
             EventHandler<FileEventArgs> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<FileEventArgs>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref loadedHandler, combined, original);
+                current = Interlocked.CompareExchange(ref fileHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<FileEventArgs> current = loadedHandler;
+            EventHandler<FileEventArgs> current = fileHandler;
             EventHandler<FileEventArgs> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<FileEventArgs>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref loadedHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref fileHandler, remaining, original);
             }
             while (current != original);
         }
     }
 
     /// <summary>
-    /// This uses the same compare-and-swap loop as Opened4, applied to reconnectInfoHandler.
+    /// This uses the same compare-and-swap loop as Opened4, applied to levelProgressHandler.
     /// </summary>
     public event EventHandler<ResponseBase> Saved3
     {
         add
         {
-            EventHandler<ResponseBase> current = reconnectInfoHandler;
+            EventHandler<ResponseBase> current = levelProgressHandler;
             EventHandler<ResponseBase> original;
             do
             {
                 original = current;
                 var combined = (EventHandler<ResponseBase>)CombineDelegates(original, value);
-                current = Interlocked.CompareExchange(ref reconnectInfoHandler, combined, original);
+                current = Interlocked.CompareExchange(ref levelProgressHandler, combined, original);
             }
             while (current != original);
         }
         remove
         {
-            EventHandler<ResponseBase> current = reconnectInfoHandler;
+            EventHandler<ResponseBase> current = levelProgressHandler;
             EventHandler<ResponseBase> original;
             do
             {
                 original = current;
                 var remaining = (EventHandler<ResponseBase>)RemoveDelegate(original, value);
-                current = Interlocked.CompareExchange(ref reconnectInfoHandler, remaining, original);
+                current = Interlocked.CompareExchange(ref levelProgressHandler, remaining, original);
             }
             while (current != original);
         }

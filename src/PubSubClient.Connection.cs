@@ -44,7 +44,7 @@ public partial class PubSubClient
         this.MessageSent?.Invoke(this, data);
     }
 
-    private string Text = string.Empty;
+    private string authToken = string.Empty;
 
     /// <summary>
     ///     Keeps a list of all the topics that we subscribed to

@@ -13,7 +13,7 @@ public partial class PubSubClient {
 		add {
 			// Snapshot of the field. Later steps work only from locals, so a concurrent writer
 			// cannot change the input partway through a pass.
-			EventHandler<CommunityGoalUpdateArgs> current = errorInfoHandler;
+			EventHandler<CommunityGoalUpdateArgs> current = communityGoalUpdateHandler;
 			EventHandler<CommunityGoalUpdateArgs> previous;
 			do {
 				previous = current;
@@ -27,13 +27,13 @@ public partial class PubSubClient {
 				// nothing was stored, and this handler would be silently dropped. On failure,
 				// current already holds the newer value, so the next pass starts from it without
 				// rereading the field.
-				current = Interlocked.CompareExchange(ref errorInfoHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref communityGoalUpdateHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
 			// Reads the same field as add, so adds and removes on this event contend on one
 			// location, and the compare-exchange orders them.
-			EventHandler<CommunityGoalUpdateArgs> current = errorInfoHandler;
+			EventHandler<CommunityGoalUpdateArgs> current = communityGoalUpdateHandler;
 			EventHandler<CommunityGoalUpdateArgs> previous;
 			do {
 				previous = current;
@@ -41,97 +41,97 @@ public partial class PubSubClient {
 				// If another thread added or removed a handler since the snapshot, the exchange
 				// fails and the removal is redone against the newer value, so neither change is
 				// lost.
-				current = Interlocked.CompareExchange(ref errorInfoHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref communityGoalUpdateHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	/// <summary>
-	/// Same compare-exchange retry as Opened2, here on authHandler.
+	/// Same compare-exchange retry as Opened2, here on partialCampaignHandler.
 	/// </summary>
 	public event EventHandler<PartialCampaignSnapshot>? Closed5 {
 		add {
-			EventHandler<PartialCampaignSnapshot> current = authHandler;
+			EventHandler<PartialCampaignSnapshot> current = partialCampaignHandler;
 			EventHandler<PartialCampaignSnapshot> previous;
 			do {
 				previous = current;
 				EventHandler<PartialCampaignSnapshot> combined = (EventHandler<PartialCampaignSnapshot>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref authHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref partialCampaignHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<PartialCampaignSnapshot> current = authHandler;
+			EventHandler<PartialCampaignSnapshot> current = partialCampaignHandler;
 			EventHandler<PartialCampaignSnapshot> previous;
 			do {
 				previous = current;
 				EventHandler<PartialCampaignSnapshot> remaining = (EventHandler<PartialCampaignSnapshot>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref authHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref partialCampaignHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	/// <summary>
-	/// Same compare-exchange retry, on changedHandler; add and remove share that field.
+	/// Same compare-exchange retry, on campaignSnapshotHandler; add and remove share that field.
 	/// </summary>
 	public event EventHandler<CampaignSnapshotArgs>? Changed {
 		add {
-			EventHandler<CampaignSnapshotArgs> current = changedHandler;
+			EventHandler<CampaignSnapshotArgs> current = campaignSnapshotHandler;
 			EventHandler<CampaignSnapshotArgs> previous;
 			do {
 				previous = current;
 				EventHandler<CampaignSnapshotArgs> combined = (EventHandler<CampaignSnapshotArgs>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref changedHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref campaignSnapshotHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<CampaignSnapshotArgs> current = changedHandler;
+			EventHandler<CampaignSnapshotArgs> current = campaignSnapshotHandler;
 			EventHandler<CampaignSnapshotArgs> previous;
 			do {
 				previous = current;
 				EventHandler<CampaignSnapshotArgs> remaining = (EventHandler<CampaignSnapshotArgs>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref changedHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref campaignSnapshotHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	public event EventHandler<FullCampaignSnapshot>? Updated2 {
 		add {
-			EventHandler<FullCampaignSnapshot> current = topicInfoHandler;
+			EventHandler<FullCampaignSnapshot> current = fullCampaignHandler;
 			EventHandler<FullCampaignSnapshot> previous;
 			do {
 				previous = current;
 				EventHandler<FullCampaignSnapshot> combined = (EventHandler<FullCampaignSnapshot>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref topicInfoHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref fullCampaignHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<FullCampaignSnapshot> current = topicInfoHandler;
+			EventHandler<FullCampaignSnapshot> current = fullCampaignHandler;
 			EventHandler<FullCampaignSnapshot> previous;
 			do {
 				previous = current;
 				EventHandler<FullCampaignSnapshot> remaining = (EventHandler<FullCampaignSnapshot>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref topicInfoHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref fullCampaignHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	public event EventHandler<CommunityGoalArgs>? Started {
 		add {
-			EventHandler<CommunityGoalArgs> current = listenRequestHandler;
+			EventHandler<CommunityGoalArgs> current = communityGoalHandler;
 			EventHandler<CommunityGoalArgs> previous;
 			do {
 				previous = current;
 				EventHandler<CommunityGoalArgs> combined = (EventHandler<CommunityGoalArgs>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref listenRequestHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref communityGoalHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<CommunityGoalArgs> current = listenRequestHandler;
+			EventHandler<CommunityGoalArgs> current = communityGoalHandler;
 			EventHandler<CommunityGoalArgs> previous;
 			do {
 				previous = current;
 				EventHandler<CommunityGoalArgs> remaining = (EventHandler<CommunityGoalArgs>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref listenRequestHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref communityGoalHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
@@ -159,87 +159,87 @@ public partial class PubSubClient {
 
 	public event EventHandler<PredictionProgressEvent>? Saved2 {
 		add {
-			EventHandler<PredictionProgressEvent> current = pingHandler;
+			EventHandler<PredictionProgressEvent> current = predictionProgressHandler;
 			EventHandler<PredictionProgressEvent> previous;
 			do {
 				previous = current;
 				EventHandler<PredictionProgressEvent> combined = (EventHandler<PredictionProgressEvent>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref pingHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref predictionProgressHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<PredictionProgressEvent> current = pingHandler;
+			EventHandler<PredictionProgressEvent> current = predictionProgressHandler;
 			EventHandler<PredictionProgressEvent> previous;
 			do {
 				previous = current;
 				EventHandler<PredictionProgressEvent> remaining = (EventHandler<PredictionProgressEvent>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref pingHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref predictionProgressHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	public event EventHandler<ActionUpdatedEvent>? Loaded2 {
 		add {
-			EventHandler<ActionUpdatedEvent> current = closeInfoHandler;
+			EventHandler<ActionUpdatedEvent> current = actionUpdatedHandler;
 			EventHandler<ActionUpdatedEvent> previous;
 			do {
 				previous = current;
 				EventHandler<ActionUpdatedEvent> combined = (EventHandler<ActionUpdatedEvent>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref closeInfoHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref actionUpdatedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<ActionUpdatedEvent> current = closeInfoHandler;
+			EventHandler<ActionUpdatedEvent> current = actionUpdatedHandler;
 			EventHandler<ActionUpdatedEvent> previous;
 			do {
 				previous = current;
 				EventHandler<ActionUpdatedEvent> remaining = (EventHandler<ActionUpdatedEvent>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref closeInfoHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref actionUpdatedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	public event EventHandler<ActionTerminatedEvent>? Failed2 {
 		add {
-			EventHandler<ActionTerminatedEvent> current = failedHandler;
+			EventHandler<ActionTerminatedEvent> current = actionTerminatedHandler;
 			EventHandler<ActionTerminatedEvent> previous;
 			do {
 				previous = current;
 				EventHandler<ActionTerminatedEvent> combined = (EventHandler<ActionTerminatedEvent>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref failedHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref actionTerminatedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<ActionTerminatedEvent> current = failedHandler;
+			EventHandler<ActionTerminatedEvent> current = actionTerminatedHandler;
 			EventHandler<ActionTerminatedEvent> previous;
 			do {
 				previous = current;
 				EventHandler<ActionTerminatedEvent> remaining = (EventHandler<ActionTerminatedEvent>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref failedHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref actionTerminatedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}
 
 	/// <summary>
-	/// Same compare-exchange retry, on resetHandler.
+	/// Same compare-exchange retry, on predictionEndedHandler.
 	/// </summary>
 	public event EventHandler<PredictionEndedEvent>? Reset {
 		add {
-			EventHandler<PredictionEndedEvent> current = resetHandler;
+			EventHandler<PredictionEndedEvent> current = predictionEndedHandler;
 			EventHandler<PredictionEndedEvent> previous;
 			do {
 				previous = current;
 				EventHandler<PredictionEndedEvent> combined = (EventHandler<PredictionEndedEvent>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref resetHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref predictionEndedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
 		remove {
-			EventHandler<PredictionEndedEvent> current = resetHandler;
+			EventHandler<PredictionEndedEvent> current = predictionEndedHandler;
 			EventHandler<PredictionEndedEvent> previous;
 			do {
 				previous = current;
 				EventHandler<PredictionEndedEvent> remaining = (EventHandler<PredictionEndedEvent>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref resetHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref predictionEndedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
 	}

@@ -11,7 +11,7 @@ public partial class PubSubClient
 		{
 			if (DateTime.UtcNow > lastOpenedAt.AddMinutes(3d))
 			{
-				if (!await TimedReceive())
+				if (!await PingAsync())
 				{
 					CloseSocket();
 					return;
@@ -20,7 +20,7 @@ public partial class PubSubClient
 			}
 			else if (DateTime.UtcNow > lastMessageAt.AddSeconds(30d))
 			{
-				if (!await TimedReceive())
+				if (!await PingAsync())
 				{
 					CloseSocket();
 					return;
@@ -37,17 +37,17 @@ public partial class PubSubClient
 		}
 	}
 
-	private async Task<bool> TimedReceive()
+	private async Task<bool> PingAsync()
 	{
 		if (!pingEnabled)
 		{
 			return true;
 		}
-		connectionTaskSource = new TaskCompletionSource<bool>();
-		await SendMessage();
+		pongSource = new TaskCompletionSource<bool>();
+		await SendPing();
 		using (CancellationTokenSource timeoutSource = new CancellationTokenSource())
 		{
-			Task<bool> pongTask = connectionTaskSource.Task;
+			Task<bool> pongTask = pongSource.Task;
 			Task completed = await Task.WhenAny(new Task[]
 			{
 				pongTask,
@@ -60,7 +60,7 @@ public partial class PubSubClient
 			}
 			Log.Verbose("");
 			timeoutSource.Cancel();
-			connectionTaskSource = null;
+			pongSource = null;
 		}
 		return true;
 	}

@@ -19,7 +19,7 @@ public partial class PubSubClient
             }
         }
     }
-    protected async Task SendMessage()
+    protected async Task SendPing()
     {
         var json = new JObject();
         json["type"] = "PING";

@@ -14,36 +14,36 @@ public partial class PubSubClient
 		add
 		{
 			// The field is read once to get the snapshot that the exchange below compares against.
-			EventHandler<ContactEventArgs> eventHandler = hypeTrainHandler;
-			EventHandler<ContactEventArgs> eventHandler2;
+			EventHandler<ContactEventArgs> current = contactHandler;
+			EventHandler<ContactEventArgs> previous;
 			do
 			{
 				// Delegates are immutable, so Combine builds a new invocation list from this
 				// snapshot. It never alters a list another thread may be invoking at the same
 				// time.
-				eventHandler2 = eventHandler;
-				EventHandler<ContactEventArgs> value2 = (EventHandler<ContactEventArgs>)Delegate.Combine(eventHandler2, value);
+				previous = current;
+				EventHandler<ContactEventArgs> combined = (EventHandler<ContactEventArgs>)Delegate.Combine(previous, value);
 				// CompareExchange stores the new list only if the field still holds the snapshot
 				// taken before Combine. If another thread added or removed a handler in the
 				// meantime, it returns that newer list instead, and the loop retries from it. This
 				// way no concurrent subscription is lost, and no lock is taken.
-				eventHandler = Interlocked.CompareExchange(ref hypeTrainHandler, value2, eventHandler2);
+				current = Interlocked.CompareExchange(ref contactHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ContactEventArgs> eventHandler = hypeTrainHandler;
-			EventHandler<ContactEventArgs> eventHandler2;
+			EventHandler<ContactEventArgs> current = contactHandler;
+			EventHandler<ContactEventArgs> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
+				previous = current;
 				// Removing a handler that was never added leaves the list unchanged. Removing the
 				// last handler yields null, so the backing field can be null after this.
-				EventHandler<ContactEventArgs> value2 = (EventHandler<ContactEventArgs>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref hypeTrainHandler, value2, eventHandler2);
+				EventHandler<ContactEventArgs> remaining = (EventHandler<ContactEventArgs>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref contactHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -51,27 +51,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ModerationTimeoutEvent> eventHandler = banHandler;
-			EventHandler<ModerationTimeoutEvent> eventHandler2;
+			EventHandler<ModerationTimeoutEvent> current = timeoutHandler;
+			EventHandler<ModerationTimeoutEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationTimeoutEvent> value2 = (EventHandler<ModerationTimeoutEvent>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref banHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationTimeoutEvent> combined = (EventHandler<ModerationTimeoutEvent>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref timeoutHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ModerationTimeoutEvent> eventHandler = banHandler;
-			EventHandler<ModerationTimeoutEvent> eventHandler2;
+			EventHandler<ModerationTimeoutEvent> current = timeoutHandler;
+			EventHandler<ModerationTimeoutEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationTimeoutEvent> value2 = (EventHandler<ModerationTimeoutEvent>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref banHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationTimeoutEvent> remaining = (EventHandler<ModerationTimeoutEvent>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref timeoutHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -79,27 +79,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ModerationBanEvent> eventHandler = clearHandler;
-			EventHandler<ModerationBanEvent> eventHandler2;
+			EventHandler<ModerationBanEvent> current = banHandler;
+			EventHandler<ModerationBanEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationBanEvent> value2 = (EventHandler<ModerationBanEvent>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref clearHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationBanEvent> combined = (EventHandler<ModerationBanEvent>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref banHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ModerationBanEvent> eventHandler = clearHandler;
-			EventHandler<ModerationBanEvent> eventHandler2;
+			EventHandler<ModerationBanEvent> current = banHandler;
+			EventHandler<ModerationBanEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationBanEvent> value2 = (EventHandler<ModerationBanEvent>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref clearHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationBanEvent> remaining = (EventHandler<ModerationBanEvent>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref banHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -107,27 +107,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ModerationUnbanEvent> eventHandler = pointsHandler;
-			EventHandler<ModerationUnbanEvent> eventHandler2;
+			EventHandler<ModerationUnbanEvent> current = unbanHandler;
+			EventHandler<ModerationUnbanEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationUnbanEvent> value2 = (EventHandler<ModerationUnbanEvent>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref pointsHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationUnbanEvent> combined = (EventHandler<ModerationUnbanEvent>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref unbanHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ModerationUnbanEvent> eventHandler = pointsHandler;
-			EventHandler<ModerationUnbanEvent> eventHandler2;
+			EventHandler<ModerationUnbanEvent> current = unbanHandler;
+			EventHandler<ModerationUnbanEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationUnbanEvent> value2 = (EventHandler<ModerationUnbanEvent>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref pointsHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationUnbanEvent> remaining = (EventHandler<ModerationUnbanEvent>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref unbanHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -135,27 +135,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ModerationDeleteEvent> eventHandler = cheerHandler;
-			EventHandler<ModerationDeleteEvent> eventHandler2;
+			EventHandler<ModerationDeleteEvent> current = deleteHandler;
+			EventHandler<ModerationDeleteEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationDeleteEvent> value2 = (EventHandler<ModerationDeleteEvent>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref cheerHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationDeleteEvent> combined = (EventHandler<ModerationDeleteEvent>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref deleteHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ModerationDeleteEvent> eventHandler = cheerHandler;
-			EventHandler<ModerationDeleteEvent> eventHandler2;
+			EventHandler<ModerationDeleteEvent> current = deleteHandler;
+			EventHandler<ModerationDeleteEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationDeleteEvent> value2 = (EventHandler<ModerationDeleteEvent>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref cheerHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationDeleteEvent> remaining = (EventHandler<ModerationDeleteEvent>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref deleteHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -163,27 +163,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ModerationModEvent> eventHandler = failHandler;
-			EventHandler<ModerationModEvent> eventHandler2;
+			EventHandler<ModerationModEvent> current = modHandler;
+			EventHandler<ModerationModEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationModEvent> value2 = (EventHandler<ModerationModEvent>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref failHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationModEvent> combined = (EventHandler<ModerationModEvent>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref modHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ModerationModEvent> eventHandler = failHandler;
-			EventHandler<ModerationModEvent> eventHandler2;
+			EventHandler<ModerationModEvent> current = modHandler;
+			EventHandler<ModerationModEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationModEvent> value2 = (EventHandler<ModerationModEvent>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref failHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationModEvent> remaining = (EventHandler<ModerationModEvent>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref modHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -191,27 +191,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ModerationWarningEvent> eventHandler = readHandler;
-			EventHandler<ModerationWarningEvent> eventHandler2;
+			EventHandler<ModerationWarningEvent> current = warningHandler;
+			EventHandler<ModerationWarningEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationWarningEvent> value2 = (EventHandler<ModerationWarningEvent>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref readHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationWarningEvent> combined = (EventHandler<ModerationWarningEvent>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref warningHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ModerationWarningEvent> eventHandler = readHandler;
-			EventHandler<ModerationWarningEvent> eventHandler2;
+			EventHandler<ModerationWarningEvent> current = warningHandler;
+			EventHandler<ModerationWarningEvent> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationWarningEvent> value2 = (EventHandler<ModerationWarningEvent>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref readHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationWarningEvent> remaining = (EventHandler<ModerationWarningEvent>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref warningHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -219,27 +219,27 @@ public partial class PubSubClient
 	{
 		add
 		{
-			EventHandler<ReactionEventArgs> eventHandler = announcementHandler;
-			EventHandler<ReactionEventArgs> eventHandler2;
+			EventHandler<ReactionEventArgs> current = reactionHandler;
+			EventHandler<ReactionEventArgs> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ReactionEventArgs> value2 = (EventHandler<ReactionEventArgs>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref announcementHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ReactionEventArgs> combined = (EventHandler<ReactionEventArgs>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref reactionHandler, combined, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<ReactionEventArgs> eventHandler = announcementHandler;
-			EventHandler<ReactionEventArgs> eventHandler2;
+			EventHandler<ReactionEventArgs> current = reactionHandler;
+			EventHandler<ReactionEventArgs> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ReactionEventArgs> value2 = (EventHandler<ReactionEventArgs>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref announcementHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ReactionEventArgs> remaining = (EventHandler<ReactionEventArgs>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref reactionHandler, remaining, previous);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != previous);
 		}
 	}
 
@@ -247,77 +247,76 @@ public partial class PubSubClient
 	/// Unless the timer has a SynchronizingObject, Elapsed is raised on a thread-pool thread. This
 	/// handler can therefore overlap with sends made from other threads.
 	/// </summary>
-	private void OnTimerElapsed(object b, ElapsedEventArgs e)
+	private void OnTimerElapsed(object sender, ElapsedEventArgs e)
 	{
 		JObject jObject = new JObject();
 		// The keep-alive message is a PING, serialized as {"type":"PING","nonce":"text"}.
 		jObject.Add("type", "PING");
 		jObject.Add("nonce", "text");
-		JObject jsonObj = jObject;
-		SendJson(jsonObj);
+		SendJson(jObject);
 	}
 
 	/// <summary>
-	/// A topic name is a fixed prefix and the argument joined by a dot. For b = "12345" this adds
+	/// A topic name is a fixed prefix and the argument joined by a dot. For channelId = "12345" this adds
 	/// "whispers.12345". Every Add method below builds its topic the same way, each with its own
 	/// prefix.
 	/// </summary>
-	public void AddHeaderLine(string b)
+	public void AddHeaderLine(string channelId)
 	{
-		Subscriptions.Add($"whispers.{b}");
+		Subscriptions.Add($"whispers.{channelId}");
 	}
 
 	/// <summary>
-	/// The topic is built with the "chat_moderator_actions" prefix, so for b = "12345" it is
+	/// The topic is built with the "chat_moderator_actions" prefix, so for channelId = "12345" it is
 	/// "chat_moderator_actions.12345".
 	/// </summary>
-	public void AddModerationLine(string b)
+	public void AddModerationLine(string channelId)
 	{
-		Subscriptions.Add($"chat_moderator_actions.{b}");
-		Subscriptions.Add($"chat_moderator_actions.{b}");
+		Subscriptions.Add($"chat_moderator_actions.{channelId}");
+		Subscriptions.Add($"chat_moderator_actions.{channelId}");
 	}
 
-	public void AddFooterLine(string b)
+	public void AddFooterLine(string channelId)
 	{
-		Subscriptions.Add($"video-playback.{b}");
+		Subscriptions.Add($"video-playback.{channelId}");
 	}
 
-	public void AddBitsLine(string b)
+	public void AddBitsLine(string channelId)
 	{
-		Subscriptions.Add($"channel-bits-events-v1.{b}");
+		Subscriptions.Add($"channel-bits-events-v1.{channelId}");
 	}
 
-	public void AddTitleLine(string b)
+	public void AddTitleLine(string channelId)
 	{
-		Subscriptions.Add($"community-moments-channel-v1.{b}");
+		Subscriptions.Add($"community-moments-channel-v1.{channelId}");
 	}
 
-	public void AddNoteLine(string b)
+	public void AddNoteLine(string channelId)
 	{
-		Subscriptions.Add($"channel-ad-property.{b}");
+		Subscriptions.Add($"channel-ad-property.{channelId}");
 	}
 
-	public void AddWarningLine(string b)
+	public void AddWarningLine(string channelId)
 	{
-		Subscriptions.Add($"pinned-chat-updates-v1.{b}");
+		Subscriptions.Add($"pinned-chat-updates-v1.{channelId}");
 	}
 
-	public void AddErrorLine(string b)
+	public void AddErrorLine(string channelId)
 	{
-		Subscriptions.Add($"chat-rooms-channel-v1.{b}");
+		Subscriptions.Add($"chat-rooms-channel-v1.{channelId}");
 	}
 
 	/// <summary>
 	/// The prefix here has no version suffix, unlike the bits, moments, pinned-chat, chat-rooms and
 	/// predictions topics.
 	/// </summary>
-	public void AddInfoLine(string b)
+	public void AddInfoLine(string channelId)
 	{
-		Subscriptions.Add($"polls.{b}");
+		Subscriptions.Add($"polls.{channelId}");
 	}
 
-	public void AddDebugLine(string b)
+	public void AddDebugLine(string channelId)
 	{
-		Subscriptions.Add($"predictions-channel-v1.{b}");
+		Subscriptions.Add($"predictions-channel-v1.{channelId}");
 	}
 }

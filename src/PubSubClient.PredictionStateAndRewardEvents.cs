@@ -14,23 +14,23 @@ public partial class PubSubClient
         {
             // The field is read only once. Later passes take their snapshot from what
             // CompareExchange returns rather than reading the field again.
-            var comparand = this.openedHandler2;
+            var comparand = this.predictionLockedHandler;
             while (true)
             {
-                EventHandler<PredictionLockedEvent> eventHandler = comparand;
+                EventHandler<PredictionLockedEvent> previous = comparand;
                 // The new value comes from the snapshot alone, so the field stays untouched until
-                // the exchange below succeeds. A failed pass just discards value2. If the cast
+                // the exchange below succeeds. A failed pass just discards combined. If the cast
                 // throws, the field is likewise left as it was.
-                EventHandler<PredictionLockedEvent> value2 = (EventHandler<PredictionLockedEvent>)CombineDelegates(eventHandler, value);
-                // CompareExchange writes value2 only when the field still equals the snapshot, and
+                EventHandler<PredictionLockedEvent> combined = (EventHandler<PredictionLockedEvent>)CombineDelegates(previous, value);
+                // CompareExchange writes combined only when the field still equals the snapshot, and
                 // always returns what the field held before the call. Example: the snapshot holds
                 // handler A and another thread adds B first. The call then returns the value
                 // holding B, nothing is written, and the next pass combines onto that value.
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.openedHandler2, value2, eventHandler);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.predictionLockedHandler, combined, previous);
                 // A match means the write took effect. Otherwise the returned value becomes the
                 // new snapshot and the loop runs again, with no bound on the number of passes
                 // under contention.
-                if (comparand == eventHandler)
+                if (comparand == previous)
                     break;
             }
         }
@@ -38,78 +38,78 @@ public partial class PubSubClient
         {
             // Removal mirrors the add accessor, with the same snapshot, exchange and retry. A
             // handler added by another thread while this removal runs is therefore kept.
-            var comparand = this.openedHandler2;
+            var comparand = this.predictionLockedHandler;
             while (true)
             {
-                EventHandler<PredictionLockedEvent> eventHandler = comparand;
-                EventHandler<PredictionLockedEvent> value2 = (EventHandler<PredictionLockedEvent>)RemoveDelegate(eventHandler, value);
+                EventHandler<PredictionLockedEvent> previous = comparand;
+                EventHandler<PredictionLockedEvent> remaining = (EventHandler<PredictionLockedEvent>)RemoveDelegate(previous, value);
                 // Nothing is written unless the field still equals the snapshot the removal was
                 // computed from.
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.openedHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.predictionLockedHandler, remaining, previous);
+                if (comparand == previous)
                     break;
             }
         }
     }
 
     /// <summary>
-    /// Same lock-free pattern as Opened3, applied to closedHandler2.
+    /// Same lock-free pattern as Opened3, applied to channelStateCreatedHandler.
     /// </summary>
     public event EventHandler<ChannelStateCreatedArgs> Closed3
     {
         add
         {
-            var comparand = this.closedHandler2;
+            var comparand = this.channelStateCreatedHandler;
             while (true)
             {
-                EventHandler<ChannelStateCreatedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateCreatedArgs> value2 = (EventHandler<ChannelStateCreatedArgs>)CombineDelegates(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.closedHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateCreatedArgs> previous = comparand;
+                EventHandler<ChannelStateCreatedArgs> combined = (EventHandler<ChannelStateCreatedArgs>)CombineDelegates(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateCreatedHandler, combined, previous);
+                if (comparand == previous)
                     break;
             }
         }
         remove
         {
-            var comparand = this.closedHandler2;
+            var comparand = this.channelStateCreatedHandler;
             while (true)
             {
-                EventHandler<ChannelStateCreatedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateCreatedArgs> value2 = (EventHandler<ChannelStateCreatedArgs>)RemoveDelegate(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.closedHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateCreatedArgs> previous = comparand;
+                EventHandler<ChannelStateCreatedArgs> remaining = (EventHandler<ChannelStateCreatedArgs>)RemoveDelegate(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateCreatedHandler, remaining, previous);
+                if (comparand == previous)
                     break;
             }
         }
     }
 
     /// <summary>
-    /// Same pattern. Raising Faulted must read faultedHandler into a local before invoking it,
+    /// Same pattern. Raising Faulted must read channelStateActiveHandler into a local before invoking it,
     /// since the field can be swapped at any time.
     /// </summary>
     public event EventHandler<ChannelStateActiveArgs> Faulted
     {
         add
         {
-            var comparand = this.faultedHandler;
+            var comparand = this.channelStateActiveHandler;
             while (true)
             {
-                EventHandler<ChannelStateActiveArgs> eventHandler = comparand;
-                EventHandler<ChannelStateActiveArgs> value2 = (EventHandler<ChannelStateActiveArgs>)CombineDelegates(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.faultedHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateActiveArgs> previous = comparand;
+                EventHandler<ChannelStateActiveArgs> combined = (EventHandler<ChannelStateActiveArgs>)CombineDelegates(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateActiveHandler, combined, previous);
+                if (comparand == previous)
                     break;
             }
         }
         remove
         {
-            var comparand = this.faultedHandler;
+            var comparand = this.channelStateActiveHandler;
             while (true)
             {
-                EventHandler<ChannelStateActiveArgs> eventHandler = comparand;
-                EventHandler<ChannelStateActiveArgs> value2 = (EventHandler<ChannelStateActiveArgs>)RemoveDelegate(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.faultedHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateActiveArgs> previous = comparand;
+                EventHandler<ChannelStateActiveArgs> remaining = (EventHandler<ChannelStateActiveArgs>)RemoveDelegate(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateActiveHandler, remaining, previous);
+                if (comparand == previous)
                     break;
             }
         }
@@ -123,90 +123,90 @@ public partial class PubSubClient
     {
         add
         {
-            var comparand = this.chatHandler;
+            var comparand = this.lockedHandler;
             while (true)
             {
-                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.chatHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateChangedArgs> previous = comparand;
+                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.lockedHandler, combined, previous);
+                if (comparand == previous)
                     break;
             }
         }
         remove
         {
-            var comparand = this.chatHandler;
+            var comparand = this.lockedHandler;
             while (true)
             {
-                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.chatHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateChangedArgs> previous = comparand;
+                EventHandler<ChannelStateChangedArgs> remaining = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.lockedHandler, remaining, previous);
+                if (comparand == previous)
                     break;
             }
         }
     }
 
     /// <summary>
-    /// Same pattern over chatRoomHandler, kept apart from the field behind Flushed even though both
+    /// Same pattern over resolvePendingHandler, kept apart from the field behind Flushed even though both
     /// carry ChannelStateChangedArgs.
     /// </summary>
     public event EventHandler<ChannelStateChangedArgs> Evicted2
     {
         add
         {
-            var comparand = this.chatRoomHandler;
+            var comparand = this.resolvePendingHandler;
             while (true)
             {
-                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.chatRoomHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateChangedArgs> previous = comparand;
+                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvePendingHandler, combined, previous);
+                if (comparand == previous)
                     break;
             }
         }
         remove
         {
-            var comparand = this.chatRoomHandler;
+            var comparand = this.resolvePendingHandler;
             while (true)
             {
-                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.chatRoomHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateChangedArgs> previous = comparand;
+                EventHandler<ChannelStateChangedArgs> remaining = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvePendingHandler, remaining, previous);
+                if (comparand == previous)
                     break;
             }
         }
     }
 
     /// <summary>
-    /// Same pattern over chatStateHandler, the third ChannelStateChangedArgs event with its own field.
+    /// Same pattern over resolvedHandler, the third ChannelStateChangedArgs event with its own field.
     /// </summary>
     public event EventHandler<ChannelStateChangedArgs> Refreshed
     {
         add
         {
-            var comparand = this.chatStateHandler;
+            var comparand = this.resolvedHandler;
             while (true)
             {
-                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateChangedArgs> value2 = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.chatStateHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                EventHandler<ChannelStateChangedArgs> previous = comparand;
+                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvedHandler, combined, previous);
+                if (comparand == previous)
                     break;
             }
         }
         remove
         {
-            var comparand = this.chatStateHandler;
+            var comparand = this.resolvedHandler;
             while (true)
             {
-                EventHandler<ChannelStateChangedArgs> eventHandler = comparand;
-                EventHandler<ChannelStateChangedArgs> value2 =
+                EventHandler<ChannelStateChangedArgs> previous = comparand;
+                EventHandler<ChannelStateChangedArgs> remaining =
                     (EventHandler<ChannelStateChangedArgs>)
-                    RemoveDelegate(eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.chatStateHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                    RemoveDelegate(previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvedHandler, remaining, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -222,15 +222,15 @@ public partial class PubSubClient
     {
         add
         {
-            var comparand = this.loadedHandler2;
+            var comparand = this.cancelPendingHandler;
             while (true)
             {
-                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
-                EventHandler<ChannelStateCancelArgs> value2 =
+                EventHandler<ChannelStateCancelArgs> previous = comparand;
+                EventHandler<ChannelStateCancelArgs> combined =
                     (EventHandler<ChannelStateCancelArgs>)CombineDelegates(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.loadedHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.cancelPendingHandler, combined, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -238,15 +238,15 @@ public partial class PubSubClient
         }
         remove
         {
-            var comparand = this.loadedHandler2;
+            var comparand = this.cancelPendingHandler;
             while (true)
             {
-                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
-                EventHandler<ChannelStateCancelArgs> value2 =
+                EventHandler<ChannelStateCancelArgs> previous = comparand;
+                EventHandler<ChannelStateCancelArgs> remaining =
                     (EventHandler<ChannelStateCancelArgs>)RemoveDelegate(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.loadedHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.cancelPendingHandler, remaining, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -255,21 +255,21 @@ public partial class PubSubClient
     }
 
     /// <summary>
-    /// Same pattern over savedHandler.
+    /// Same pattern over canceledHandler.
     /// </summary>
     public event EventHandler<ChannelStateCancelArgs> Saved4
     {
         add
         {
-            var comparand = this.savedHandler;
+            var comparand = this.canceledHandler;
             while (true)
             {
-                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
-                EventHandler<ChannelStateCancelArgs> value2 =
+                EventHandler<ChannelStateCancelArgs> previous = comparand;
+                EventHandler<ChannelStateCancelArgs> combined =
                     (EventHandler<ChannelStateCancelArgs>)CombineDelegates(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.savedHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.canceledHandler, combined, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -277,15 +277,15 @@ public partial class PubSubClient
         }
         remove
         {
-            var comparand = this.savedHandler;
+            var comparand = this.canceledHandler;
             while (true)
             {
-                EventHandler<ChannelStateCancelArgs> eventHandler = comparand;
-                EventHandler<ChannelStateCancelArgs> value2 =
+                EventHandler<ChannelStateCancelArgs> previous = comparand;
+                EventHandler<ChannelStateCancelArgs> remaining =
                     (EventHandler<ChannelStateCancelArgs>)RemoveDelegate(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.savedHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.canceledHandler, remaining, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -294,21 +294,21 @@ public partial class PubSubClient
     }
 
     /// <summary>
-    /// Same pattern over clearedHandler.
+    /// Same pattern over rewardNotificationHandler.
     /// </summary>
     public event EventHandler<RewardNotificationEventArgs> Cleared2
     {
         add
         {
-            var comparand = this.clearedHandler;
+            var comparand = this.rewardNotificationHandler;
             while (true)
             {
-                EventHandler<RewardNotificationEventArgs> eventHandler = comparand;
-                EventHandler<RewardNotificationEventArgs> value2 =
+                EventHandler<RewardNotificationEventArgs> previous = comparand;
+                EventHandler<RewardNotificationEventArgs> combined =
                     (EventHandler<RewardNotificationEventArgs>)CombineDelegates(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.clearedHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardNotificationHandler, combined, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -316,15 +316,15 @@ public partial class PubSubClient
         }
         remove
         {
-            var comparand = this.clearedHandler;
+            var comparand = this.rewardNotificationHandler;
             while (true)
             {
-                EventHandler<RewardNotificationEventArgs> eventHandler = comparand;
-                EventHandler<RewardNotificationEventArgs> value2 =
+                EventHandler<RewardNotificationEventArgs> previous = comparand;
+                EventHandler<RewardNotificationEventArgs> remaining =
                     (EventHandler<RewardNotificationEventArgs>)RemoveDelegate(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.clearedHandler, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardNotificationHandler, remaining, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -333,7 +333,7 @@ public partial class PubSubClient
     }
 
     /// <summary>
-    /// Same pattern over expiredHandler2. Every accessor in this class must keep the
+    /// Same pattern over rewardRemovedHandler. Every accessor in this class must keep the
     /// snapshot-and-exchange order, because a plain assignment here could silently drop a handler
     /// added concurrently.
     /// </summary>
@@ -341,15 +341,15 @@ public partial class PubSubClient
     {
         add
         {
-            var comparand = this.expiredHandler2;
+            var comparand = this.rewardRemovedHandler;
             while (true)
             {
-                EventHandler<RewardRemovedEventArgs> eventHandler = comparand;
-                EventHandler<RewardRemovedEventArgs> value2 =
+                EventHandler<RewardRemovedEventArgs> previous = comparand;
+                EventHandler<RewardRemovedEventArgs> combined =
                     (EventHandler<RewardRemovedEventArgs>)CombineDelegates(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.expiredHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardRemovedHandler, combined, previous);
+                if (comparand == previous)
                 {
                     break;
                 }
@@ -357,15 +357,15 @@ public partial class PubSubClient
         }
         remove
         {
-            var comparand = this.expiredHandler2;
+            var comparand = this.rewardRemovedHandler;
             while (true)
             {
-                EventHandler<RewardRemovedEventArgs> eventHandler = comparand;
-                EventHandler<RewardRemovedEventArgs> value2 =
+                EventHandler<RewardRemovedEventArgs> previous = comparand;
+                EventHandler<RewardRemovedEventArgs> remaining =
                     (EventHandler<RewardRemovedEventArgs>)RemoveDelegate(
-                        eventHandler, value);
-                comparand = System.Threading.Interlocked.CompareExchange(ref this.expiredHandler2, value2, eventHandler);
-                if (comparand == eventHandler)
+                        previous, value);
+                comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardRemovedHandler, remaining, previous);
+                if (comparand == previous)
                 {
                     break;
                 }

@@ -25,9 +25,9 @@ public partial class PubSubClient
 
         if (type == Module.q<string>(1973426000))
         {
-            if (connectionTaskSource != null)
+            if (pongSource != null)
             {
-                connectionTaskSource.SetResult(true);
+                pongSource.SetResult(true);
             }
             else
             {
@@ -64,7 +64,7 @@ public partial class PubSubClient
                 var typedMessage = data as TypedMessageData;
                 if (typedMessage.MessageType == Module.p<string>(420901841))
                 {
-                    closedHandler?.Invoke(this, new TypedMessageEventArgs(typedMessage));
+                    typedMessageHandler?.Invoke(this, new TypedMessageEventArgs(typedMessage));
                 }
             }
             else if (topic == Module.p<string>(-600136902))
@@ -79,7 +79,7 @@ public partial class PubSubClient
                                 ?.SelectToken(Module.p<string>(597830633))));
                         break;
                     case ModerationEventKind.VipAdded:
-                        readHandler?.Invoke(this, new ModerationWarningEvent(moderation));
+                        warningHandler?.Invoke(this, new ModerationWarningEvent(moderation));
                         break;
                     case ModerationEventKind.ModeratorAdded:
                         break;
@@ -88,23 +88,23 @@ public partial class PubSubClient
                         var action = moderation.ModerationActionProperties.ModerationAction.ToLower();
                         if (action == Module.p<string>(5698162))
                         {
-                            banHandler?.Invoke(this, new ModerationTimeoutEvent(moderation));
+                            timeoutHandler?.Invoke(this, new ModerationTimeoutEvent(moderation));
                         }
                         else if (action == Module.p<string>(1006269081))
                         {
-                            clearHandler?.Invoke(this, new ModerationBanEvent(moderation));
+                            banHandler?.Invoke(this, new ModerationBanEvent(moderation));
                         }
                         else if (action == Module.p<string>(1298952701))
                         {
-                            pointsHandler?.Invoke(this, new ModerationUnbanEvent(moderation));
+                            unbanHandler?.Invoke(this, new ModerationUnbanEvent(moderation));
                         }
                         else if (action == Module.o<string>(1818036844))
                         {
-                            cheerHandler?.Invoke(this, new ModerationDeleteEvent(moderation));
+                            deleteHandler?.Invoke(this, new ModerationDeleteEvent(moderation));
                         }
                         else if (action == Module.r<string>(596377722))
                         {
-                            failHandler?.Invoke(this, new ModerationModEvent(moderation));
+                            modHandler?.Invoke(this, new ModerationModEvent(moderation));
                         }
 
                         break;
@@ -130,7 +130,7 @@ public partial class PubSubClient
                 }
                 else if (replyKind == CreateOrUpdateKind.Create)
                 {
-                    topicUpdateHandler?.Invoke(this, new ReplyEventArgs(reply));
+                    replyHandler?.Invoke(this, new ReplyEventArgs(reply));
                 }
             }
             else if (topic == Module.p<string>(1571168497))
@@ -148,17 +148,17 @@ public partial class PubSubClient
                 {
                     if (donation.DonationTotal < donation.GoalTarget)
                     {
-                        channelPointsHandler?.Invoke(this, new DonationProgressEventArgs(donation));
+                        donationProgressHandler?.Invoke(this, new DonationProgressEventArgs(donation));
                     }
                     else
                     {
-                        expiredHandler?.Invoke(this, new DonationGoalEventArgs(donation));
+                        donationGoalHandler?.Invoke(this, new DonationGoalEventArgs(donation));
                     }
                 }
             }
             else if (topic == Module.o<string>(24325688))
             {
-                loadedHandler?.Invoke(this, new FileEventArgs(data as FileMessageData));
+                fileHandler?.Invoke(this, new FileEventArgs(data as FileMessageData));
             }
             else if (topic == Module.r<string>(472944609))
             {
@@ -167,15 +167,15 @@ public partial class PubSubClient
 
                 if (rewardType == Module.p<string>(1251251822))
                 {
-                    evictedHandler?.Invoke(this, new RewardUpdateEventArgs(reward));
+                    rewardUpdateHandler?.Invoke(this, new RewardUpdateEventArgs(reward));
                 }
                 else if (rewardType == Module.o<string>(1100677971))
                 {
-                    errorInfoHandler?.Invoke(this, new CommunityGoalUpdateArgs(reward, hasExtra));
+                    communityGoalUpdateHandler?.Invoke(this, new CommunityGoalUpdateArgs(reward, hasExtra));
                 }
                 else if (rewardType == Module.o<string>(-1521580262))
                 {
-                    listenRequestHandler?.Invoke(this, new CommunityGoalArgs(reward, hasExtra));
+                    communityGoalHandler?.Invoke(this, new CommunityGoalArgs(reward, hasExtra));
 
                     if (string.Equals(Module.r<string>(-1255931530), reward.Data.Redemption.Reward.Kind,
                             StringComparison.OrdinalIgnoreCase))
@@ -185,26 +185,26 @@ public partial class PubSubClient
                 }
                 else if (rewardType == Module.o<string>(26646096))
                 {
-                    clearedHandler?.Invoke(this, new RewardNotificationEventArgs(reward));
+                    rewardNotificationHandler?.Invoke(this, new RewardNotificationEventArgs(reward));
                 }
                 else if (rewardType == Module.r<string>(-1580239529))
                 {
-                    expiredHandler2?.Invoke(this, new RewardRemovedEventArgs(reward));
+                    rewardRemovedHandler?.Invoke(this, new RewardRemovedEventArgs(reward));
                 }
                 else if (rewardType == Module.r<string>(2115180707))
                 {
                     var goalStatus = reward.Data.CommunityGoal.Status.ToLower();
                     if (goalStatus == Module.q<string>(-1645459462))
                     {
-                        authHandler?.Invoke(this, new PartialCampaignSnapshot(reward, hasExtra));
+                        partialCampaignHandler?.Invoke(this, new PartialCampaignSnapshot(reward, hasExtra));
                     }
                     else if (goalStatus == Module.o<string>(-1771705876))
                     {
-                        topicInfoHandler?.Invoke(this, new FullCampaignSnapshot(reward, hasExtra));
+                        fullCampaignHandler?.Invoke(this, new FullCampaignSnapshot(reward, hasExtra));
                     }
                     else if (goalStatus == Module.s<string>(-933015487))
                     {
-                        changedHandler?.Invoke(this, new CampaignSnapshotArgs(reward, hasExtra));
+                        campaignSnapshotHandler?.Invoke(this, new CampaignSnapshotArgs(reward, hasExtra));
                     }
                     else if (goalStatus == Module.s<string>(1739121303))
                     {
@@ -236,7 +236,7 @@ public partial class PubSubClient
                     _progressTotal = context.Level.Progress.Total;
                     _levelRemaining = context.Level.Remaining;
 
-                    reconnectInfoHandler?.Invoke(this,
+                    levelProgressHandler?.Invoke(this,
                         new LevelProgress(_progressValue, _levelValue, _levelGoal, _progressTotal, _levelRemaining));
                 }
                 else if (stateType == Module.r<string>(2059213068))
@@ -247,13 +247,13 @@ public partial class PubSubClient
                     _progressTotal = context.Level.Progress.Total;
                     _levelRemaining = context.Level.Remaining;
 
-                    reconnectInfoHandler?.Invoke(this,
+                    levelProgressHandler?.Invoke(this,
                         new LevelProgress2(context.Level.Progress.Value, Listeners.Count, _levelValue, _levelGoal,
                             _progressTotal, _levelRemaining));
                 }
                 else if (stateType == Module.p<string>(-2070377610))
                 {
-                    reconnectInfoHandler?.Invoke(this,
+                    levelProgressHandler?.Invoke(this,
                         new LevelStatus(_progressValue, _levelValue, _levelGoal, _progressTotal, _levelRemaining,
                             _currentListener, Listeners));
 
@@ -285,7 +285,7 @@ public partial class PubSubClient
                     _progressTotal = context.Level.Progress.Total;
                     _levelRemaining = context.Level.Remaining;
 
-                    reconnectInfoHandler?.Invoke(this,
+                    levelProgressHandler?.Invoke(this,
                         new UserLevelProgress(context.UserId, context.UserLogin, context.UserDisplayName,
                             _progressValue, Listeners.Count, _levelValue, _levelGoal, _progressTotal,
                             _levelRemaining));
@@ -305,20 +305,20 @@ public partial class PubSubClient
                 var location = data as LocationMessageData;
                 if (location != null)
                 {
-                    openedHandler?.Invoke(this, new CountdownEventArgs(location));
+                    countdownHandler?.Invoke(this, new CountdownEventArgs(location));
                 }
                 else
                 {
                     var contact = data as ContactMessageData;
                     if (contact != null)
                     {
-                        hypeTrainHandler?.Invoke(this, new ContactEventArgs(contact));
+                        contactHandler?.Invoke(this, new ContactEventArgs(contact));
                     }
                 }
             }
             else if (topic == Module.p<string>(-1695994825))
             {
-                subscriptionHandler?.Invoke(this, new RewardRedemptionEventArgs(data as PubSubMessage));
+                rewardRedemptionHandler?.Invoke(this, new RewardRedemptionEventArgs(data as PubSubMessage));
             }
             else if (topic == Module.p<string>(1986372176))
             {
@@ -341,7 +341,7 @@ public partial class PubSubClient
                         }
                         else
                         {
-                            closedHandler2?.Invoke(this, new ChannelStateCreatedArgs(channelState));
+                            channelStateCreatedHandler?.Invoke(this, new ChannelStateCreatedArgs(channelState));
                         }
 
                         break;
@@ -355,22 +355,22 @@ public partial class PubSubClient
                                         ?.SelectToken(Module.r<string>(745884103))));
                                 break;
                             case ModerationStatus.Active:
-                                faultedHandler?.Invoke(this, new ChannelStateActiveArgs(channelState));
+                                channelStateActiveHandler?.Invoke(this, new ChannelStateActiveArgs(channelState));
                                 break;
                             case ModerationStatus.Locked:
-                                chatHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
+                                lockedHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
                                 break;
                             case ModerationStatus.ResolvePending:
-                                chatRoomHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
+                                resolvePendingHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
                                 break;
                             case ModerationStatus.Resolved:
-                                chatStateHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
+                                resolvedHandler?.Invoke(this, new ChannelStateChangedArgs(channelState));
                                 break;
                             case ModerationStatus.CancelPending:
-                                loadedHandler2?.Invoke(this, new ChannelStateCancelArgs(channelState));
+                                cancelPendingHandler?.Invoke(this, new ChannelStateCancelArgs(channelState));
                                 break;
                             case ModerationStatus.Canceled:
-                                savedHandler?.Invoke(this, new ChannelStateCancelArgs(channelState));
+                                canceledHandler?.Invoke(this, new ChannelStateCancelArgs(channelState));
                                 break;
                         }
 
@@ -393,19 +393,19 @@ public partial class PubSubClient
                                 ?.SelectToken(Module.q<string>(830604458))));
                         break;
                     case ActionKind.Create:
-                        pingHandler?.Invoke(this, new PredictionProgressEvent(actionData));
+                        predictionProgressHandler?.Invoke(this, new PredictionProgressEvent(actionData));
                         break;
                     case ActionKind.Update:
-                        closeInfoHandler?.Invoke(this, new ActionUpdatedEvent(actionData));
+                        actionUpdatedHandler?.Invoke(this, new ActionUpdatedEvent(actionData));
                         break;
                     case ActionKind.Terminate:
-                        failedHandler?.Invoke(this, new ActionTerminatedEvent(actionData));
+                        actionTerminatedHandler?.Invoke(this, new ActionTerminatedEvent(actionData));
                         break;
                     case ActionKind.Complete:
-                        resetHandler?.Invoke(this, new PredictionEndedEvent(actionData));
+                        predictionEndedHandler?.Invoke(this, new PredictionEndedEvent(actionData));
                         break;
                     case ActionKind.Archive:
-                        openedHandler2?.Invoke(this, new PredictionLockedEvent(actionData));
+                        predictionLockedHandler?.Invoke(this, new PredictionLockedEvent(actionData));
                         break;
                 }
             }
@@ -419,7 +419,7 @@ public partial class PubSubClient
                                   !string.Equals(update.Status, update.OldStatus, StringComparison.OrdinalIgnoreCase);
                     if (changed)
                     {
-                        responseHandler?.Invoke(this, new ChannelStatusEventArgs(update));
+                        channelStatusHandler?.Invoke(this, new ChannelStatusEventArgs(update));
                     }
                 }
                 else
@@ -432,7 +432,7 @@ public partial class PubSubClient
             }
             else if (topic == Module.o<string>(148808393))
             {
-                announcementHandler?.Invoke(this, new ReactionEventArgs(data as ReactionMessageData));
+                reactionHandler?.Invoke(this, new ReactionEventArgs(data as ReactionMessageData));
             }
             else if (topic == Module.s<string>(1407108609))
             {

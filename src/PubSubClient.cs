@@ -35,85 +35,85 @@ public partial class PubSubClient
 
 	private EventHandler<ChatUser> pubSubMessageHandler;
 
-	private EventHandler<ChannelStatusEventArgs> responseHandler;
+	private EventHandler<ChannelStatusEventArgs> channelStatusHandler;
 
-	private EventHandler<CountdownEventArgs> openedHandler;
+	private EventHandler<CountdownEventArgs> countdownHandler;
 
-	private EventHandler<TypedMessageEventArgs> closedHandler;
+	private EventHandler<TypedMessageEventArgs> typedMessageHandler;
 
-	private EventHandler<ReplyEventArgs> topicUpdateHandler;
+	private EventHandler<ReplyEventArgs> replyHandler;
 
-	private EventHandler<DonationProgressEventArgs> channelPointsHandler;
+	private EventHandler<DonationProgressEventArgs> donationProgressHandler;
 
-	private EventHandler<DonationGoalEventArgs> expiredHandler;
+	private EventHandler<DonationGoalEventArgs> donationGoalHandler;
 
-	private EventHandler<RewardRedemptionEventArgs> subscriptionHandler;
+	private EventHandler<RewardRedemptionEventArgs> rewardRedemptionHandler;
 
 	private EventHandler<IndividualCheerEventArgs> bitsHandler;
 
-	private EventHandler<RewardUpdateEventArgs> evictedHandler;
+	private EventHandler<RewardUpdateEventArgs> rewardUpdateHandler;
 
-	private EventHandler<FileEventArgs> loadedHandler;
+	private EventHandler<FileEventArgs> fileHandler;
 
-	private EventHandler<ResponseBase> reconnectInfoHandler;
+	private EventHandler<ResponseBase> levelProgressHandler;
 
-	private EventHandler<CommunityGoalUpdateArgs> errorInfoHandler;
+	private EventHandler<CommunityGoalUpdateArgs> communityGoalUpdateHandler;
 
-	private EventHandler<PartialCampaignSnapshot> authHandler;
+	private EventHandler<PartialCampaignSnapshot> partialCampaignHandler;
 
-	private EventHandler<CampaignSnapshotArgs> changedHandler;
+	private EventHandler<CampaignSnapshotArgs> campaignSnapshotHandler;
 
-	private EventHandler<FullCampaignSnapshot> topicInfoHandler;
+	private EventHandler<FullCampaignSnapshot> fullCampaignHandler;
 
-	private EventHandler<CommunityGoalArgs> listenRequestHandler;
+	private EventHandler<CommunityGoalArgs> communityGoalHandler;
 
 	private EventHandler<CommunityGoalSummaryArgs> stoppedHandler;
 
-	private EventHandler<PredictionProgressEvent> pingHandler;
+	private EventHandler<PredictionProgressEvent> predictionProgressHandler;
 
-	private EventHandler<ActionUpdatedEvent> closeInfoHandler;
+	private EventHandler<ActionUpdatedEvent> actionUpdatedHandler;
 
-	private EventHandler<ActionTerminatedEvent> failedHandler;
+	private EventHandler<ActionTerminatedEvent> actionTerminatedHandler;
 
-	private EventHandler<PredictionEndedEvent> resetHandler;
+	private EventHandler<PredictionEndedEvent> predictionEndedHandler;
 
-	private EventHandler<PredictionLockedEvent> openedHandler2;
+	private EventHandler<PredictionLockedEvent> predictionLockedHandler;
 
-	private EventHandler<ChannelStateCreatedArgs> closedHandler2;
+	private EventHandler<ChannelStateCreatedArgs> channelStateCreatedHandler;
 
-	private EventHandler<ChannelStateActiveArgs> faultedHandler;
+	private EventHandler<ChannelStateActiveArgs> channelStateActiveHandler;
 
-	private EventHandler<ChannelStateChangedArgs> chatHandler;
+	private EventHandler<ChannelStateChangedArgs> lockedHandler;
 
-	private EventHandler<ChannelStateChangedArgs> chatRoomHandler;
+	private EventHandler<ChannelStateChangedArgs> resolvePendingHandler;
 
-	private EventHandler<ChannelStateChangedArgs> chatStateHandler;
+	private EventHandler<ChannelStateChangedArgs> resolvedHandler;
 
-	private EventHandler<ChannelStateCancelArgs> loadedHandler2;
+	private EventHandler<ChannelStateCancelArgs> cancelPendingHandler;
 
-	private EventHandler<ChannelStateCancelArgs> savedHandler;
+	private EventHandler<ChannelStateCancelArgs> canceledHandler;
 
-	private EventHandler<RewardNotificationEventArgs> clearedHandler;
+	private EventHandler<RewardNotificationEventArgs> rewardNotificationHandler;
 
-	private EventHandler<RewardRemovedEventArgs> expiredHandler2;
+	private EventHandler<RewardRemovedEventArgs> rewardRemovedHandler;
 
-	private EventHandler<ContactEventArgs> hypeTrainHandler;
+	private EventHandler<ContactEventArgs> contactHandler;
 
-	private EventHandler<ModerationTimeoutEvent> banHandler;
+	private EventHandler<ModerationTimeoutEvent> timeoutHandler;
 
-	private EventHandler<ModerationBanEvent> clearHandler;
+	private EventHandler<ModerationBanEvent> banHandler;
 
-	private EventHandler<ModerationUnbanEvent> pointsHandler;
+	private EventHandler<ModerationUnbanEvent> unbanHandler;
 
-	private EventHandler<ModerationDeleteEvent> cheerHandler;
+	private EventHandler<ModerationDeleteEvent> deleteHandler;
 
-	private EventHandler<ModerationModEvent> failHandler;
+	private EventHandler<ModerationModEvent> modHandler;
 
-	private EventHandler<ModerationWarningEvent> readHandler;
+	private EventHandler<ModerationWarningEvent> warningHandler;
 
-	private EventHandler<ReactionEventArgs> announcementHandler;
+	private EventHandler<ReactionEventArgs> reactionHandler;
 
-	private TaskCompletionSource<bool> connectionTaskSource;
+	private TaskCompletionSource<bool> pongSource;
 
 	private DateTime lastOpenedAt;
 
@@ -219,12 +219,12 @@ public partial class PubSubClient
 	{
 		get
 		{
-			return Text;
+			return authToken;
 		}
 		// No check is made on the value; null or empty is stored as given.
 		set
 		{
-			Text = value;
+			authToken = value;
 		}
 	}
 
@@ -455,32 +455,32 @@ public partial class PubSubClient
 	}
 
 	/// <summary>
-	/// ChannelStatusReceived subscribers are held in responseHandler, so raising responseHandler is
+	/// ChannelStatusReceived subscribers are held in channelStatusHandler, so raising channelStatusHandler is
 	/// what reaches them.
 	/// </summary>
 	public event EventHandler<ChannelStatusEventArgs> ChannelStatusReceived
 	{
 		add
 		{
-			EventHandler<ChannelStatusEventArgs> current = responseHandler;
+			EventHandler<ChannelStatusEventArgs> current = channelStatusHandler;
 			EventHandler<ChannelStatusEventArgs> previous;
 			do
 			{
 				previous = current;
 				EventHandler<ChannelStatusEventArgs> combined = (EventHandler<ChannelStatusEventArgs>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref responseHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref channelStatusHandler, combined, previous);
 			}
 			while ((object)current != previous);
 		}
 		remove
 		{
-			EventHandler<ChannelStatusEventArgs> current = responseHandler;
+			EventHandler<ChannelStatusEventArgs> current = channelStatusHandler;
 			EventHandler<ChannelStatusEventArgs> previous;
 			do
 			{
 				previous = current;
 				EventHandler<ChannelStatusEventArgs> remaining = (EventHandler<ChannelStatusEventArgs>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref responseHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref channelStatusHandler, remaining, previous);
 			}
 			while ((object)current != previous);
 		}
