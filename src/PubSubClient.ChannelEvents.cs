@@ -22,7 +22,7 @@ public partial class PubSubClient
                 original = current;
                 // The new delegate is built from the snapshot alone. countdownHandler is written only
                 // by the CompareExchange below, so a failed attempt leaves the field untouched.
-                var combined = (EventHandler<CountdownEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<CountdownEventArgs>)Delegate.Combine(original, value);
                 // This stores combined only if countdownHandler still holds the snapshot. Either way
                 // it returns what the field held, and that value seeds the next pass, so no
                 // separate re-read is needed.
@@ -41,7 +41,7 @@ public partial class PubSubClient
                 original = current;
                 // This is rebuilt on every pass from the latest snapshot, so handlers added by
                 // other threads in the meantime stay attached.
-                var remaining = (EventHandler<CountdownEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<CountdownEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref countdownHandler, remaining, original);
             }
             while (current != original);
@@ -60,7 +60,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<TypedMessageEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<TypedMessageEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref typedMessageHandler, combined, original);
             }
             while (current != original);
@@ -72,7 +72,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<TypedMessageEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<TypedMessageEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref typedMessageHandler, remaining, original);
             }
             while (current != original);
@@ -91,7 +91,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<ReplyEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<ReplyEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref replyHandler, combined, original);
             }
             while (current != original);
@@ -103,7 +103,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<ReplyEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<ReplyEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref replyHandler, remaining, original);
             }
             while (current != original);
@@ -122,7 +122,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<DonationProgressEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<DonationProgressEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref donationProgressHandler, combined, original);
             }
             while (current != original);
@@ -134,7 +134,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<DonationProgressEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<DonationProgressEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref donationProgressHandler, remaining, original);
             }
             while (current != original);
@@ -153,7 +153,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<DonationGoalEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<DonationGoalEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref donationGoalHandler, combined, original);
             }
             while (current != original);
@@ -165,7 +165,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<DonationGoalEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<DonationGoalEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref donationGoalHandler, remaining, original);
             }
             while (current != original);
@@ -184,7 +184,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<RewardRedemptionEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<RewardRedemptionEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref rewardRedemptionHandler, combined, original);
             }
             while (current != original);
@@ -196,7 +196,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<RewardRedemptionEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<RewardRedemptionEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref rewardRedemptionHandler, remaining, original);
             }
             while (current != original);
@@ -215,7 +215,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<IndividualCheerEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<IndividualCheerEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref bitsHandler, combined, original);
             }
             while (current != original);
@@ -227,7 +227,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<IndividualCheerEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<IndividualCheerEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref bitsHandler, remaining, original);
             }
             while (current != original);
@@ -246,7 +246,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<RewardUpdateEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<RewardUpdateEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref rewardUpdateHandler, combined, original);
             }
             while (current != original);
@@ -258,7 +258,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<RewardUpdateEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<RewardUpdateEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref rewardUpdateHandler, remaining, original);
             }
             while (current != original);
@@ -277,7 +277,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<FileEventArgs>)CombineDelegates(original, value);
+                var combined = (EventHandler<FileEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref fileHandler, combined, original);
             }
             while (current != original);
@@ -289,7 +289,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<FileEventArgs>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<FileEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref fileHandler, remaining, original);
             }
             while (current != original);
@@ -308,7 +308,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var combined = (EventHandler<ResponseBase>)CombineDelegates(original, value);
+                var combined = (EventHandler<ResponseBase>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref levelProgressHandler, combined, original);
             }
             while (current != original);
@@ -320,7 +320,7 @@ public partial class PubSubClient
             do
             {
                 original = current;
-                var remaining = (EventHandler<ResponseBase>)RemoveDelegate(original, value);
+                var remaining = (EventHandler<ResponseBase>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref levelProgressHandler, remaining, original);
             }
             while (current != original);

@@ -78,9 +78,9 @@ public partial class PubSubClient
                 SingleReader = true
             });
 
-            _ = Task.Factory.StartNew<Task>(this.MessageLoop, TaskCreationOptions.LongRunning);
+            _ = Task.Factory.StartNew(this.MessageLoop, TaskCreationOptions.LongRunning);
 
-            this.socket = new WebSocket(this.Url, Array.Empty<string>())
+            this.socket = new WebSocket(this.Url)
             {
                 SslConfiguration =
                 {
@@ -105,7 +105,7 @@ public partial class PubSubClient
                 }
                 else
                 {
-                    this.ResponseError = 500;
+                    this.ResponseError = (int)HttpStatusCode.InternalServerError;
                     this.ResponseMessage = inner.Message;
                 }
 
@@ -121,7 +121,7 @@ public partial class PubSubClient
             this.ConnectionLock.Release();
         }
 
-        this.ResponseError = 200;
+        this.ResponseError = (int)HttpStatusCode.OK;
         this.ResponseMessage = string.Empty;
 
         return true;

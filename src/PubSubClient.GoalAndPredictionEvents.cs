@@ -19,7 +19,7 @@ public partial class PubSubClient {
 				previous = current;
 				// Built from previous, not from the field, so the result matches exactly the value
 				// the compare-exchange checks against.
-				EventHandler<CommunityGoalUpdateArgs> combined = (EventHandler<CommunityGoalUpdateArgs>)CombineDelegates(previous, value);
+				EventHandler<CommunityGoalUpdateArgs> combined = (EventHandler<CommunityGoalUpdateArgs>)Delegate.Combine(previous, value);
 				// Stores combined only if the field still holds previous, and returns what the
 				// field held either way. The loop test casts to object so the comparison is by
 				// reference, matching the compare-exchange. The delegate == operator compares
@@ -37,7 +37,7 @@ public partial class PubSubClient {
 			EventHandler<CommunityGoalUpdateArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CommunityGoalUpdateArgs> remaining = (EventHandler<CommunityGoalUpdateArgs>)RemoveDelegate(previous, value);
+				EventHandler<CommunityGoalUpdateArgs> remaining = (EventHandler<CommunityGoalUpdateArgs>)Delegate.Remove(previous, value);
 				// If another thread added or removed a handler since the snapshot, the exchange
 				// fails and the removal is redone against the newer value, so neither change is
 				// lost.
@@ -55,7 +55,7 @@ public partial class PubSubClient {
 			EventHandler<PartialCampaignSnapshot> previous;
 			do {
 				previous = current;
-				EventHandler<PartialCampaignSnapshot> combined = (EventHandler<PartialCampaignSnapshot>)CombineDelegates(previous, value);
+				EventHandler<PartialCampaignSnapshot> combined = (EventHandler<PartialCampaignSnapshot>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref partialCampaignHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -64,7 +64,7 @@ public partial class PubSubClient {
 			EventHandler<PartialCampaignSnapshot> previous;
 			do {
 				previous = current;
-				EventHandler<PartialCampaignSnapshot> remaining = (EventHandler<PartialCampaignSnapshot>)RemoveDelegate(previous, value);
+				EventHandler<PartialCampaignSnapshot> remaining = (EventHandler<PartialCampaignSnapshot>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref partialCampaignHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -79,7 +79,7 @@ public partial class PubSubClient {
 			EventHandler<CampaignSnapshotArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CampaignSnapshotArgs> combined = (EventHandler<CampaignSnapshotArgs>)CombineDelegates(previous, value);
+				EventHandler<CampaignSnapshotArgs> combined = (EventHandler<CampaignSnapshotArgs>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref campaignSnapshotHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -88,7 +88,7 @@ public partial class PubSubClient {
 			EventHandler<CampaignSnapshotArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CampaignSnapshotArgs> remaining = (EventHandler<CampaignSnapshotArgs>)RemoveDelegate(previous, value);
+				EventHandler<CampaignSnapshotArgs> remaining = (EventHandler<CampaignSnapshotArgs>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref campaignSnapshotHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -100,7 +100,7 @@ public partial class PubSubClient {
 			EventHandler<FullCampaignSnapshot> previous;
 			do {
 				previous = current;
-				EventHandler<FullCampaignSnapshot> combined = (EventHandler<FullCampaignSnapshot>)CombineDelegates(previous, value);
+				EventHandler<FullCampaignSnapshot> combined = (EventHandler<FullCampaignSnapshot>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref fullCampaignHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -109,7 +109,7 @@ public partial class PubSubClient {
 			EventHandler<FullCampaignSnapshot> previous;
 			do {
 				previous = current;
-				EventHandler<FullCampaignSnapshot> remaining = (EventHandler<FullCampaignSnapshot>)RemoveDelegate(previous, value);
+				EventHandler<FullCampaignSnapshot> remaining = (EventHandler<FullCampaignSnapshot>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref fullCampaignHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -121,7 +121,7 @@ public partial class PubSubClient {
 			EventHandler<CommunityGoalArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CommunityGoalArgs> combined = (EventHandler<CommunityGoalArgs>)CombineDelegates(previous, value);
+				EventHandler<CommunityGoalArgs> combined = (EventHandler<CommunityGoalArgs>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref communityGoalHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -130,7 +130,7 @@ public partial class PubSubClient {
 			EventHandler<CommunityGoalArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CommunityGoalArgs> remaining = (EventHandler<CommunityGoalArgs>)RemoveDelegate(previous, value);
+				EventHandler<CommunityGoalArgs> remaining = (EventHandler<CommunityGoalArgs>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref communityGoalHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -142,7 +142,7 @@ public partial class PubSubClient {
 			EventHandler<CommunityGoalSummaryArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CommunityGoalSummaryArgs> combined = (EventHandler<CommunityGoalSummaryArgs>)CombineDelegates(previous, value);
+				EventHandler<CommunityGoalSummaryArgs> combined = (EventHandler<CommunityGoalSummaryArgs>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref stoppedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -151,7 +151,7 @@ public partial class PubSubClient {
 			EventHandler<CommunityGoalSummaryArgs> previous;
 			do {
 				previous = current;
-				EventHandler<CommunityGoalSummaryArgs> remaining = (EventHandler<CommunityGoalSummaryArgs>)RemoveDelegate(previous, value);
+				EventHandler<CommunityGoalSummaryArgs> remaining = (EventHandler<CommunityGoalSummaryArgs>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref stoppedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -163,7 +163,7 @@ public partial class PubSubClient {
 			EventHandler<PredictionProgressEvent> previous;
 			do {
 				previous = current;
-				EventHandler<PredictionProgressEvent> combined = (EventHandler<PredictionProgressEvent>)CombineDelegates(previous, value);
+				EventHandler<PredictionProgressEvent> combined = (EventHandler<PredictionProgressEvent>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref predictionProgressHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -172,7 +172,7 @@ public partial class PubSubClient {
 			EventHandler<PredictionProgressEvent> previous;
 			do {
 				previous = current;
-				EventHandler<PredictionProgressEvent> remaining = (EventHandler<PredictionProgressEvent>)RemoveDelegate(previous, value);
+				EventHandler<PredictionProgressEvent> remaining = (EventHandler<PredictionProgressEvent>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref predictionProgressHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -184,7 +184,7 @@ public partial class PubSubClient {
 			EventHandler<ActionUpdatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<ActionUpdatedEvent> combined = (EventHandler<ActionUpdatedEvent>)CombineDelegates(previous, value);
+				EventHandler<ActionUpdatedEvent> combined = (EventHandler<ActionUpdatedEvent>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref actionUpdatedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -193,7 +193,7 @@ public partial class PubSubClient {
 			EventHandler<ActionUpdatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<ActionUpdatedEvent> remaining = (EventHandler<ActionUpdatedEvent>)RemoveDelegate(previous, value);
+				EventHandler<ActionUpdatedEvent> remaining = (EventHandler<ActionUpdatedEvent>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref actionUpdatedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -205,7 +205,7 @@ public partial class PubSubClient {
 			EventHandler<ActionTerminatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<ActionTerminatedEvent> combined = (EventHandler<ActionTerminatedEvent>)CombineDelegates(previous, value);
+				EventHandler<ActionTerminatedEvent> combined = (EventHandler<ActionTerminatedEvent>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref actionTerminatedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -214,7 +214,7 @@ public partial class PubSubClient {
 			EventHandler<ActionTerminatedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<ActionTerminatedEvent> remaining = (EventHandler<ActionTerminatedEvent>)RemoveDelegate(previous, value);
+				EventHandler<ActionTerminatedEvent> remaining = (EventHandler<ActionTerminatedEvent>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref actionTerminatedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}
@@ -229,7 +229,7 @@ public partial class PubSubClient {
 			EventHandler<PredictionEndedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<PredictionEndedEvent> combined = (EventHandler<PredictionEndedEvent>)CombineDelegates(previous, value);
+				EventHandler<PredictionEndedEvent> combined = (EventHandler<PredictionEndedEvent>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref predictionEndedHandler, combined, previous);
 			} while ((object)current != previous);
 		}
@@ -238,7 +238,7 @@ public partial class PubSubClient {
 			EventHandler<PredictionEndedEvent> previous;
 			do {
 				previous = current;
-				EventHandler<PredictionEndedEvent> remaining = (EventHandler<PredictionEndedEvent>)RemoveDelegate(previous, value);
+				EventHandler<PredictionEndedEvent> remaining = (EventHandler<PredictionEndedEvent>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref predictionEndedHandler, remaining, previous);
 			} while ((object)current != previous);
 		}

@@ -21,7 +21,7 @@ public partial class PubSubClient
                 // The new value comes from the snapshot alone, so the field stays untouched until
                 // the exchange below succeeds. A failed pass just discards combined. If the cast
                 // throws, the field is likewise left as it was.
-                EventHandler<PredictionLockedEvent> combined = (EventHandler<PredictionLockedEvent>)CombineDelegates(previous, value);
+                EventHandler<PredictionLockedEvent> combined = (EventHandler<PredictionLockedEvent>)Delegate.Combine(previous, value);
                 // CompareExchange writes combined only when the field still equals the snapshot, and
                 // always returns what the field held before the call. Example: the snapshot holds
                 // handler A and another thread adds B first. The call then returns the value
@@ -42,7 +42,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<PredictionLockedEvent> previous = comparand;
-                EventHandler<PredictionLockedEvent> remaining = (EventHandler<PredictionLockedEvent>)RemoveDelegate(previous, value);
+                EventHandler<PredictionLockedEvent> remaining = (EventHandler<PredictionLockedEvent>)Delegate.Remove(previous, value);
                 // Nothing is written unless the field still equals the snapshot the removal was
                 // computed from.
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.predictionLockedHandler, remaining, previous);
@@ -63,7 +63,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateCreatedArgs> previous = comparand;
-                EventHandler<ChannelStateCreatedArgs> combined = (EventHandler<ChannelStateCreatedArgs>)CombineDelegates(previous, value);
+                EventHandler<ChannelStateCreatedArgs> combined = (EventHandler<ChannelStateCreatedArgs>)Delegate.Combine(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateCreatedHandler, combined, previous);
                 if (comparand == previous)
                     break;
@@ -75,7 +75,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateCreatedArgs> previous = comparand;
-                EventHandler<ChannelStateCreatedArgs> remaining = (EventHandler<ChannelStateCreatedArgs>)RemoveDelegate(previous, value);
+                EventHandler<ChannelStateCreatedArgs> remaining = (EventHandler<ChannelStateCreatedArgs>)Delegate.Remove(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateCreatedHandler, remaining, previous);
                 if (comparand == previous)
                     break;
@@ -95,7 +95,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateActiveArgs> previous = comparand;
-                EventHandler<ChannelStateActiveArgs> combined = (EventHandler<ChannelStateActiveArgs>)CombineDelegates(previous, value);
+                EventHandler<ChannelStateActiveArgs> combined = (EventHandler<ChannelStateActiveArgs>)Delegate.Combine(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateActiveHandler, combined, previous);
                 if (comparand == previous)
                     break;
@@ -107,7 +107,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateActiveArgs> previous = comparand;
-                EventHandler<ChannelStateActiveArgs> remaining = (EventHandler<ChannelStateActiveArgs>)RemoveDelegate(previous, value);
+                EventHandler<ChannelStateActiveArgs> remaining = (EventHandler<ChannelStateActiveArgs>)Delegate.Remove(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.channelStateActiveHandler, remaining, previous);
                 if (comparand == previous)
                     break;
@@ -127,7 +127,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateChangedArgs> previous = comparand;
-                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(previous, value);
+                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)Delegate.Combine(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.lockedHandler, combined, previous);
                 if (comparand == previous)
                     break;
@@ -139,7 +139,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateChangedArgs> previous = comparand;
-                EventHandler<ChannelStateChangedArgs> remaining = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(previous, value);
+                EventHandler<ChannelStateChangedArgs> remaining = (EventHandler<ChannelStateChangedArgs>)Delegate.Remove(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.lockedHandler, remaining, previous);
                 if (comparand == previous)
                     break;
@@ -159,7 +159,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateChangedArgs> previous = comparand;
-                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(previous, value);
+                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)Delegate.Combine(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvePendingHandler, combined, previous);
                 if (comparand == previous)
                     break;
@@ -171,7 +171,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateChangedArgs> previous = comparand;
-                EventHandler<ChannelStateChangedArgs> remaining = (EventHandler<ChannelStateChangedArgs>)RemoveDelegate(previous, value);
+                EventHandler<ChannelStateChangedArgs> remaining = (EventHandler<ChannelStateChangedArgs>)Delegate.Remove(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvePendingHandler, remaining, previous);
                 if (comparand == previous)
                     break;
@@ -190,7 +190,7 @@ public partial class PubSubClient
             while (true)
             {
                 EventHandler<ChannelStateChangedArgs> previous = comparand;
-                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)CombineDelegates(previous, value);
+                EventHandler<ChannelStateChangedArgs> combined = (EventHandler<ChannelStateChangedArgs>)Delegate.Combine(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvedHandler, combined, previous);
                 if (comparand == previous)
                     break;
@@ -204,7 +204,7 @@ public partial class PubSubClient
                 EventHandler<ChannelStateChangedArgs> previous = comparand;
                 EventHandler<ChannelStateChangedArgs> remaining =
                     (EventHandler<ChannelStateChangedArgs>)
-                    RemoveDelegate(previous, value);
+                    Delegate.Remove(previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.resolvedHandler, remaining, previous);
                 if (comparand == previous)
                 {
@@ -227,7 +227,7 @@ public partial class PubSubClient
             {
                 EventHandler<ChannelStateCancelArgs> previous = comparand;
                 EventHandler<ChannelStateCancelArgs> combined =
-                    (EventHandler<ChannelStateCancelArgs>)CombineDelegates(
+                    (EventHandler<ChannelStateCancelArgs>)Delegate.Combine(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.cancelPendingHandler, combined, previous);
                 if (comparand == previous)
@@ -243,7 +243,7 @@ public partial class PubSubClient
             {
                 EventHandler<ChannelStateCancelArgs> previous = comparand;
                 EventHandler<ChannelStateCancelArgs> remaining =
-                    (EventHandler<ChannelStateCancelArgs>)RemoveDelegate(
+                    (EventHandler<ChannelStateCancelArgs>)Delegate.Remove(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.cancelPendingHandler, remaining, previous);
                 if (comparand == previous)
@@ -266,7 +266,7 @@ public partial class PubSubClient
             {
                 EventHandler<ChannelStateCancelArgs> previous = comparand;
                 EventHandler<ChannelStateCancelArgs> combined =
-                    (EventHandler<ChannelStateCancelArgs>)CombineDelegates(
+                    (EventHandler<ChannelStateCancelArgs>)Delegate.Combine(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.canceledHandler, combined, previous);
                 if (comparand == previous)
@@ -282,7 +282,7 @@ public partial class PubSubClient
             {
                 EventHandler<ChannelStateCancelArgs> previous = comparand;
                 EventHandler<ChannelStateCancelArgs> remaining =
-                    (EventHandler<ChannelStateCancelArgs>)RemoveDelegate(
+                    (EventHandler<ChannelStateCancelArgs>)Delegate.Remove(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.canceledHandler, remaining, previous);
                 if (comparand == previous)
@@ -305,7 +305,7 @@ public partial class PubSubClient
             {
                 EventHandler<RewardNotificationEventArgs> previous = comparand;
                 EventHandler<RewardNotificationEventArgs> combined =
-                    (EventHandler<RewardNotificationEventArgs>)CombineDelegates(
+                    (EventHandler<RewardNotificationEventArgs>)Delegate.Combine(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardNotificationHandler, combined, previous);
                 if (comparand == previous)
@@ -321,7 +321,7 @@ public partial class PubSubClient
             {
                 EventHandler<RewardNotificationEventArgs> previous = comparand;
                 EventHandler<RewardNotificationEventArgs> remaining =
-                    (EventHandler<RewardNotificationEventArgs>)RemoveDelegate(
+                    (EventHandler<RewardNotificationEventArgs>)Delegate.Remove(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardNotificationHandler, remaining, previous);
                 if (comparand == previous)
@@ -346,7 +346,7 @@ public partial class PubSubClient
             {
                 EventHandler<RewardRemovedEventArgs> previous = comparand;
                 EventHandler<RewardRemovedEventArgs> combined =
-                    (EventHandler<RewardRemovedEventArgs>)CombineDelegates(
+                    (EventHandler<RewardRemovedEventArgs>)Delegate.Combine(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardRemovedHandler, combined, previous);
                 if (comparand == previous)
@@ -362,7 +362,7 @@ public partial class PubSubClient
             {
                 EventHandler<RewardRemovedEventArgs> previous = comparand;
                 EventHandler<RewardRemovedEventArgs> remaining =
-                    (EventHandler<RewardRemovedEventArgs>)RemoveDelegate(
+                    (EventHandler<RewardRemovedEventArgs>)Delegate.Remove(
                         previous, value);
                 comparand = System.Threading.Interlocked.CompareExchange(ref this.rewardRemovedHandler, remaining, previous);
                 if (comparand == previous)

@@ -20,8 +20,7 @@ public partial class PubSubClient
         Log.Verbose(string.Format(Module.p<string>(1074265653), (receiveTime - message.Timestamp).TotalMilliseconds,
             message.Payload.ToString(Formatting.None)));
 
-        var rawType = message.Payload.SelectToken(Module.q<string>(-473503754))?.ToString();
-        var type = rawType?.ToLowerInvariant();
+        var type = message.Payload.SelectToken(Module.q<string>(-473503754))?.ToString()?.ToLowerInvariant();
 
         if (type == Module.q<string>(1973426000))
         {

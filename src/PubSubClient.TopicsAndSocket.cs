@@ -165,7 +165,7 @@ public partial class PubSubClient
 			DateTime.UtcNow;
 		this.lastOpenedAt =
 			DateTime.UtcNow;
-		_ = Task.Run(new Func<Task>(this.HeartbeatLoop));
+		_ = Task.Run(this.HeartbeatLoop);
 		this.OnReconnected();
 	} // HandleOpen
 
@@ -214,14 +214,7 @@ public partial class PubSubClient
 			DateTime.UtcNow;
 		try
 		{
-			var message2 = (JObject)
-				JToken.Parse(message);
-			this.messageChannel.Writer.TryWrite
-			( new
-				ChannelMessage
-				( message2
-				)
-			);
+			this.messageChannel.Writer.TryWrite(new ChannelMessage((JObject)JToken.Parse(message)));
 		} // try
 		catch (JsonReaderException)
 		{

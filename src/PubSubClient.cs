@@ -161,7 +161,7 @@ public partial class PubSubClient
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			return ForLogContext("", "", false);
+			return Serilog.Log.ForContext("", "", false);
 		}
 	}
 
@@ -243,7 +243,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<object> combined = (EventHandler<object>)CombineDelegates(previous, value);
+				EventHandler<object> combined = (EventHandler<object>)Delegate.Combine(previous, value);
 				// The loop condition casts to object so the test is a reference comparison; it
 				// exits only once this exchange actually replaced the snapshot it was built from.
 				current = Interlocked.CompareExchange(ref MessageReceived, combined, previous);
@@ -259,7 +259,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<object> remaining = (EventHandler<object>)RemoveDelegate(previous, value);
+				EventHandler<object> remaining = (EventHandler<object>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref MessageReceived, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -279,7 +279,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<object> combined = (EventHandler<object>)CombineDelegates(previous, value);
+				EventHandler<object> combined = (EventHandler<object>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref MessageSent, combined, previous);
 			}
 			while ((object)current != previous);
@@ -291,7 +291,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<object> remaining = (EventHandler<object>)RemoveDelegate(previous, value);
+				EventHandler<object> remaining = (EventHandler<object>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref MessageSent, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -310,7 +310,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler combined = (EventHandler)CombineDelegates(previous, value);
+				EventHandler combined = (EventHandler)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref Opened, combined, previous);
 			}
 			while ((object)current != previous);
@@ -322,7 +322,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler remaining = (EventHandler)RemoveDelegate(previous, value);
+				EventHandler remaining = (EventHandler)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref Opened, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -342,7 +342,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<WebSocketCloseStatus> combined = (EventHandler<WebSocketCloseStatus>)CombineDelegates(previous, value);
+				EventHandler<WebSocketCloseStatus> combined = (EventHandler<WebSocketCloseStatus>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref Closed, combined, previous);
 			}
 			while ((object)current != previous);
@@ -354,7 +354,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<WebSocketCloseStatus> remaining = (EventHandler<WebSocketCloseStatus>)RemoveDelegate(previous, value);
+				EventHandler<WebSocketCloseStatus> remaining = (EventHandler<WebSocketCloseStatus>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref Closed, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -373,7 +373,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler combined = (EventHandler)CombineDelegates(previous, value);
+				EventHandler combined = (EventHandler)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref Reconnected, combined, previous);
 			}
 			while ((object)current != previous);
@@ -385,7 +385,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler remaining = (EventHandler)RemoveDelegate(previous, value);
+				EventHandler remaining = (EventHandler)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref Reconnected, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -404,7 +404,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<Exception> combined = (EventHandler<Exception>)CombineDelegates(previous, value);
+				EventHandler<Exception> combined = (EventHandler<Exception>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref ErrorOccurred, combined, previous);
 			}
 			while ((object)current != previous);
@@ -416,7 +416,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<Exception> remaining = (EventHandler<Exception>)RemoveDelegate(previous, value);
+				EventHandler<Exception> remaining = (EventHandler<Exception>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref ErrorOccurred, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -435,7 +435,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<ChatUser> combined = (EventHandler<ChatUser>)CombineDelegates(previous, value);
+				EventHandler<ChatUser> combined = (EventHandler<ChatUser>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref pubSubMessageHandler, combined, previous);
 			}
 			while ((object)current != previous);
@@ -447,7 +447,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<ChatUser> remaining = (EventHandler<ChatUser>)RemoveDelegate(previous, value);
+				EventHandler<ChatUser> remaining = (EventHandler<ChatUser>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref pubSubMessageHandler, remaining, previous);
 			}
 			while ((object)current != previous);
@@ -467,7 +467,7 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<ChannelStatusEventArgs> combined = (EventHandler<ChannelStatusEventArgs>)CombineDelegates(previous, value);
+				EventHandler<ChannelStatusEventArgs> combined = (EventHandler<ChannelStatusEventArgs>)Delegate.Combine(previous, value);
 				current = Interlocked.CompareExchange(ref channelStatusHandler, combined, previous);
 			}
 			while ((object)current != previous);
@@ -479,26 +479,11 @@ public partial class PubSubClient
 			do
 			{
 				previous = current;
-				EventHandler<ChannelStatusEventArgs> remaining = (EventHandler<ChannelStatusEventArgs>)RemoveDelegate(previous, value);
+				EventHandler<ChannelStatusEventArgs> remaining = (EventHandler<ChannelStatusEventArgs>)Delegate.Remove(previous, value);
 				current = Interlocked.CompareExchange(ref channelStatusHandler, remaining, previous);
 			}
 			while ((object)current != previous);
 		}
-	}
-
-	private static Delegate CombineDelegates(Delegate a, Delegate b)
-	{
-		return Delegate.Combine(a, b);
-	}
-
-	private static Delegate RemoveDelegate(Delegate source, Delegate value)
-	{
-		return Delegate.Remove(source, value);
-	}
-
-	private static ILogger ForLogContext(string propertyName, object value, bool destructureObjects)
-	{
-		return Serilog.Log.ForContext(propertyName, value, destructureObjects);
 	}
 
 	private static bool IsSocketAlive(WebSocketSharp.WebSocket webSocket)
