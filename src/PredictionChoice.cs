@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 /// <summary>
 /// A single choice with its vote tally. Votes and Tokens stay null when the JSON omits them, and
-/// TotalVoters then reads as 0.
+/// TotalVoters reads as 0 when it is omitted.
 /// </summary>
 public class PredictionChoice
 {

@@ -4,7 +4,7 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 
 /// <summary>
-/// Represents a listener for PubSub messages.
+/// Reads the queued PubSub messages and sends the keep-alive ping.
 /// </summary>
 public partial class PubSubClient
 {

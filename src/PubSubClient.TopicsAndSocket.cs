@@ -194,7 +194,7 @@ public partial class PubSubClient
 	/// <summary>
 	/// Queues every incoming PubSub message for processing.
 	/// </summary>
-	/// <param name="sender">The sender who sent the message to the observer pattern.</param>
+	/// <param name="sender">The socket that received the message.</param>
 	/// <param name="arguments">The data of this event.</param>
 	void HandleMessage
 		( Object   sender

@@ -6,7 +6,7 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Serilog;
 
-/// <summary>   A pub subscribe. </summary>
+/// <summary>   A client of the Twitch PubSub socket. </summary>
 public partial class PubSubClient
 {
 	private const string DefaultEndpointUrl = "wss://pubsub-edge.twitch.tv:443";

@@ -2,8 +2,7 @@ using System;
 using Newtonsoft.Json;
 
 /// <summary>
-/// The arguments of the PubSub events that ProcessEvent raises and no other file declares. Each
-/// holds the message data it is built from.
+/// The arguments of PubSub events that ProcessEvent raises.
 /// </summary>
 public class TypedMessageEventArgs : EventArgs
 {
